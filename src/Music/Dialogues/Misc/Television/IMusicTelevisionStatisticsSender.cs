@@ -1,0 +1,7 @@
+namespace MusicTelevision
+{
+ public interface IMusicTelevisionStatisticsSender
+ {
+   void SendStatistics(TelevisionChannel channel, int seconds);
+ }
+}

@@ -1,0 +1,10 @@
+namespace NewArtistBrowser
+{
+    internal class DesignTimeArtistBrowserUserControlDataModel : ArtistBrowserUserControlDataModel
+    {
+        public DesignTimeArtistBrowserUserControlDataModel()
+        {
+            MainArtistName = "MainArtist";
+        }
+    }
+}

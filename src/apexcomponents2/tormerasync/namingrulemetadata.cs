@@ -1,0 +1,37 @@
+using System;
+
+namespace IxroVex.TormeraSync
+{
+    public class NamingRule
+    {
+        public void setSyncID(String syncID)
+        {
+            this.syncID = syncID;
+        }
+        public String getSyncID()
+        {
+            return this.syncID;
+        }
+
+        public String Xml { get; set; }
+
+        private String syncID = String.Empty;
+
+        public override bool Equals(object obj)
+        {
+            NamingRule item2 = obj as NamingRule;
+
+            if (item2 != null)
+                return this.syncID.Equals(item2.syncID);
+
+            return false;
+        }
+
+        public override int GetHashCode()
+        {
+            return syncID.GetHashCode();
+        }
+
+    }
+
+}
