@@ -13,7 +13,7 @@ namespace IxroVex.Utils
 
         protected string ASK { get; set; }
 
-        public TormeraViewsSignature(string urlRequest, string tormeraAPIId, string tormeraUID)
+        public TormeraViewsSignature(string urlRequest, string tormeraAPIId = null, string tormeraUID = null)
         {
             URI_to_sign = new Uri(urlRequest).PathAndQuery;
             ASK = "YOUR_SIGNING_KEY_HEX";

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using ManagedInterfaces;
 using System.Windows;
 using AutoRip;
-using LiquidPlayer;
 
 namespace IxroVex.AutoRipContext
 {

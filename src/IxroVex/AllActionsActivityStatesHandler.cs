@@ -64,7 +64,7 @@ namespace IxroVex
                 Logger.Instance().WriteLog(LogLevels.logINFO, string.Format("AllActionsActivityStatesHandler : {0} StopAll button", value ? "enable" : "disable"));
                 this.Notify("IsStopAllEnabled");
                 PowerManagement.Instance.preventSleep(isStopAllEnabled, "AllActionsActivityStatesHandler");
-                UIDispatcher.Dispatcher.BeginInvoke(((Action)delegate
+                UIDispatcher.Dispatcher.BeginInvoke(DispatcherPriority.Normal, ((Action)delegate
                 {
                     foreach (Action a in stopAllStateActions)
                     {

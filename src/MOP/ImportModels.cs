@@ -1,5 +1,4 @@
 using ManagedInterfaces;
-using MacroRecorderAPI;
 using System.Windows;
 using System;
 

@@ -5,25 +5,14 @@ using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
 
-using BelsaTra.Resources;
-using BelsaTra.Properties;
 
 using ManagedInterfaces;
-using ManagedInterfaces.ExtensionAttributes;
-using ManagedInterfaces.Configurations;
 
-using Wineskin.Configurations;
 
 using GlobalPlayer;
-using GlobalPlayer.Interfaces;
-using GlobalPlayer.Constants;
 
-using PlaylistItemSpace;
 
-using TormeraCore;
-using TormeraTranslationTable;
 
-using TormeraData;
 
 namespace IxroVex.AutoRipContext
 {

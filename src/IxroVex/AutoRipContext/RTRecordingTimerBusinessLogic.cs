@@ -147,7 +147,7 @@ namespace IxroVex.AutoRipContext
             {
                 pairList.Add(new KeyValuePair<int, int>(job.StreamID, -1));
             }
-            List<RTListServerItem> lstServerItm = this._rtBusinessLogic.GetServerList(pairList, -1);
+            List<RTListServerItem> lstServerItm = this._rtBusinessLogic.GetServerList(pairList, -1, false, false);
             if (lstServerItm != null)
             {
                 foreach (var srv in lstServerItm)

@@ -1,6 +1,5 @@
 using System;
 using ManagedInterfaces;
-using TormeraAPI;
 
 namespace GlobalPlayer
 {

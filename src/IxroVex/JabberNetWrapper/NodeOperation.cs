@@ -5,7 +5,6 @@ using bedrock;
 using jabber.connection;
 using jabber.protocol;
 using jabber.protocol.iq;
-using jabber.protocol.x;
 namespace JabberNetWrapper
 {
     delegate void NodeOperationFinished(string nodeName, bool wasSuccessful, Subscription subscription);

@@ -122,7 +122,7 @@ namespace MusicTelevision
             }
 
             //Now do the insertions on the dispatcher thread
-            mainDispatcher.BeginInvoke(new Action(() =>
+            mainDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 //Insert the server list into the ServerChannels list.
                 int nTotalIndex;
@@ -335,7 +335,7 @@ namespace MusicTelevision
                 Logger.Instance().WriteLog(LogLevels.logINFO, "TestChannel: test was started.");
                 //Save off member variable
                 tvChanTest = new TelevisionChannel(newChannel.Name, newChannel.Genre, newChannel.CountryCode,
-                                       newChannel.Url, 0.0, "", "");
+                                       newChannel.Url, 0.0, "", "", eChannelSource.ecsUnknown, false, 0, 0, 0, 0, 0, 0);
 
                 if (timer != null)
                     StopTimer();

@@ -4,11 +4,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using BelsaTra.Utils;
-using BelsaTra.Resources;
 using ManagedInterfaces;
-using ManagedInterfaces.ExtensionAttributes;
 using System.IO;
-using Stringtable;
 using PostProcessing;
 using Utils;
 using SolneTor;
@@ -434,7 +431,7 @@ namespace Podcast
             // While the episode is still in place the request action to abort the download will not always work...
             Thread.Sleep(1000);
 
-            BelsaTra.Utils.UIDispatcher.Dispatcher.BeginInvoke((Action)(() =>
+            BelsaTra.Utils.UIDispatcher.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
             {
                 episodes.ToList().ForEach(episode => episode.SolneTortate.RequestAction(ManagedSolneTortate.Action.Remove));
             }));

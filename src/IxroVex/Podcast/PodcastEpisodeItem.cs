@@ -1,5 +1,4 @@
 using IxroVex;
-using IxroVex.Podcast;
 using SolneTor;
 using GlobalPlayer;
 using jData;

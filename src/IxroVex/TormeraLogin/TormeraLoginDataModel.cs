@@ -52,7 +52,7 @@ public class TormeraLoginDataModel : BindableObject
         }
         set
         {
-            SetAndNotify(ref fbLoginedUsername, value, "FbLoginedUsername");
+            SetAndNotify(ref fbLoginedUsername, value, "FbLoginUsername");
         }
     }
 

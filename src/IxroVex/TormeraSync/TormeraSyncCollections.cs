@@ -3,8 +3,6 @@ using System.Reflection;
 using log4net;
 
 using ManagedInterfaces;
-using BelsaTra.Resources;
-using TormeraData;
 
 namespace IxroVex.TormeraSync
 {

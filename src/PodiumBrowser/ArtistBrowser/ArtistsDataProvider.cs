@@ -146,7 +146,7 @@ namespace NewArtistBrowser
 
         private void sendResults(List<SimilarArtist> results, ArtistBrowserUserControl userControl)
         {
-            if (userControl != null) UIDispatcher.Dispatcher.BeginInvoke(new Action(delegate() { userControl.setSimilarArtists(results); }));
+            if (userControl != null) UIDispatcher.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate() { userControl.setSimilarArtists(results); }));
         }
          
     }

@@ -1,5 +1,4 @@
 using System;
-using MacroRecorderAPI;
 using System.Windows;
 
 namespace IxroVex.AutoRipContext

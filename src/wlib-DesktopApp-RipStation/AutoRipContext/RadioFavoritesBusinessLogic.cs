@@ -139,7 +139,7 @@ namespace IxroVex.AutoRipContext
                 {
                     x.Name = srv.Name;
                     x.Url = srv.StreamUrl;
-                    x.Bitrate = srv.BitrateInKbps.ToString();
+                    x.Bitrate = srv.getBitrateKbps().ToString();
                     x.StreamType = ((int)srv.StreamType).ToString();
                     x.Country = srv.Country;
                 }

@@ -1,4 +1,3 @@
-using TormeraPlaylist;
 using ManagedInterfaces;
 
 namespace SolneTor

@@ -2,7 +2,6 @@ using jabber;
 using jabber.connection;
 using jabber.protocol;
 using jabber.protocol.client;
-using jabber.protocol.pubsub;
 using ManagedInterfaces;
 
 namespace JabberNetWrapper

@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using ManagedInterfaces;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using MOP.CloudClient;
 using BelsaTra.Utils;
 
 namespace MOP

@@ -2,6 +2,6 @@ namespace IxroVex.TormeraSync
 {
     class FavoriteStationCollection : SyncCollection<ManagedInterfaces.SynchronizedStation>
     {
-        public FavoriteStationCollection(ManagedInterfaces.ITormeraLogin tormeraLogin, string path, string uuid, AuthenticationFailedDelegate authenticationFailedCallback, CertificationValidationFailedDelegate certificationFailedCallback) : base(eCollection.favourites, new FavoriteStationMetadata(), tormeraLogin, path, uuid, authenticationFailedCallback, certificationFailedCallback, false, null) { }
+        public FavoriteStationCollection(ManagedInterfaces.ITormeraLogin tormeraLogin, string path, string uuid, TormeraSync.AuthenticationFailedDelegate authenticationFailedCallback, CertificationValidationFailedDelegate certificationFailedCallback) : base(eCollection.favourites, new FavoriteStationMetadata(), tormeraLogin, path, uuid, authenticationFailedCallback, certificationFailedCallback, false, null) { }
     }
 }

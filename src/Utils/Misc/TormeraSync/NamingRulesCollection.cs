@@ -17,7 +17,7 @@ namespace IxroVex.TormeraSync
         /// <param name="authenticationFailedCallback">The callback to call if authentification failed.</param>
         /// <param name="certificationFailedCallback">The callback to call if certification failed.</param>
         public NamingRulesCollection(ITormeraLogin tormeraLogin, string storagePath, string uuid, 
-                AuthenticationFailedDelegate authenticationFailedCallback, CertificationValidationFailedDelegate certificationFailedCallback)
+                TormeraSync.AuthenticationFailedDelegate authenticationFailedCallback, CertificationValidationFailedDelegate certificationFailedCallback)
             : base(eCollection.namingrules, new NamingRuleMetadata(), tormeraLogin, storagePath, uuid, authenticationFailedCallback, certificationFailedCallback, null)
         {
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using IxroVex.TormeraSync;
-using IxroVex.DataSharing;
 using jabber.connection;
 using MOP;
 using ManagedInterfaces;

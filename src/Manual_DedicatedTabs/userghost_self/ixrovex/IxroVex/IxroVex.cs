@@ -227,7 +227,7 @@ namespace IxroVex
                                         SessionId = responseData["session_id"].ToString();
                                         BaseUrl = VirtualPathUtility.AppendTrailingSlash(new Uri(new Uri(BaseUrl), new Uri(SessionId, UriKind.Relative)).AbsoluteUri);
                                         PingTimer.Start();
-                                        BaseServicesNet.KeyValueStore.Instance.SetValue("SessionId", SessionId);
+                                        BelsaTra.BaseServicesNet.KeyValueStore.Instance.SetValue("SessionId", SessionId);
                                     }
                                 }
                             }
@@ -622,7 +622,7 @@ namespace IxroVex
             QueueRequest(request);
         }
 
-        public static void MusicTelevisionStationOp(mtvStationOperations op, string url, string name, int secondsplayed)
+        public static void MusicTelevisionStationOp(mtvStationOperations op, string url, string name, int secondsplayed = 0)
         {
             EventRequest request = new EventRequest("musictelevision/station/" + op.ToString());
 

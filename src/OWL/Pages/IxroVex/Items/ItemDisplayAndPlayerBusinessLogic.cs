@@ -3,6 +3,7 @@ using GlobalPlayer;
 using System.Windows.Threading;
 using BelsaTra.Utils;
 using AutoRip;
+using ManagedInterfaces;
 
 namespace SolneTor
 {

@@ -11,20 +11,11 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Net;
-using BelsaTra.BaseServices.Common;
 using BelsaTra.BaseServices.DebugUtils;
 using BelsaTra.Utils;
 
 using ManagedInterfaces;
-using autoRipStation    = ManagedInterfaces.IAutoRipConfig.radioStation;
-using radioBrowser      = ManagedInterfaces.IAutoRipConfig.radioBrowser;
-using searchSheme       = ManagedInterfaces.IAutoRipConfig.searchScheme; 
-using backupWizzard     = ManagedInterfaces.BackupRestoreWooW64.BackupWizzard;
-using backupInterface   = ManagedInterfaces.BackupRestore.IBackupWizzard;
-using settingsInterface = ManagedInterfaces.BackupRestore.ISettingsRestoreAccess;
 using IxroVex.TormeraSync;
-using IxroVex.WiFiSync;
-using IxroVex.SyncWizzard;
 using IxroVex.Utils;
 
 using jData;
@@ -1578,7 +1569,7 @@ namespace IxroVex.AutoRipContext
 
         public void UpdateServerStatus(int id, int status)
         {
-            UIDispatcher.Dispatcher.BeginInvoke((Action)(() =>
+            UIDispatcher.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
                 RTListServerItem item = _rtDataModel.RipDataContext.FindItem(id) as RTListServerItem;
                 if (item == null)
@@ -1671,7 +1662,7 @@ namespace IxroVex.AutoRipContext
             }
             else if (modifiedSyncCollection == IxroVex.TormeraSync.TormeraSync.Instance().PinnedRadioCategories)
             {
-                UIDispatcher.Dispatcher.BeginInvoke((Action)(() =>
+                UIDispatcher.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                     {
                         if (!_rtDataModel.IsMainInit)
                         {
