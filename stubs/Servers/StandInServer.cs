@@ -1,0 +1,200 @@
+// Stand-in for the remote HTTP servers the library talks to (session server, view servers, ...).
+// One small HTTP/1.1 server on a loopback port. The program reaches it as its HTTP proxy, so requests
+// carry absolute URLs and are routed here by Host header and path to the stand-in of that host.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace StandInServers
+{
+    public class Request
+    {
+        public string Method;
+        public Uri Url;
+        public NameValueCollection Headers = new NameValueCollection();
+        public byte[] Body = new byte[0];
+
+        public string BodyText
+        {
+            get { return Encoding.UTF8.GetString(Body); }
+        }
+
+        public bool IsSigned
+        {
+            get { return Headers["X-AID-Timestamp"] != null && Headers["X-AID-UID"] != null && (Headers["Authorization"] ?? "").StartsWith("AAI "); }
+        }
+    }
+
+    public class Response
+    {
+        public int Status = 200;
+        public string ContentType = "application/json; charset=utf-8";
+        public byte[] Body = new byte[0];
+
+        public static Response Text(int status, string text)
+        {
+            return new Response { Status = status, Body = Encoding.UTF8.GetBytes(text) };
+        }
+    }
+
+    public delegate Response RequestHandler(Request request);
+
+    public class StandInServer
+    {
+        private readonly TcpListener listener;
+        private readonly Dictionary<string, RequestHandler> hosts = new Dictionary<string, RequestHandler>(StringComparer.OrdinalIgnoreCase);
+        private Thread acceptThread;
+
+        public StandInServer(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+        }
+
+        public string ProxyUrl
+        {
+            get { return "http://127.0.0.1:" + Port + "/"; }
+        }
+
+        public void AddHost(string host, RequestHandler handler)
+        {
+            hosts[host] = handler;
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "StandInServer" };
+            acceptThread.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Stop();
+        }
+
+        private void AcceptLoop()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = listener.AcceptTcpClient();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(delegate { Serve(client); });
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            {
+                try
+                {
+                    Stream stream = client.GetStream();
+                    Request request = ReadRequest(stream);
+                    if (request == null)
+                    {
+                        return;
+                    }
+                    Response response = Dispatch(request);
+                    WriteResponse(stream, response);
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private Response Dispatch(Request request)
+        {
+            RequestHandler handler;
+            if (!hosts.TryGetValue(request.Url.Host, out handler))
+            {
+                return Response.Text(502, "{\"description\":\"unknown host " + request.Url.Host + "\"}");
+            }
+            try
+            {
+                return handler(request) ?? Response.Text(404, "{\"description\":\"not found\"}");
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("stand-in {0} {1}: {2}", request.Method, request.Url, ex);
+                return Response.Text(500, "{\"description\":\"internal error\"}");
+            }
+        }
+
+        private static string ReadLine(Stream stream)
+        {
+            var line = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) >= 0 && b != '\n')
+            {
+                if (b != '\r')
+                {
+                    line.Append((char)b);
+                }
+            }
+            return b < 0 && line.Length == 0 ? null : line.ToString();
+        }
+
+        private static Request ReadRequest(Stream stream)
+        {
+            string requestLine = ReadLine(stream);
+            if (string.IsNullOrEmpty(requestLine))
+            {
+                return null;
+            }
+            string[] parts = requestLine.Split(' ');
+            var request = new Request { Method = parts[0] };
+            string line;
+            while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+            {
+                int colon = line.IndexOf(':');
+                request.Headers.Add(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+            }
+            string target = parts[1];
+            request.Url = target.StartsWith("/") ? new Uri("http://" + request.Headers["Host"] + target) : new Uri(target);
+            int length;
+            if (int.TryParse(request.Headers["Content-Length"], out length) && length > 0)
+            {
+                request.Body = new byte[length];
+                int read = 0;
+                while (read < length)
+                {
+                    int n = stream.Read(request.Body, read, length - read);
+                    if (n <= 0)
+                    {
+                        break;
+                    }
+                    read += n;
+                }
+            }
+            return request;
+        }
+
+        private static void WriteResponse(Stream stream, Response response)
+        {
+            string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
+                response.Status, ((HttpStatusCode)response.Status).ToString(), response.ContentType, response.Body.Length);
+            byte[] headBytes = Encoding.ASCII.GetBytes(head);
+            stream.Write(headBytes, 0, headBytes.Length);
+            stream.Write(response.Body, 0, response.Body.Length);
+            stream.Flush();
+        }
+    }
+}
