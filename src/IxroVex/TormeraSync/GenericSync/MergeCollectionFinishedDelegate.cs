@@ -1,0 +1,4 @@
+namespace IxroVex.TormeraSync.GenericSync
+{
+    public delegate void MergeCollectionFinishedDelegate();
+}

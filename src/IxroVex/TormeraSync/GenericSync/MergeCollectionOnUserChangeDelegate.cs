@@ -1,0 +1,4 @@
+namespace IxroVex.TormeraSync.GenericSync
+{
+    public delegate bool MergeCollectionOnUserChangeDelegate(bool login);
+}
