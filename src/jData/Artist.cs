@@ -1,0 +1,8 @@
+namespace jData
+{
+    public class Artist : Navigable
+    {
+        public string Name;
+        public int Count;
+    }
+}

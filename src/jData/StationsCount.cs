@@ -1,0 +1,8 @@
+namespace jData
+{
+    public class StationsCount
+    {
+        public int TotalStationsCount;
+        public int FilterStationsCount;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace jData
+{
+    public class StreamMirrors
+    {
+        public List<string> Mirrors;
+    }
+}
