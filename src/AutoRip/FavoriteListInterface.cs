@@ -1,0 +1,8 @@
+namespace AutoRip
+{
+    // older favourites model
+    public interface FavoriteListInterface
+    {
+        string Name { get; }
+    }
+}

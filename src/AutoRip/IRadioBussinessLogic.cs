@@ -1,0 +1,7 @@
+namespace AutoRip
+{
+    // implemented by RTBusinessLogic; nothing is called through it
+    public interface IRadioBussinessLogic
+    {
+    }
+}

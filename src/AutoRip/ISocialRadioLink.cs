@@ -1,0 +1,8 @@
+namespace AutoRip
+{
+    public interface ISocialRadioLink
+    {
+        string Name { get; }
+        string Url { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AutoRip
+{
+    public interface RippingLimitationBusinessLogicInterface
+    {
+        RippingLimitationDataModelInterface LimitationDataModel { get; }
+    }
+}

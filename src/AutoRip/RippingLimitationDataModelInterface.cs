@@ -1,0 +1,7 @@
+namespace AutoRip
+{
+    public interface RippingLimitationDataModelInterface
+    {
+        void Update();
+    }
+}
