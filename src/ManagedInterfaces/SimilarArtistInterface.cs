@@ -1,0 +1,8 @@
+namespace ManagedInterfaces
+{
+    public interface SimilarArtistInterface
+    {
+        string Name { get; }
+        float Similarity { get; }
+    }
+}
