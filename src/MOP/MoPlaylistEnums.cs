@@ -1,0 +1,16 @@
+namespace MOP
+{
+    public enum PlaylistItemTypes
+    {
+    }
+
+    public enum PlaylistSort
+    {
+        SortByTimeDesc
+    }
+
+    public enum DropTypes
+    {
+        AddCopy
+    }
+}
