@@ -195,10 +195,11 @@ namespace SolneTor
             }
         }
 
-        private ImageSource primaryPicture;
+        // object, not ImageSource: keeps the class loadable without PresentationCore (Mono)
+        private object primaryPicture;
         public virtual ImageSource PrimaryPicture
         {
-            get { return primaryPicture; }
+            get { return (ImageSource)primaryPicture; }
             set
             {
                 if (primaryPicture != value)
@@ -209,10 +210,10 @@ namespace SolneTor
             }
         }
 
-        private ImageSource bitmapLogo;
+        private object bitmapLogo;
         public ImageSource BitmapLogo
         {
-            get { return bitmapLogo; }
+            get { return (ImageSource)bitmapLogo; }
             set
             {
                 if (bitmapLogo != value)
