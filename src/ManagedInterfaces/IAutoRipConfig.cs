@@ -33,7 +33,7 @@ namespace ManagedInterfaces
         bool getLimitBandwidth();
         void setLimitBandwidth(bool limit);
 
-        IRippingThresholdConfig getRippingThresholdConfig();
+        AutoRip.IRippingThresholdConfig getRippingThresholdConfig();
         /// <summary>Soft stop time-out in minutes.</summary>
         int getSoftStopTimeOut();
     }

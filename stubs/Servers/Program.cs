@@ -4,21 +4,26 @@ using System;
 
 namespace StandInServers
 {
-    public static class Program
+    public class StandIns
     {
-        public static StandInServer Create(int port)
+        public StandIns(int port)
         {
-            var server = new StandInServer(port);
-            var sessions = new SessionServer();
-            server.AddHost(SessionServer.Host, sessions.Handle);
-            return server;
+            Server = new StandInServer(port);
+            Sessions = new SessionServer();
+            Server.AddHost(SessionServer.Host, Sessions.Handle);
         }
 
+        public StandInServer Server { get; private set; }
+        public SessionServer Sessions { get; private set; }
+    }
+
+    public static class Program
+    {
         public static void Main(string[] args)
         {
-            StandInServer server = Create(args.Length > 0 ? int.Parse(args[0]) : 8089);
-            server.Start();
-            Console.WriteLine("stand-in servers listening on {0}", server.ProxyUrl);
+            var standIns = new StandIns(args.Length > 0 ? int.Parse(args[0]) : 8089);
+            standIns.Server.Start();
+            Console.WriteLine("stand-in servers listening on {0}", standIns.Server.ProxyUrl);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
     }

@@ -1,0 +1,81 @@
+// Native host stand-in: the program that loads the library in the product. It reads its settings,
+// configures the log, hands the library its interfaces, starts the library's start classes in the order
+// the code needs, runs the main thread's Dispatcher and shuts everything down when standard input
+// closes or on Ctrl+C.
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows.Threading;
+using BelsaTra.Utils;
+using IxroVex;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
+
+namespace IxroVexHost
+{
+    public class HostApp
+    {
+        public HostApp(HostSettings settings)
+        {
+            Interfaces = new HostInterfaces(settings);
+        }
+
+        public HostInterfaces Interfaces { get; private set; }
+
+        // Called on the main thread, which runs the Dispatcher.
+        public void Start()
+        {
+            HostSettings settings = Interfaces.Settings;
+            UIDispatcher.Init(Dispatcher.CurrentDispatcher);
+
+            TormeraInfo.Instance.AppVersion = settings["AppVersion"];
+            TormeraInfo.Instance.Language = settings["Language"];
+            TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
+            TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
+
+            Interfaces.Kernel.initializeComponentsAndInterfaces();
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
+        }
+
+        public void Stop()
+        {
+            TormeraStatus.Instance.ShutDownInProgress = true;
+            string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
+            Interfaces.Kernel.uninitializeComponents();
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
+        }
+
+        public static void ConfigureLog(string logFile)
+        {
+            var layout = new PatternLayout("%date{HH:mm:ss,fff} %-5level [%thread] %message%newline");
+            layout.ActivateOptions();
+            var console = new ConsoleAppender { Layout = layout };
+            console.ActivateOptions();
+            var file = new FileAppender { File = logFile, AppendToFile = false, Layout = layout };
+            file.ActivateOptions();
+            BasicConfigurator.Configure(console, file);
+        }
+
+        public static int Main(string[] args)
+        {
+            string settingsPath = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings");
+            var settings = new HostSettings(settingsPath);
+            ConfigureLog(settings.GetPath("LogFile"));
+            WebRequest.DefaultWebProxy = new WebProxy(settings["Proxy"]);
+
+            var app = new HostApp(settings);
+            var running = new DispatcherFrame();
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            Action exit = () => dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => running.Continue = false));
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; exit(); };
+            new Thread(() => { while (Console.In.ReadLine() != null) { } exit(); }) { IsBackground = true }.Start();
+
+            app.Start();
+            Dispatcher.PushFrame(running);
+            app.Stop();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Net;
+using IxroVexHost;
+using StandInServers;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace IxroVex.Tests
+{
+    // The stand-in servers on a free loopback port, reached as the program's HTTP proxy, and the host
+    // stand-in's settings in a folder of their own.
+    public sealed class TestHost : IDisposable
+    {
+        public TestHost()
+        {
+            StandIns = new StandIns(0);
+            StandIns.Server.Start();
+            WebRequest.DefaultWebProxy = new WebProxy(StandIns.Server.ProxyUrl);
+            Folder = Path.Combine(Path.GetTempPath(), "ixrovex-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings"), Path.Combine(Folder, "host.settings"));
+            Settings = new HostSettings(Path.Combine(Folder, "host.settings"));
+        }
+
+        public StandIns StandIns { get; private set; }
+        public string Folder { get; private set; }
+        public HostSettings Settings { get; private set; }
+
+        public void Dispose()
+        {
+            StandIns.Server.Stop();
+            Directory.Delete(Folder, true);
+        }
+    }
+}
