@@ -23,6 +23,7 @@ namespace IxroVexHost
         }
 
         public HostInterfaces Interfaces { get; private set; }
+        private HostMusicTelevision musicTelevision;
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -37,12 +38,15 @@ namespace IxroVexHost
 
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
+            musicTelevision = new HostMusicTelevision(settings);
+            musicTelevision.Start(Interfaces);
         }
 
         public void Stop()
         {
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
+            musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }

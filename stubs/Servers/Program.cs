@@ -11,6 +11,10 @@ namespace StandInServers
             Server = new StandInServer(port);
             Sessions = new SessionServer();
             Server.AddHost(SessionServer.Host, Sessions.Handle);
+            var musicTelevision = new MusicTelevisionServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "mtv-channels.txt"));
+            Server.AddHost(MusicTelevisionServer.Host, musicTelevision.Handle);
+            Server.AddHost(MusicTelevisionServer.CdnHost, musicTelevision.HandleCdn);
+            Server.AddHost(MusicTelevisionServer.StreamHost, musicTelevision.HandleStream);
         }
 
         public StandInServer Server { get; private set; }

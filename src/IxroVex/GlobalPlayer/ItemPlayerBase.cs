@@ -61,13 +61,14 @@ namespace GlobalPlayer
         }
 
         /// <summary>
-        /// stops the current item (the caller has set its IsPlaying to false)
+        /// stops the current item (the caller has set its IsPlaying to false); Idle first, so that the
+        /// actual player's stop notice is not taken for a track that ended (trackEnded ignores an Idle player)
         /// </summary>
         public void stopPlaying()
         {
-            stopActualPlayer();
             playTime.Reset();
             playerDataModel.setPlayingState(PlayingStateType.Idle);
+            stopActualPlayer();
         }
 
         public virtual void pauseOrResumePlaying()

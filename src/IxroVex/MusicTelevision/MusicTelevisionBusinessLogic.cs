@@ -321,7 +321,6 @@ namespace MusicTelevision
         {
             Logger.Instance().WriteLog(LogLevels.logINFO, "TestChannel: " + newChannel.Url);
 
-            timer = null;
             _timesCalled = 0;
             bool bSuccessCallingCLI = gpCLI.TestTV(newChannel.Url);
 
@@ -437,7 +436,7 @@ namespace MusicTelevision
                                                            tvChanTest.XMinTotalSize, tvChanTest.YMinTotalSize);
 
             TelevisionChannel chanAdded;
-            if (!dataModel.AllChannels.Contains(chan))
+            if (!dataModel.AllChannels.Any(c => c.Equals(chan)))
             {
                 dataModel.AllChannels.Add(chan);
                 chanAdded = chan;
@@ -446,7 +445,7 @@ namespace MusicTelevision
             }
             else
             {
-                int nIndex = dataModel.AllChannels.IndexOf(chan);
+                int nIndex = dataModel.AllChannels.ToList().FindIndex(c => c.Equals(chan));
                 chanAdded = dataModel.AllChannels[nIndex];
                 Logger.Instance().WriteLog(LogLevels.logINFO, "AddTestChannel: channel already in our list.");
             }
@@ -531,7 +530,7 @@ namespace MusicTelevision
                     xNewChannel.SetAttribute("name", chanTmp.Name);
                     xNewChannel.SetAttribute("genre", chanTmp.Genre);
                     xNewChannel.SetAttribute("channel_country", chanTmp.CountryCode);
-                    xNewChannel.SetAttribute("url", chanTmp.URL);
+                    xNewChannel.SetAttribute("url", HttpUtility.UrlEncode(chanTmp.URL));
                     xNewChannel.SetAttribute("description", chanTmp.Description);
                     xNewChannel.SetAttribute("logoURL", chanTmp.LogoURL);
                     xNewChannel.SetAttribute("weight", chanTmp.Rating.ToString());

@@ -1085,7 +1085,7 @@ namespace IxroVex.AutoRipContext
         public void OnPlayStopped(int serverD)
         {
             _managedBusinessLogic.OnPlayStopped(serverD);
-            playerDataModel.setPlayingState(GlobalPlayer.PlayingStateType.Idle);
+            SolneTor.ItemDisplayAndPlayerBusinessLogic.trackEnded(this, GlobalPlayer.PlayingStateType.Idle, true);
         }
 
         public void OnStartStopRipSelectionButton()
