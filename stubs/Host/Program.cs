@@ -37,6 +37,7 @@ namespace IxroVexHost
 
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
+            ArtistBrowserWindow.Show();
         }
 
         public void Stop()
@@ -58,6 +59,7 @@ namespace IxroVexHost
             BasicConfigurator.Configure(console, file);
         }
 
+        [STAThread]
         public static int Main(string[] args)
         {
             string settingsPath = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings");

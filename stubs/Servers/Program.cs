@@ -11,6 +11,7 @@ namespace StandInServers
             Server = new StandInServer(port);
             Sessions = new SessionServer();
             Server.AddHost(SessionServer.Host, Sessions.Handle);
+            new ArtistServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Register(Server);
         }
 
         public StandInServer Server { get; private set; }

@@ -47,7 +47,7 @@ public class AudioScrobblerSimilarArtists : SimilarArtistsRetrieverInterface
 	private string BuildUrl(string artist)
 	{
 		StringBuilder sb = new StringBuilder(baseUrl);
-		sb.Append(artist);
+		sb.Append(artist == null ? null : Uri.EscapeDataString(artist));
 		sb.Append("/similar.txt");
 
 		return sb.ToString();
@@ -79,7 +79,7 @@ public class AudioScrobblerSimilarArtists : SimilarArtistsRetrieverInterface
 			String[] parts = line.Split(',');
 			if (parts.Length > 2)
 			{
-				SimilarArtistsServer artistDescr = new SimilarArtistsServer(parts[parts.Length - 1],
+				SimilarArtistsServer artistDescr = new SimilarArtistsServer(String.Join(",", parts, 2, parts.Length - 2),
 					Convert.ToSingle(parts[0], System.Globalization.CultureInfo.InvariantCulture));
 				similarArtists.Add(artistDescr);
 			}

@@ -79,7 +79,7 @@ namespace IxroVex.Discography
         private void WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             //Clean up
-            this.worker = null;
+            if (this.worker == sender) this.worker = null;
         }
 
 

@@ -11,7 +11,7 @@ namespace IxroVex.SearchProposal
 
         private String BuildUrlRequest(string text)
         {
-            return String.Format(url, text);
+            return String.Format(url, Uri.EscapeDataString(text));
         }
 
         public String GetResponse(String textToSearch)
