@@ -40,6 +40,7 @@ namespace IxroVexHost
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
             musicTelevision = new HostMusicTelevision(settings);
             musicTelevision.Start(Interfaces);
+            ArtistBrowserWindow.Show();
         }
 
         public void Stop()
@@ -62,6 +63,7 @@ namespace IxroVexHost
             BasicConfigurator.Configure(console, file);
         }
 
+        [STAThread]
         public static int Main(string[] args)
         {
             string settingsPath = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings");

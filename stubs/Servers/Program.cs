@@ -15,6 +15,7 @@ namespace StandInServers
             Server.AddHost(MusicTelevisionServer.Host, musicTelevision.Handle);
             Server.AddHost(MusicTelevisionServer.CdnHost, musicTelevision.HandleCdn);
             Server.AddHost(MusicTelevisionServer.StreamHost, musicTelevision.HandleStream);
+            new ArtistServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Register(Server);
         }
 
         public StandInServer Server { get; private set; }
