@@ -35,6 +35,9 @@ namespace StandInServers
         public int Status = 200;
         public string ContentType = "application/json; charset=utf-8";
         public byte[] Body = new byte[0];
+        // An endless body instead of Body: written after the head until the client goes away.
+        public Action<Stream> Writer;
+        public NameValueCollection Headers = new NameValueCollection();
 
         public static Response Text(int status, string text)
         {
@@ -189,6 +192,18 @@ namespace StandInServers
 
         private static void WriteResponse(Stream stream, Response response)
         {
+            if (response.Writer != null)
+            {
+                var streamHead = new StringBuilder(string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nConnection: close\r\n", response.Status, (HttpStatusCode)response.Status, response.ContentType));
+                foreach (string name in response.Headers)
+                {
+                    streamHead.Append(name + ": " + response.Headers[name] + "\r\n");
+                }
+                byte[] streamHeadBytes = Encoding.ASCII.GetBytes(streamHead.Append("\r\n").ToString());
+                stream.Write(streamHeadBytes, 0, streamHeadBytes.Length);
+                response.Writer(stream);
+                return;
+            }
             string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
                 response.Status, ((HttpStatusCode)response.Status).ToString(), response.ContentType, response.Body.Length);
             byte[] headBytes = Encoding.ASCII.GetBytes(head);
