@@ -20,9 +20,11 @@ namespace IxroVexHost
         public HostApp(HostSettings settings)
         {
             Interfaces = new HostInterfaces(settings);
+            Sync = new HostSync(settings, Interfaces.Login);
         }
 
         public HostInterfaces Interfaces { get; private set; }
+        public HostSync Sync { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -35,6 +37,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Sync.Start();
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
         }
@@ -44,6 +47,7 @@ namespace IxroVexHost
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             Interfaces.Kernel.uninitializeComponents();
+            Sync.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 

@@ -11,10 +11,13 @@ namespace StandInServers
             Server = new StandInServer(port);
             Sessions = new SessionServer();
             Server.AddHost(SessionServer.Host, Sessions.Handle);
+            Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
+            Server.AddHost(StorageServer.Host, Storage.Handle);
         }
 
         public StandInServer Server { get; private set; }
         public SessionServer Sessions { get; private set; }
+        public StorageServer Storage { get; private set; }
     }
 
     public static class Program

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using IxroVexHost;
 using StandInServers;
 using Xunit;
@@ -32,6 +33,13 @@ namespace IxroVex.Tests
         {
             StandIns.Server.Stop();
             Directory.Delete(Folder, true);
+            ResetSync();
+        }
+
+        // TormeraSync as before the host's first start: its collections belong to one run of the host.
+        public static void ResetSync()
+        {
+            typeof(TormeraSync.TormeraSync).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TormeraSync.TormeraSync());
         }
     }
 }

@@ -157,6 +157,7 @@ namespace IxroVex
 
                 if (fileid == null || shareid == null)
                 {
+                    SendEmptyResponse(context);
                     continue;
                 }
 

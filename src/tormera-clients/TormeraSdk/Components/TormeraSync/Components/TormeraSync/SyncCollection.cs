@@ -635,7 +635,7 @@ namespace IxroVex.TormeraSync
             }
 
             contentToUpload = new List<WboSyncItem<TPayload>>();
-            contentToUpload.Add(foundItem);
+            if (foundItem != null) contentToUpload.Add(foundItem);
             UploadItemsOnThread(contentToUpload);
         }
 
@@ -653,7 +653,7 @@ namespace IxroVex.TormeraSync
             }
 
             contentToUpload = new List<WboSyncItem<TPayload>>();
-            contentToUpload.Add(foundItem);
+            if (foundItem != null) contentToUpload.Add(foundItem);
             UploadItemsOnThread(contentToUpload);
         }
 
@@ -684,6 +684,7 @@ namespace IxroVex.TormeraSync
             List<WboSyncItem<TPayload>> contentToUpload = null;
             lock (threadLock)
             {
+                if (!_GroupedPayloadToWboSyncItem.ContainsKey(originalName)) return;
                 contentToUpload = new List<WboSyncItem<TPayload>>();
                 
 
@@ -777,6 +778,7 @@ namespace IxroVex.TormeraSync
             List<WboSyncItem<TPayload>> contentToUpload = null;
             lock (threadLock)
             {
+                if (!_GroupedPayloadToWboSyncItem.ContainsKey(listName)) return;
                 contentToUpload = new List<WboSyncItem<TPayload>>();
                 foreach (WboSyncItem<TPayload> item in _GroupedPayloadToWboSyncItem[listName].Items())
                 {
@@ -797,7 +799,7 @@ namespace IxroVex.TormeraSync
             {
                 if (_GroupedPayloadToWboSyncItem.ContainsKey(listName))
                 {
-                    if (_GroupedPayloadToWboSyncItem[listName].Count() > 0 && IsDummyItem(_GroupedPayloadToWboSyncItem[listName].Items().First()))
+                    if (_GroupedPayloadToWboSyncItem[listName].Items().Count > 0 && IsDummyItem(_GroupedPayloadToWboSyncItem[listName].Items().First()))
                     {
                         return;
                     }
@@ -817,7 +819,7 @@ namespace IxroVex.TormeraSync
 
             lock (threadLock)
             {
-                itemCount = _GroupedPayloadToWboSyncItem[listName].Count();
+                itemCount = _GroupedPayloadToWboSyncItem.ContainsKey(listName) ? _GroupedPayloadToWboSyncItem[listName].Count() : 0;
             }
 
             return itemCount;
