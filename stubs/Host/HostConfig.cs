@@ -78,7 +78,10 @@ namespace IxroVexHost
         public HostConfig(HostSettings settings)
         {
             commonConfig = new HostCommonConfig(settings);
+            AutoRip = new HostAutoRipConfig(settings);
         }
+
+        public HostAutoRipConfig AutoRip { get; private set; }
 
         public ICommonConfig getCommonConfig()
         {
@@ -88,7 +91,7 @@ namespace IxroVexHost
         // The radio and podcast settings join the host with their components.
         public IAutoRipConfig getAutoRipConfig()
         {
-            return null;
+            return AutoRip;
         }
 
         public IPodcastConfig getPodcastConfig()

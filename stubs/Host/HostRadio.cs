@@ -1,0 +1,258 @@
+// Native host stand-in: the host's radio tab. It creates the library's radio controller (RTBusinessLogic)
+// on the main thread, hands it the host's radio engine (a plain IManagedRadioBussinessLogic that logs what it
+// is told and keeps the wake-up times, the stations with a song history and the mini-player's favourites),
+// answers its dialogs in the log, opens the radio view, polls the stations whose track changed and calls
+// OnExit on shutdown. Without WPF (mono) the controller cannot load: the host logs which type stopped it.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Windows.Threading;
+using AutoRip;
+using BelsaTra.Utils;
+using IxroVex.AutoRipContext;
+
+namespace IxroVexHost
+{
+    public class HostManagedRadio : IManagedRadioBussinessLogic
+    {
+        private readonly HostAutoRipConfig config;
+
+        public HostManagedRadio(HostAutoRipConfig config)
+        {
+            this.config = config;
+            WakeupTimes = new List<DateTime>();
+            StationsWithHistory = new List<int>();
+            MiniPlayerFavorites = new HashSet<int>();
+        }
+
+        // the times the host wakes the computer for a recording
+        public List<DateTime> WakeupTimes { get; private set; }
+        // stream ids whose song history the host keeps
+        public List<int> StationsWithHistory { get; private set; }
+        // stream ids the mini-player shows as favourites
+        public HashSet<int> MiniPlayerFavorites { get; private set; }
+
+        private static void Log(string message)
+        {
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host radio: " + message);
+        }
+
+        public void UploadCutStatistics()
+        {
+            Log("cut statistics uploaded");
+        }
+
+        public void UpdateMiniPlayStationsFavState(List<int> streamIds, bool isFavorite)
+        {
+            foreach (int streamId in streamIds)
+            {
+                if (isFavorite)
+                {
+                    MiniPlayerFavorites.Add(streamId);
+                }
+                else
+                {
+                    MiniPlayerFavorites.Remove(streamId);
+                }
+            }
+        }
+
+        public void ClearMiniPlayStationsFavState()
+        {
+            MiniPlayerFavorites.Clear();
+        }
+
+        // In a country with a content-licence restriction the host allows no automatic recording and no wish
+        // hunting on stations without a licence.
+        public bool CheckGemaAutoRip()
+        {
+            return !config.isUserInGemaRestrictedCountry();
+        }
+
+        public bool CheckGemaWishHunting(eColorLicense colorLicense)
+        {
+            return !config.isUserInGemaRestrictedCountry() || colorLicense != eColorLicense.NOTALLOWED;
+        }
+
+        public bool CheckNegativeFilter(string artist, string title)
+        {
+            return Array.FindIndex(config.getNegativeFilter(), a => string.Equals(a.Trim(), artist, StringComparison.OrdinalIgnoreCase)) < 0;
+        }
+
+        public bool StartSocialRadios()
+        {
+            Log("no social radios to start");
+            return false;
+        }
+
+        public void StopSocialRadios()
+        {
+            Log("social radios stopped");
+        }
+
+        public void StopSocialRadioTrack(int id)
+        {
+            Log("social radio track " + id + " stopped");
+        }
+
+        public eStopAutomaticDialogReturnCode ShowStopAllDialog(int automaticRunningCount)
+        {
+            var answer = (eStopAutomaticDialogReturnCode)Enum.Parse(typeof(eStopAutomaticDialogReturnCode), config.getStopAllDialogAnswer());
+            Log("stop-all dialog for " + automaticRunningCount + " automatic recordings: " + answer);
+            return answer;
+        }
+
+        // the host records nothing beside the library's jobs and post-processes nothing
+        public int GetRadioRipCount()
+        {
+            return 0;
+        }
+
+        public int GetNumberOfActiveAutoRipsFromPPQ()
+        {
+            return 0;
+        }
+
+        public void OnPlayStarted(int streamId)
+        {
+            Log("playing " + streamId);
+        }
+
+        public void OnPlayStopped(int streamId)
+        {
+            Log("stopped playing " + streamId);
+        }
+
+        public void OnPlayPause()
+        {
+            Log("playing paused");
+        }
+
+        public bool ParseTrackname(string trackName, out string artist, out string title)
+        {
+            int dash = trackName == null ? -1 : trackName.IndexOf(" - ", StringComparison.Ordinal);
+            artist = dash < 0 ? string.Empty : trackName.Substring(0, dash).Trim();
+            title = dash < 0 ? trackName : trackName.Substring(dash + 3).Trim();
+            return artist.Length > 0 && title.Length > 0;
+        }
+
+        public void OnLicenseChanged()
+        {
+            Log("licence changed");
+        }
+
+        public List<int> GetServerListWithHistory()
+        {
+            return StationsWithHistory;
+        }
+
+        public void StartReporter()
+        {
+            Log("page impressions reporter started");
+        }
+
+        public void StopReporter()
+        {
+            Log("page impressions reporter stopped");
+        }
+
+        public void UpdateWishObserverBitrates(int minMp3, int maxMp3, int minAac, int maxAac, bool aacEnabled)
+        {
+            Log(string.Format("wish observer bitrates mp3 {0}-{1}, aac {2}-{3} ({4})", minMp3, maxMp3, minAac, maxAac, aacEnabled ? "on" : "off"));
+        }
+
+        public void AddWakeupTime(DateTime time)
+        {
+            WakeupTimes.Add(time);
+            Log("wake-up time " + time + " added");
+        }
+
+        public void RemoveWakeupTime(DateTime time)
+        {
+            WakeupTimes.Remove(time);
+            Log("wake-up time " + time + " removed");
+        }
+    }
+
+    public class HostRadio
+    {
+        private readonly HostInterfaces interfaces;
+        private DispatcherTimer trackChangeTimer;
+
+        public HostRadio(HostInterfaces interfaces)
+        {
+            this.interfaces = interfaces;
+            Engine = new HostManagedRadio(interfaces.Config.AutoRip);
+        }
+
+        public HostManagedRadio Engine { get; private set; }
+        // the library's radio controller; null where it cannot load
+        public RTBusinessLogic Radio { get; private set; }
+
+        // Called on the main thread once the sync, the view servers and the events have started.
+        public void Start()
+        {
+            var favorites = IxroVex.TormeraSync.TormeraSync.Instance().FavoriteStations;
+            if (favorites.Items().Count == 0)
+            {
+                favorites.CreateList(interfaces.Config.AutoRip.getActiveFavoriteListName());
+            }
+            try
+            {
+                Radio = Create();
+            }
+            catch (TypeLoadException ex)
+            {
+                Logger.Instance().WriteLog(LogLevels.logERROR, "Host: the radio tab cannot start here, " + ex.TypeName + " does not load: " + ex.Message);
+                return;
+            }
+            Join();
+        }
+
+        public void Stop()
+        {
+            if (Radio != null)
+            {
+                trackChangeTimer.Stop();
+                Radio.OnExit();
+            }
+        }
+
+        // Kept apart from the rest of the start, which is compiled only once the controller exists.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private RTBusinessLogic Create()
+        {
+            return new RTBusinessLogic(interfaces);
+        }
+
+        private void Join()
+        {
+            Radio.ManagedRadioBussinessLogic = Engine;
+            Radio.showSoftStopFinnishMessageEvent += forceStop => Warn("the soft stop has ended (forced: " + forceStop + ")", true);
+            Radio.showRecordingJobFailedMessageEvent += message => Warn("recording jobs failed: " + message, true);
+            Radio.showRadioRestrictionsWishHuntingWarningMessage += parent => Warn("the station restrictions leave nothing to wish-hunt", false);
+            var favorites = (RadioFavoritesBusinessLogic)Radio.RadioFavBsLogic;
+            favorites.showFavWarningMessage_1MessageEvent += (count, toAdd, max) => Warn(string.Format("the favourites list is full ({0} + {1} > {2})", count, toAdd, max), false);
+            favorites.showFavWarningMessage_2MessageEvent += (count, toAdd, max) => Warn(string.Format("only {0} of {1} stations fit into the favourites list", max - count, toAdd), true);
+            Radio.LoadRecordingJobs();
+            Radio.InitMainView();
+            trackChangeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+            trackChangeTimer.Tick += (sender, e) => Radio.RequestServersForTrackChange();
+            trackChangeTimer.Start();
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host: radio tab started");
+        }
+
+        // A message box of the radio tab, answered with the given button.
+        private static bool Warn(string message, bool answer)
+        {
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host: radio message \"" + message + "\" answered " + (answer ? "OK" : "No"));
+            return answer;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Exit()
+        {
+            ((RTBusinessLogic)Radio).OnExit();
+        }
+    }
+}
