@@ -20,10 +20,14 @@ namespace IxroVexHost
         public HostApp(HostSettings settings)
         {
             Interfaces = new HostInterfaces(settings);
+            Sync = new HostSync(settings, Interfaces.Login);
+            Radio = new HostRadio(Interfaces);
         }
 
         public HostInterfaces Interfaces { get; private set; }
         private HostMusicTelevision musicTelevision;
+        public HostSync Sync { get; private set; }
+        public HostRadio Radio { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -36,11 +40,13 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Sync.Start();
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
             musicTelevision = new HostMusicTelevision(settings);
             musicTelevision.Start(Interfaces);
             ArtistBrowserWindow.Show();
+            Radio.Start();
         }
 
         public void Stop()
@@ -48,7 +54,9 @@ namespace IxroVexHost
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             musicTelevision.Stop();
+            Radio.Stop();
             Interfaces.Kernel.uninitializeComponents();
+            Sync.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 

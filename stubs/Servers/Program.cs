@@ -16,10 +16,13 @@ namespace StandInServers
             Server.AddHost(MusicTelevisionServer.CdnHost, musicTelevision.HandleCdn);
             Server.AddHost(MusicTelevisionServer.StreamHost, musicTelevision.HandleStream);
             new ArtistServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Register(Server);
+            Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
+            Server.AddHost(StorageServer.Host, Storage.Handle);
         }
 
         public StandInServer Server { get; private set; }
         public SessionServer Sessions { get; private set; }
+        public StorageServer Storage { get; private set; }
     }
 
     public static class Program
