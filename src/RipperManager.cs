@@ -636,6 +636,7 @@ namespace IxroVex.AutoRipContext
             {
               KillItem(itemToKill.ServerItem.StreamId, (int)eRecordingTimerStopCode.job_priority);
             }
+            else break;
           }
 
         }
@@ -646,9 +647,9 @@ namespace IxroVex.AutoRipContext
         {
           wrap.StartPlayOnly();
           _bussinesLogic.OnPlayStarted(item.StreamId);
-          _bussinesLogic.UpdateStationCount(RunningServers, AutomaticRunningServers);
 
           _runningThreads.Add(wrap);
+          _bussinesLogic.UpdateStationCount(RunningServers, AutomaticRunningServers);
           _bussinesLogic.AddRunningItem(item);
           _tormeraAction.RipActive = true;
           item.IsListening = true;
@@ -709,7 +710,7 @@ namespace IxroVex.AutoRipContext
       FillRoom();
 
 
-      if (RunningServers > 0 && !_bandwidthSpanTimer.IsEnabled)
+      if (RunningServers > 0)
       {
         _radioDataModel.RippingButtonState = EnumRippingButtonState.oRipping;
       }
@@ -1003,6 +1004,7 @@ namespace IxroVex.AutoRipContext
           {
             KillItem(bad_item.ServerItem.StreamId, (int)eRecorderStopCodes.rip_setting_changed);
           }
+          else break;
         }
       }
       else if (_serverLimit > RunningServers || _bandwidthLimit > RunningBandwidth)

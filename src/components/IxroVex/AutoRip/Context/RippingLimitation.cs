@@ -74,7 +74,7 @@ namespace IxroVex.AutoRipContext {
                         config.Limit = selectedLimitValueInMegaByte;
                     }
 
-                    this.Notify("SelectedLimit");
+                    this.Notify("CurrentLimit");
                 }
             }
         }
