@@ -13,11 +13,14 @@ namespace StandInServers
             Server.AddHost(SessionServer.Host, Sessions.Handle);
             Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
             Server.AddHost(StorageServer.Host, Storage.Handle);
+            TrackInfo = new TrackInfoServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_tracks.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"));
+            Server.AddHost(TrackInfoServer.Host, TrackInfo.Handle);
         }
 
         public StandInServer Server { get; private set; }
         public SessionServer Sessions { get; private set; }
         public StorageServer Storage { get; private set; }
+        public TrackInfoServer TrackInfo { get; private set; }
     }
 
     public static class Program

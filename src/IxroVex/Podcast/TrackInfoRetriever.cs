@@ -153,8 +153,8 @@ namespace IxroVex.Utils {
 
     private static String QueryFrom(TrackInfo trackInfo) {
       var nameValueCollection = HttpUtility.ParseQueryString(String.Empty);
-      nameValueCollection.Add("artist", HttpUtility.UrlEncode(trackInfo.Artist));
-      nameValueCollection.Add("title", HttpUtility.UrlEncode(trackInfo.TrackName));
+      nameValueCollection.Add("artist", trackInfo.Artist);
+      nameValueCollection.Add("title", trackInfo.TrackName);
       return nameValueCollection.ToString();
     }
 

@@ -224,6 +224,7 @@ namespace IxroVex.AutoRipContext
                             if (!_rtDataModel.IsMainInit)
                             {
                                 _rtDataModel.IsMainInit = true;
+                                BuildPinnedItems();
                                 this.NavigateHome();
                                 this.SelectFavoriteList(_autoCfg.getActiveFavoriteListName());
                                 return;
@@ -1714,7 +1715,7 @@ namespace IxroVex.AutoRipContext
                 indexWhereToInsert = srvLst.FindIndex(indexWhereToInsert, value => value is RTListServerItem);
                 if (indexWhereToInsert == -1 && LRUNodeMain != null)
                 {
-                    indexWhereToInsert = srvLst.IndexOf(LRUNodeMain);
+                    indexWhereToInsert = srvLst.IndexOf(LRUNodeMain) + 1;
                 }
 
                 if (indexWhereToInsert == -1)
