@@ -9,6 +9,8 @@ using System.Threading;
 using System.Windows.Threading;
 using BelsaTra.Utils;
 using IxroVex;
+using IxroVex.TormeraEvents;
+using JabberNetWrapper;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
@@ -35,6 +37,8 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            XmppConnection.XmppEncryption = false;     // the XMPP server on loopback offers no TLS
+            TormeraEventsFacade.Instance.Start(Interfaces.Login, settings["UUID"], settings["XmppServer"], settings["XmppAnonymousServer"]);
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
         }
@@ -44,6 +48,7 @@ namespace IxroVexHost
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             Interfaces.Kernel.uninitializeComponents();
+            TormeraEventsFacade.Instance.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 

@@ -1,7 +1,8 @@
 #!/bin/bash
 # Stands in for the product's XMPP server: starts the Prosody of stubs/xmpp in the background
-# unless it already runs, waits until port 5222 answers and makes the test accounts:
-#   testuser@localhost / testpass and testuser2@localhost / testpass
+# unless it already runs, waits until port 5222 answers and makes the test accounts. The XMPP user is the
+# base32 (lower case, unpadded) of the Tormera user name: testuser -> orsxg5dvonsxe, testuser2 -> orsxg5dvonsxemq,
+# both with password testpass.
 # Data, pid and log go to $IXROVEX_XMPP_DIR (default /tmp/ixrovex-xmpp).
 set -e
 here="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
@@ -33,7 +34,7 @@ if ! port_open; then
     exit 1
 fi
 
-for user in testuser testuser2; do
+for user in orsxg5dvonsxe orsxg5dvonsxemq; do
     prosodyctl --config "$cfg" register "$user" localhost testpass
 done
 echo "prosody ready on 127.0.0.1:5222 (data in $IXROVEX_XMPP_DIR)"
