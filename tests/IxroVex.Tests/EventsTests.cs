@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using IxroVex.TormeraEvents;
+using IxroVex.Utils;
+using IxroVexHost;
+using JabberNetWrapper;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    // Real-time events against the Prosody of stubs/xmpp (test.sh starts it).
+    public class EventsTests
+    {
+        private class XmlPayload : PayloadBuilder
+        {
+            public override XmlElement BuildPayload(XmlDocument doc, params object[] args)
+            {
+                var parsed = new XmlDocument();
+                parsed.LoadXml((string)args[0]);
+                return (XmlElement)doc.ImportNode(parsed.DocumentElement, true);
+            }
+        }
+
+        private static readonly string UserJid = Base32.Encode("testuser") + "@localhost";
+
+        // A second device of the account: the same bare JID sees the facade's subscriptions.
+        private static PubSubXmppConnection Probe()
+        {
+            var probe = new PubSubXmppConnection("localhost", 0, null);
+            Assert.True(probe.Login(Base32.Encode("testuser"), "testpass", "probe"));
+            return probe;
+        }
+
+        private static string StreamNodes(PubSubXmppConnection probe, string fullJid)
+        {
+            return string.Join(" ", probe.GetAllSubscriptions().Where(s => s.Jid == fullJid && s.NodeName.StartsWith("/stream_")).Select(s => s.NodeName).OrderBy(n => n));
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
+                Thread.Sleep(100);
+            }
+        }
+
+        private static XmlElement Take(BlockingCollection<XmlElement> events)
+        {
+            XmlElement payload;
+            Assert.True(events.TryTake(out payload, 10000));
+            return payload;
+        }
+
+        [Fact]
+        public void HostLogsInTheAccountAndRaisesStreamAndMusicCollectionEvents()
+        {
+            using (var test = new TestHost())
+            {
+                var tracks = new BlockingCollection<XmlElement>();
+                var music = new BlockingCollection<XmlElement>();
+                TormeraEventDelegate onTrack = tracks.Add, onMusic = music.Add;
+                TormeraEventsFacade.Instance.RadioTrackChangedEvent += onTrack;
+                TormeraEventsFacade.Instance.MusicCollectionChangedEvent += onMusic;
+                var app = new HostApp(test.Settings);
+                app.Start();
+                PubSubXmppConnection probe = Probe();
+                string facadeJid = UserJid + "/" + test.Settings["UUID"];
+
+                TormeraEventsFacade.Instance.SubscribeStreams(new List<int> { 101, 102 });
+                WaitFor(() => StreamNodes(probe, facadeJid) == "/stream_101 /stream_102");
+                Assert.True(probe.PublishToNode("/stream_102", new XmlPayload(), "<stream>102</stream>"));
+                Assert.Equal("102", Take(tracks).InnerText);
+
+                Assert.True(probe.PublishToNode("/user_" + Base32.Encode("testuser"), new XmlPayload(), "<mbs publisher_resource='probe'><dev>d1</dev><changes>tracks</changes></mbs>"));
+                XmlElement change = Take(music);
+                Assert.Equal("d1", change["dev"].InnerText);
+                Assert.Equal("probe", change.GetAttribute("publisher_resource"));
+
+                TormeraEventsFacade.Instance.UnsubscribeAllRadioNodes();
+                WaitFor(() => StreamNodes(probe, facadeJid) == "");
+                Assert.Empty(tracks);
+
+                probe.Logout();
+                app.Stop();
+                TormeraEventsFacade.Instance.RadioTrackChangedEvent -= onTrack;
+                TormeraEventsFacade.Instance.MusicCollectionChangedEvent -= onMusic;
+            }
+        }
+
+        [Fact]
+        public void AccountChangeLogsInAnonymouslyAndSubscribesTheStreamsAgain()
+        {
+            using (var test = new TestHost())
+            {
+                var tracks = new BlockingCollection<XmlElement>();
+                TormeraEventDelegate onTrack = tracks.Add;
+                TormeraEventsFacade.Instance.RadioTrackChangedEvent += onTrack;
+                var app = new HostApp(test.Settings);
+                app.Start();
+                PubSubXmppConnection probe = Probe();
+                string facadeJid = UserJid + "/" + test.Settings["UUID"];
+                TormeraEventsFacade.Instance.SubscribeStreams(new List<int> { 103 });
+                WaitFor(() => StreamNodes(probe, facadeJid) == "/stream_103");
+
+                app.Interfaces.Login.SwitchAccount(null, null, false);
+                WaitFor(() => StreamNodes(probe, facadeJid) == "");
+                XmlElement payload = null;
+                WaitFor(() => probe.PublishToNode("/stream_103", new XmlPayload(), "<stream>103</stream>") && tracks.TryTake(out payload, 1000));
+                Assert.Equal("103", payload.InnerText);
+
+                TormeraEventsFacade.Instance.UnsubscribeAllRadioNodes();
+                probe.Logout();
+                app.Stop();
+                TormeraEventsFacade.Instance.RadioTrackChangedEvent -= onTrack;
+            }
+        }
+    }
+}
