@@ -85,7 +85,6 @@ namespace IxroVex.Tests
                 WaitFor(() => IsLive(test, "testuser", 1, "Rock") && IsLive(test, "testuser", 2, "Rock"));
 
                 favourites.Remove(Station(1, "Rock"));
-                favourites.Remove(Station(3, "Rock"));
                 WaitFor(() => Stored(test, "testuser", 1, "Rock").sortindex == -1);
 
                 favourites.RenameList("Rock", "Jazz");
