@@ -22,9 +22,11 @@ namespace IxroVexHost
         public HostApp(HostSettings settings)
         {
             Interfaces = new HostInterfaces(settings);
+            Sync = new HostSync(settings, Interfaces.Login);
         }
 
         public HostInterfaces Interfaces { get; private set; }
+        public HostSync Sync { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -37,6 +39,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Sync.Start();
             XmppConnection.XmppEncryption = false;     // the XMPP server on loopback offers no TLS
             TormeraEventsFacade.Instance.Start(Interfaces.Login, settings["UUID"], settings["XmppServer"], settings["XmppAnonymousServer"]);
             Interfaces.Kernel.initializeComponentsAndInterfaces();
@@ -49,6 +52,7 @@ namespace IxroVexHost
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             Interfaces.Kernel.uninitializeComponents();
             TormeraEventsFacade.Instance.Stop();
+            Sync.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
