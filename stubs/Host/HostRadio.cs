@@ -228,6 +228,7 @@ namespace IxroVexHost
         private void Join()
         {
             Radio.ManagedRadioBussinessLogic = Engine;
+            new HostRipper(interfaces.Settings.GetPath("RadioRecordingFolder")).Attach(Radio);
             Radio.showSoftStopFinnishMessageEvent += forceStop => Warn("the soft stop has ended (forced: " + forceStop + ")", true);
             Radio.showRecordingJobFailedMessageEvent += message => Warn("recording jobs failed: " + message, true);
             Radio.showRadioRestrictionsWishHuntingWarningMessage += parent => Warn("the station restrictions leave nothing to wish-hunt", false);

@@ -196,6 +196,8 @@ namespace IxroVexHost
         {
             request = (HttpWebRequest)WebRequest.Create(url);
             request.Headers["Icy-MetaData"] = "1";
+            // a connection of its own: the streams do not queue behind the proxy's connection limit
+            request.ConnectionGroupName = "ripper " + ServerItem.StreamId;
             new Thread(Run) { IsBackground = true, Name = "Ripper " + ServerItem.StreamId }.Start();
         }
 

@@ -20,6 +20,7 @@ namespace StandInServers
             Server.AddHost(StorageServer.Host, Storage.Handle);
             TrackInfo = new TrackInfoServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_tracks.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"));
             Server.AddHost(TrackInfoServer.Host, TrackInfo.Handle);
+            new StationStreamServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_stations.txt")).Register(Server);
         }
 
         public StandInServer Server { get; private set; }

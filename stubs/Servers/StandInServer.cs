@@ -98,7 +98,8 @@ namespace StandInServers
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(delegate { Serve(client); });
+                // a thread of its own: a stream response lasts until the client goes away
+                new Thread(() => Serve(client)) { IsBackground = true, Name = "StandInServer client" }.Start();
             }
         }
 

@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Threading;
+using AutoRip;
+using BelsaTra.Utils;
+using IxroVex.AutoRipContext;
+using IxroVexHost;
+using ManagedInterfaces;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    // Radio recording. RipperManager, RTBusinessLogic and the station rows need WPF (RTListServerItem does not
+    // load under mono), so their rules are tested through the classes they rest on.
+    public class RecordingTests
+    {
+        private class Limits : IRipperManagerLimits
+        {
+            public int Stations, Kbps;
+
+            public void SetLimits(int maxRippingThreads, int maxBandwidth)
+            {
+                Stations = maxRippingThreads;
+                Kbps = maxBandwidth;
+            }
+        }
+
+        // A station row as the ripper sees it.
+        private class Row : IRTListServerItem
+        {
+            public int StreamId { get; set; }
+            public int Id { get; set; }
+            public int CutInfo { get; set; }
+            public eStreamType StreamType { get; set; }
+            public int getBitrateKbps() { return 128; }
+            public bool IsDownloading { get; set; }
+            public bool IsListening { get; set; }
+            public bool IsActive { get { return IsDownloading || IsListening; } }
+            public bool IsContinous { get; set; }
+            public bool IsWishHunting { get; set; }
+            public bool IsRecordingTimer { get; set; }
+            public bool IsFavorite { get; set; }
+        }
+
+        [Fact]
+        public void StationAndBandwidthLimitsFollowTheUnlimitedStationsFeature()
+        {
+            using (var test = new TestHost())
+            {
+                UIDispatcher.Init(Dispatcher.CurrentDispatcher);
+                var interfaces = new HostInterfaces(test.Settings);
+                HostAutoRipConfig config = interfaces.Config.AutoRip;
+                config.setMaxNrOfServers(10);
+                var limits = new Limits();
+                var logic = new RippingLimitBusinessLogic(interfaces.FeaturesValidator, config, limits);
+                var model = (RippingLimitationDataModel)logic.LimitationDataModel;
+                var stations = (RippingLimitation)model.StationLimitation;
+                var bandwidth = (RippingLimitation)model.BandwidthLimitation;
+
+                // not allowed: at most 7 stations, no bandwidth limitation to choose
+                Assert.Equal(new[] { 2, 5, 7 }, stations.LimitValues);
+                Assert.Equal(new[] { 7, int.MaxValue }, new[] { limits.Stations, limits.Kbps });
+                Assert.False(bandwidth.IsAllowed);
+                Assert.False(logic.CheckFeatureIsLimitationAllowed(bandwidth));
+                model.SelectedLimitation = bandwidth;
+                Assert.Same(stations, model.SelectedLimitation);
+
+                // allowed by the test: every station count, the bandwidth limitation is chosen and saved
+                interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
+                model.Update();
+                Assert.Equal(new[] { 2, 5, 7, 10, 15, int.MaxValue }, stations.LimitValues);
+                Assert.Equal(10, stations.CurrentLimit);
+                Assert.True(logic.CheckFeatureIsLimitationAllowed(bandwidth));
+                model.SelectedLimitation = bandwidth;
+                var changed = new List<string>();
+                bandwidth.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                bandwidth.CurrentLimit = 600;
+                Assert.Contains("CurrentLimit", changed);
+                logic.UpdateLimits();
+                Assert.Equal(new[] { int.MaxValue, 1024 }, new[] { limits.Stations, limits.Kbps });
+                var saved = new HostSettings(Path.Combine(test.Folder, "host.settings"));
+                Assert.Equal(new[] { "false", "true", "1024" }, new[] { saved["RadioLimitServers"], saved["RadioLimitBandwidth"], saved["RadioUserBandwidth"] });
+            }
+        }
+
+        [Fact]
+        public void PriorityKillTakesTheLowestSettledJobOfTheRipper()
+        {
+            using (var test = new TestHost())
+            {
+                var ripper = new HostRipper(Path.Combine(test.Folder, "recordings"));
+                var stops = new BlockingCollection<int[]>();
+                ripper.Stopped += (streamId, code) => stops.Add(new[] { streamId, code });
+                Func<int[]> stopped = () =>
+                {
+                    int[] stop;
+                    Assert.True(stops.TryTake(out stop, 10000));
+                    return stop;
+                };
+                var jobs = new List<IRippingWrapper>();
+                Func<int, eStreamType, bool, HostRippingJob> job = (streamId, type, favorite) =>
+                {
+                    var row = new Row { StreamId = streamId, StreamType = type, IsFavorite = favorite, IsDownloading = true };
+                    var created = new HostRippingJob(ripper, row, "http://streams.example/" + streamId);
+                    jobs.Add(created);
+                    return created;
+                };
+                job(102, eStreamType.ICY_AAC, false);   // created, not delivering yet
+                job(101, eStreamType.ICY_MP3, true).StartAutomatic();
+                job(301, eStreamType.wma, false).StartAutomatic();
+                job(201, eStreamType.ICY_MP3, false).StartManual(false);
+                job(401, eStreamType.ICY_MP3, false).StartRecordingTimer();
+                for (int i = 0; i < 100 && jobs.Skip(1).Any(j => j.JustStarted); i++)
+                {
+                    Thread.Sleep(50);
+                }
+
+                var priorities = new RipPriorityManager();
+                Assert.Equal(301, priorities.GetWorstRunningItem(jobs, RipPriorityManager.MAXPRIO_LEVEL, false));
+                jobs[2].Stop((int)eRecordingTimerStopCode.job_priority);
+                jobs[2].ServerItem.IsDownloading = false;
+                Assert.Equal(new[] { 301, 107 }, stopped());
+                Assert.Equal(-1, priorities.GetWorstRunningItem(jobs, RipPriorityManager.MAXPRIO_LEVEL, true));
+                Assert.Equal(101, priorities.GetWorstRunningItem(jobs, priorities.GetStartLevelPriority(RipPriorityManager.ePriorityType.wishhunting, false, false), false));
+                jobs[1].Stop((int)eRecorderStopCodes.stop_on_user_impulse);
+                jobs[1].ServerItem.IsDownloading = false;
+                Assert.Equal(-1, priorities.GetWorstRunningItem(jobs, priorities.GetStartLevelPriority(RipPriorityManager.ePriorityType.wishhunting, false, false), false));
+                Assert.Equal(201, priorities.GetWorstRunningItem(jobs, priorities.GetStartLevelPriority(RipPriorityManager.ePriorityType.manual, false, true), false));
+
+                jobs[3].Stop((int)eRecorderStopCodes.stop_on_user_impulse);
+                jobs[4].Stop((int)eRecorderStopCodes.stop_on_user_impulse);
+                Assert.Equal(new[] { 101, 201, 401 }, new[] { stopped(), stopped(), stopped() }.Select(s => s[0]).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
+        public void RecordingTimerJobsAreSavedLoadedAndReportedMissedOrStopped()
+        {
+            using (var test = new TestHost())
+            {
+                HostAutoRipConfig config = new HostInterfaces(test.Settings).Config.AutoRip;
+                var timer = new RTRecordingTimerBusinessLogic(config, null);
+                DateTime now = DateTime.Now;
+                timer.RecordingTimerDataModel.RecordingTimerList.Add(new RecordingTimerJob { StreamID = 11, StartDate = now.AddHours(-2), EndDate = now.AddHours(-1), RecordingStatus = eRecordingTimerStatus.scheduled, Comment = "Morning show" });
+                timer.RecordingTimerDataModel.RecordingTimerList.Add(new RecordingTimerJob { StreamID = 12, StartDate = now.AddMinutes(-5), EndDate = now.AddHours(1), RecordingStatus = eRecordingTimerStatus.running, TrackId = "12 a.mp3" });
+                timer.SaveListToXML();
+                Assert.True(File.Exists(config.getAutoRipLocalAppDataFolder() + "recordingtimer.xml"));
+
+                var loaded = new RTRecordingTimerBusinessLogic(config, null);
+                loaded.LoadListFromXML();
+                RecordingTimerJob missed = loaded.FindRecordingJob(11, eRecordingTimerStatus.failed);
+                Assert.Equal(eRecordingTimerStopCode.time_expired, missed.StopCode);
+                Assert.Contains("Morning show", loaded.RecordingTimerDataModel.FailedJobsMessage());
+                RecordingTimerJob job = loaded.FindRecordingJob(12, eRecordingTimerStatus.stopped);
+                Assert.Equal(eRecordingTimerStopCode.unknown, job.StopCode);
+                Assert.Equal(now.AddHours(1), job.EndDate);
+
+                // the ripper's stop codes reach a running job; a stopping job has finished
+                var codes = new Dictionary<int, eRecordingTimerStopCode>
+                {
+                    { (int)eRecorderStopCodes.bad_connection, eRecordingTimerStopCode.connect_error },
+                    { (int)eRecorderStopCodes.stop_on_user_impulse, eRecordingTimerStopCode.cancelled },
+                    { (int)eRecordingTimerStopCode.job_priority, eRecordingTimerStopCode.unknown },
+                };
+                foreach (var code in codes)
+                {
+                    job.RecordingStatus = eRecordingTimerStatus.running;
+                    loaded.RipperStopped(12, code.Key);
+                    Assert.Equal(new object[] { eRecordingTimerStatus.stopped, code.Value }, new object[] { job.RecordingStatus, job.StopCode });
+                }
+                job.RecordingStatus = eRecordingTimerStatus.stopping;
+                loaded.RipperStopped(12, (int)eRecorderStopCodes.stop_on_user_impulse);
+                Assert.Equal(eRecordingTimerStopCode.finished, job.StopCode);
+                job.RecordingStatus = eRecordingTimerStatus.running;
+                job.TrackId = null;
+                loaded.RipperStopped(12, (int)eRecorderStopCodes.bad_connection);
+                Assert.Equal(eRecordingTimerStatus.failed, job.RecordingStatus);
+            }
+        }
+    }
+}
