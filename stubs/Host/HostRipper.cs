@@ -220,15 +220,21 @@ namespace IxroVexHost
                         Write(audio);
                         if (metaInt > 0)
                         {
-                            byte[] meta = new byte[16 * Read(stream, new byte[1], 1)[0]];
-                            string text = Encoding.UTF8.GetString(Read(stream, meta, meta.Length));
-                            int at = text.IndexOf("StreamTitle='", StringComparison.Ordinal);
-                            string next = at < 0 ? title : text.Substring(at + 13, text.IndexOf("';", at, StringComparison.Ordinal) - at - 13);
+                            string next = ReadTitle(stream, title);
                             if (next != title)
                             {
                                 if (title != null)
                                 {
                                     NextTrack(title, next);
+                                }
+                                else if (mode == Mode.WishHunting && IsWished(next))
+                                {
+                                    // the observer saw the wished track begin: it is recorded whole
+                                    lock (this)
+                                    {
+                                        validTrack = true;
+                                        Open(next);
+                                    }
                                 }
                                 title = next;
                                 ripper.OnTrackStarted(ServerItem.StreamId, title, FileName);
@@ -270,13 +276,27 @@ namespace IxroVexHost
             {
                 ripper.OnTrackDone(ServerItem.StreamId);
             }
-            if (mode == Mode.WishHunting && (string.IsNullOrEmpty(wishedTrack) || ended.IndexOf(wishedTrack, StringComparison.OrdinalIgnoreCase) >= 0))
+            if (mode == Mode.WishHunting && IsWished(ended))
             {
                 Stop((int)eRecorderStopCodes.task_done);
             }
         }
 
-        private static byte[] Read(Stream stream, byte[] buffer, int count)
+        private bool IsWished(string track)
+        {
+            return string.IsNullOrEmpty(wishedTrack) || track.IndexOf(wishedTrack, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        // The metadata block after the audio: the title it names, else the title before.
+        internal static string ReadTitle(Stream stream, string title)
+        {
+            byte[] meta = new byte[16 * Read(stream, new byte[1], 1)[0]];
+            string text = Encoding.UTF8.GetString(Read(stream, meta, meta.Length));
+            int at = text.IndexOf("StreamTitle='", StringComparison.Ordinal);
+            return at < 0 ? title : text.Substring(at + 13, text.IndexOf("';", at, StringComparison.Ordinal) - at - 13);
+        }
+
+        internal static byte[] Read(Stream stream, byte[] buffer, int count)
         {
             for (int read = 0, n; read < count; read += n)
             {
