@@ -34,10 +34,10 @@ namespace StandInServers
     {
         public int Status = 200;
         public string ContentType = "application/json; charset=utf-8";
+        public NameValueCollection Headers = new NameValueCollection();
         public byte[] Body = new byte[0];
         // An endless body instead of Body: written after the head until the client goes away.
         public Action<Stream> Writer;
-        public NameValueCollection Headers = new NameValueCollection();
 
         public static Response Text(int status, string text)
         {
