@@ -192,11 +192,6 @@ namespace IxroVexHost
         // Called on the main thread once the sync, the view servers and the events have started.
         public void Start()
         {
-            var favorites = IxroVex.TormeraSync.TormeraSync.Instance().FavoriteStations;
-            if (favorites.Items().Count == 0)
-            {
-                favorites.CreateList(interfaces.Config.AutoRip.getActiveFavoriteListName());
-            }
             try
             {
                 Radio = Create();
@@ -232,6 +227,12 @@ namespace IxroVexHost
             Radio.showRecordingJobFailedMessageEvent += message => Warn("recording jobs failed: " + message, true);
             Radio.showRadioRestrictionsWishHuntingWarningMessage += parent => Warn("the station restrictions leave nothing to wish-hunt", false);
             var favorites = (RadioFavoritesBusinessLogic)Radio.RadioFavBsLogic;
+            if (Radio.DataModel.AllFavoriteStations.Count == 0)
+            {
+                // the radio tab needs an active favourites list: a new account gets the one the settings name
+                IxroVex.TormeraSync.TormeraSync.Instance().FavoriteStations.CreateList(interfaces.Config.AutoRip.getActiveFavoriteListName());
+                favorites.ForceGetItems();
+            }
             favorites.showFavWarningMessage_1MessageEvent += (count, toAdd, max) => Warn(string.Format("the favourites list is full ({0} + {1} > {2})", count, toAdd, max), false);
             favorites.showFavWarningMessage_2MessageEvent += (count, toAdd, max) => Warn(string.Format("only {0} of {1} stations fit into the favourites list", max - count, toAdd), true);
             Radio.LoadRecordingJobs();
@@ -247,12 +248,6 @@ namespace IxroVexHost
         {
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: radio message \"" + message + "\" answered " + (answer ? "OK" : "No"));
             return answer;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Exit()
-        {
-            ((RTBusinessLogic)Radio).OnExit();
         }
     }
 }
