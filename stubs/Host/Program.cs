@@ -20,10 +20,12 @@ namespace IxroVexHost
         public HostApp(HostSettings settings)
         {
             Interfaces = new HostInterfaces(settings);
+            Sync = new HostSync(settings, Interfaces.Login);
         }
 
         public HostInterfaces Interfaces { get; private set; }
         private HostMusicTelevision musicTelevision;
+        public HostSync Sync { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -36,6 +38,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Sync.Start();
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
             musicTelevision = new HostMusicTelevision(settings);
@@ -49,6 +52,7 @@ namespace IxroVexHost
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
+            Sync.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
