@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml;
@@ -9,6 +10,7 @@ using IxroVex.TormeraEvents;
 using IxroVex.Utils;
 using IxroVexHost;
 using JabberNetWrapper;
+using ManagedInterfaces;
 using Xunit;
 
 namespace IxroVex.Tests
@@ -119,6 +121,36 @@ namespace IxroVex.Tests
                 probe.Logout();
                 app.Stop();
                 TormeraEventsFacade.Instance.RadioTrackChangedEvent -= onTrack;
+            }
+        }
+
+        [Fact]
+        public void CollectionIdOnTheUserNodeMakesTormeraSyncResyncThatCollection()
+        {
+            using (var test = new TestHost())
+            {
+                var app = new HostApp(test.Settings);
+                app.Start();
+                TormeraSync.ISyncCollection<SynchronizedStation> favourites = TormeraSync.TormeraSync.Instance().FavoriteStations;
+                PubSubXmppConnection probe = Probe();
+                TormeraEventsFacade.Instance.SubscribeStreams(new List<int> { 104 });     // the facade is logged in once this shows
+                WaitFor(() => StreamNodes(probe, UserJid + "/" + test.Settings["UUID"]) == "/stream_104");
+                TormeraEventsFacade.Instance.UnsubscribeAllRadioNodes();
+
+                // another device of the account adds a favourite
+                var other = new TormeraSync.TormeraSync();
+                string otherCache = Directory.CreateDirectory(Path.Combine(test.Folder, "other")).FullName + Path.DirectorySeparatorChar;
+                other.Init(otherCache, new HostLogin(test.Settings), "other-device", null, null);
+                other.FavoriteStations.Add(new SynchronizedStation { StationId = 5, UberId = 1005, FavouriteList = "Rock" });
+                WaitFor(() => test.StandIns.Storage.Items("testuser", "favourites").Count == 1);
+                Assert.Equal(0, favourites.CountItemsInList("Rock"));
+
+                Assert.True(probe.PublishToNode("/user_" + Base32.Encode("testuser"), new XmlPayload(), "<sync><collectionid>favourites</collectionid></sync>"));
+                WaitFor(() => favourites.CountItemsInList("Rock") == 1);
+
+                other.Cleanup();
+                probe.Logout();
+                app.Stop();
             }
         }
     }
