@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using IxroVexHost;
 using StandInServers;
@@ -23,6 +24,11 @@ namespace IxroVex.Tests
             Directory.CreateDirectory(Folder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings"), Path.Combine(Folder, "host.settings"));
             Settings = new HostSettings(Path.Combine(Folder, "host.settings"));
+            // the Anywhere file server gets a free port: other runs on this machine may hold the default ones
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Settings["AnywherePorts"] = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
+            probe.Stop();
         }
 
         public StandIns StandIns { get; private set; }
