@@ -27,6 +27,7 @@ namespace IxroVexHost
         }
 
         public HostInterfaces Interfaces { get; private set; }
+        private HostMusicTelevision musicTelevision;
         public HostSync Sync { get; private set; }
         public HostRadio Radio { get; private set; }
 
@@ -46,6 +47,9 @@ namespace IxroVexHost
             TormeraEventsFacade.Instance.Start(Interfaces.Login, settings["UUID"], settings["XmppServer"], settings["XmppAnonymousServer"]);
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
+            musicTelevision = new HostMusicTelevision(settings);
+            musicTelevision.Start(Interfaces);
+            ArtistBrowserWindow.Show();
             Radio.Start();
         }
 
@@ -54,6 +58,7 @@ namespace IxroVexHost
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             Radio.Stop();
+            musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
             TormeraEventsFacade.Instance.Stop();
             Sync.Stop();
@@ -71,6 +76,7 @@ namespace IxroVexHost
             BasicConfigurator.Configure(console, file);
         }
 
+        [STAThread]
         public static int Main(string[] args)
         {
             string settingsPath = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings");

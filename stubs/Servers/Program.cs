@@ -11,6 +11,11 @@ namespace StandInServers
             Server = new StandInServer(port);
             Sessions = new SessionServer();
             Server.AddHost(SessionServer.Host, Sessions.Handle);
+            var musicTelevision = new MusicTelevisionServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "mtv-channels.txt"));
+            Server.AddHost(MusicTelevisionServer.Host, musicTelevision.Handle);
+            Server.AddHost(MusicTelevisionServer.CdnHost, musicTelevision.HandleCdn);
+            Server.AddHost(MusicTelevisionServer.StreamHost, musicTelevision.HandleStream);
+            new ArtistServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Register(Server);
             Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
             Server.AddHost(StorageServer.Host, Storage.Handle);
             TrackInfo = new TrackInfoServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_tracks.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"));
