@@ -57,8 +57,8 @@ namespace IxroVexHost
         {
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
-            musicTelevision.Stop();
             Radio.Stop();
+            musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
             TormeraEventsFacade.Instance.Stop();
             Sync.Stop();
