@@ -224,6 +224,10 @@ namespace IxroVexHost
         {
             Radio.ManagedRadioBussinessLogic = Engine;
             new HostRipper(interfaces.Settings.GetPath("RadioRecordingFolder")).Attach(Radio);
+            if (interfaces.Settings["RadioWishHunting"] == "true")
+            {
+                new HostWishObserver(interfaces.Settings, Radio).Start();
+            }
             Radio.showSoftStopFinnishMessageEvent += forceStop => Warn("the soft stop has ended (forced: " + forceStop + ")", true);
             Radio.showRecordingJobFailedMessageEvent += message => Warn("recording jobs failed: " + message, true);
             Radio.showRadioRestrictionsWishHuntingWarningMessage += parent => Warn("the station restrictions leave nothing to wish-hunt", false);

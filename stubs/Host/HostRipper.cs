@@ -106,8 +106,8 @@ namespace IxroVexHost
         public bool IsWishHunting { get { return mode == Mode.WishHunting; } }
         public bool IsRecordingTimer { get { return mode == Mode.RecordingTimer; } }
         public bool HasValidTrack { get { return validTrack; } }
-        // the file being written, null while only playing
-        public string FileName { get; private set; }
+        // the file being written, null while nothing is
+        private string FileName { get; set; }
 
         public void StartManual(bool continuous)
         {

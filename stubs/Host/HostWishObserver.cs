@@ -1,9 +1,8 @@
-// Native host stand-in: the host's track observer for wish hunting. While it runs it reads the ICY titles of
-// the streams in RadioObservedStreams; when a track of the wish list (RadioWishList, "Artist - Title" entries
-// separated by |) starts on one of them, it hands the stream to the radio controller
+// Native host stand-in: the host's track observer for wish hunting. It turns wish hunting on and reads the ICY
+// titles of the streams in RadioObservedStreams; when a track of the wish list (RadioWishList, "Artist - Title"
+// entries separated by |) starts on one of them, it hands the stream to the radio controller
 // (StartRTItemRippingFromObserver), which asks the view server for the station of the stream and records it.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,7 +17,6 @@ namespace IxroVexHost
         private readonly RTBusinessLogic radio;
         private readonly string[] urls;
         private readonly string[] wishes;
-        private readonly List<HttpWebRequest> requests = new List<HttpWebRequest>();
 
         public HostWishObserver(HostSettings settings, RTBusinessLogic radio)
         {
@@ -35,21 +33,7 @@ namespace IxroVexHost
                 var request = (HttpWebRequest)WebRequest.Create(url.Trim());
                 request.Headers["Icy-MetaData"] = "1";
                 request.ConnectionGroupName = "observer " + url;
-                lock (requests)
-                {
-                    requests.Add(request);
-                }
                 new Thread(() => Observe(request)) { IsBackground = true, Name = "Observer " + url }.Start();
-            }
-        }
-
-        public void Stop()
-        {
-            radio.StopWishHunting();
-            lock (requests)
-            {
-                requests.ForEach(request => request.Abort());
-                requests.Clear();
             }
         }
 

@@ -89,7 +89,7 @@ namespace IxroVexHost
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
             Action exit = () => dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => running.Continue = false));
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; exit(); };
-            new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) { string command = line; dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => HostRadioCommands.Run(app, command))); } exit(); }) { IsBackground = true }.Start();
+            new Thread(() => { while (Console.In.ReadLine() != null) { } exit(); }) { IsBackground = true }.Start();
 
             app.Start();
             Dispatcher.PushFrame(running);
