@@ -203,7 +203,6 @@ namespace IxroVexHost
 
         private void Run()
         {
-            int code = (int)eRecorderStopCodes.bad_connection;
             try
             {
                 using (WebResponse response = request.GetResponse())
@@ -251,7 +250,8 @@ namespace IxroVexHost
             {
                 Close(!continuous);
             }
-            Interlocked.CompareExchange(ref stopCode, code, -1);
+            // not stopped by the manager: the stream failed or ended
+            Interlocked.CompareExchange(ref stopCode, (int)eRecorderStopCodes.bad_connection, -1);
             ripper.OnStopped(ServerItem.StreamId, stopCode);
         }
 
