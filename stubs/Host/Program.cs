@@ -23,11 +23,13 @@ namespace IxroVexHost
         {
             Interfaces = new HostInterfaces(settings);
             Sync = new HostSync(settings, Interfaces.Login);
+            MusicOrganizer = new HostMusicOrganizer();
         }
 
         public HostInterfaces Interfaces { get; private set; }
         private HostMusicTelevision musicTelevision;
         public HostSync Sync { get; private set; }
+        public HostMusicOrganizer MusicOrganizer { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -48,12 +50,14 @@ namespace IxroVexHost
             musicTelevision = new HostMusicTelevision(settings);
             musicTelevision.Start(Interfaces);
             ArtistBrowserWindow.Show();
+            MusicOrganizer.Start();
         }
 
         public void Stop()
         {
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
+            MusicOrganizer.Stop();
             musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
             Sync.Stop();
