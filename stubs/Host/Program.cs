@@ -60,8 +60,8 @@ namespace IxroVexHost
             MusicOrganizer.Stop();
             musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
-            Sync.Stop();
             TormeraEventsFacade.Instance.Stop();
+            Sync.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
