@@ -20,9 +20,11 @@ namespace IxroVexHost
         public HostApp(HostSettings settings)
         {
             Interfaces = new HostInterfaces(settings);
+            Services = new HostServices(Interfaces);
         }
 
         public HostInterfaces Interfaces { get; private set; }
+        public HostServices Services { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -35,6 +37,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Services.Start();
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
         }
@@ -44,6 +47,7 @@ namespace IxroVexHost
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             Interfaces.Kernel.uninitializeComponents();
+            Services.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
@@ -64,6 +68,9 @@ namespace IxroVexHost
             var settings = new HostSettings(settingsPath);
             ConfigureLog(settings.GetPath("LogFile"));
             WebRequest.DefaultWebProxy = new WebProxy(settings["Proxy"]);
+            ServicePointManager.DefaultConnectionLimit = 16; // the proxy stands for many servers: not 2 connections for all of them
+            ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            HostServices.TrustCertificate(settings.GetPath("ProxyCertificate"));
 
             var app = new HostApp(settings);
             var running = new DispatcherFrame();

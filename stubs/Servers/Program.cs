@@ -1,5 +1,6 @@
 // Stand-in servers program: starts every stand-in on one loopback port (given as the first argument,
 // default 8089) and runs until it is killed.
+// It writes the https stand-ins' certificate to the file given as the second argument (default stand-in.cer beside it).
 using System;
 
 namespace StandInServers
@@ -11,10 +12,29 @@ namespace StandInServers
             Server = new StandInServer(port);
             Sessions = new SessionServer();
             Server.AddHost(SessionServer.Host, Sessions.Handle);
+            ViewServers = new ViewServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "view_servers.txt"));
+            foreach (string host in ViewServers.Hosts)
+            {
+                Server.AddHost(host, ViewServers.Handle);
+            }
+            UsageEvents = new UsageEventsServer();
+            Server.AddHost(UsageEventsServer.Host, UsageEvents.Handle);
+            GeoIp = new GeoIpServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "geoip.txt"));
+            Server.AddHost(GeoIpServer.Host, GeoIp.Handle);
+            Facebook = new FacebookServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "facebook_users.txt"));
+            Server.AddHost(FacebookServer.DialogHost, Facebook.HandleDialog);
+            Server.AddHost(FacebookServer.GraphHost, Facebook.HandleGraph);
+            FbMapper = new FbMapperServer(Facebook);
+            Server.AddHost(FbMapperServer.Host, FbMapper.Handle);
         }
 
         public StandInServer Server { get; private set; }
         public SessionServer Sessions { get; private set; }
+        public ViewServers ViewServers { get; private set; }
+        public UsageEventsServer UsageEvents { get; private set; }
+        public GeoIpServer GeoIp { get; private set; }
+        public FacebookServer Facebook { get; private set; }
+        public FbMapperServer FbMapper { get; private set; }
     }
 
     public static class Program
@@ -23,6 +43,8 @@ namespace StandInServers
         {
             var standIns = new StandIns(args.Length > 0 ? int.Parse(args[0]) : 8089);
             standIns.Server.Start();
+            System.IO.File.WriteAllBytes(args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stand-in.cer"),
+                StandInServer.Certificate.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert));
             Console.WriteLine("stand-in servers listening on {0}", standIns.Server.ProxyUrl);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }

@@ -1,14 +1,21 @@
 // Stand-in for the remote HTTP servers the library talks to (session server, view servers, ...).
 // One small HTTP/1.1 server on a loopback port. The program reaches it as its HTTP proxy, so requests
-// carry absolute URLs and are routed here by Host header and path to the stand-in of that host.
+// carry absolute URLs and are routed here by Host header and path to the stand-in of that host. An https
+// URL arrives as a CONNECT: the stand-in answers for that host itself and ends TLS with a certificate it
+// makes at start, which only the host stand-in and the tests trust.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Mono.Security.X509;
 
 namespace StandInServers
 {
@@ -17,6 +24,7 @@ namespace StandInServers
         public string Method;
         public Uri Url;
         public NameValueCollection Headers = new NameValueCollection();
+        public IPAddress RemoteAddress;
         public byte[] Body = new byte[0];
 
         public string BodyText
@@ -34,6 +42,7 @@ namespace StandInServers
     {
         public int Status = 200;
         public string ContentType = "application/json; charset=utf-8";
+        public NameValueCollection Headers = new NameValueCollection();
         public byte[] Body = new byte[0];
 
         public static Response Text(int status, string text)
@@ -46,6 +55,8 @@ namespace StandInServers
 
     public class StandInServer
     {
+        public static readonly X509Certificate2 Certificate = CreateCertificate();
+
         private readonly TcpListener listener;
         private readonly Dictionary<string, RequestHandler> hosts = new Dictionary<string, RequestHandler>(StringComparer.OrdinalIgnoreCase);
         private Thread acceptThread;
@@ -95,7 +106,7 @@ namespace StandInServers
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(delegate { Serve(client); });
+                new Thread(() => Serve(client)) { IsBackground = true }.Start(); // a thread each: stand-ins may take their time
             }
         }
 
@@ -106,18 +117,57 @@ namespace StandInServers
                 try
                 {
                     Stream stream = client.GetStream();
-                    Request request = ReadRequest(stream);
+                    Request request = ReadRequest(stream, "http");
+                    if (request != null && request.Method == "CONNECT")
+                    {
+                        stream = Tunnel(stream);
+                        request = ReadRequest(stream, "https");
+                    }
                     if (request == null)
                     {
                         return;
                     }
+                    request.RemoteAddress = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
                     Response response = Dispatch(request);
                     WriteResponse(stream, response);
                 }
                 catch (IOException)
                 {
                 }
+                catch (AuthenticationException)
+                {
+                }
             }
+        }
+
+        // Self-signed, made with Mono.Security: mono cannot create a certificate with the framework's classes.
+        // A 1024-bit key: mono makes a 2048-bit one in seconds.
+        private static X509Certificate2 CreateCertificate()
+        {
+            var key = new RSACryptoServiceProvider(1024);
+            var builder = new X509CertificateBuilder(3)
+            {
+                SerialNumber = Guid.NewGuid().ToByteArray(),
+                IssuerName = "CN=IxroVex stand-in servers",
+                SubjectName = "CN=IxroVex stand-in servers",
+                NotBefore = DateTime.UtcNow.AddDays(-1),
+                NotAfter = DateTime.UtcNow.AddYears(1),
+                SubjectPublicKey = key,
+                Hash = "SHA256"
+            };
+            var pkcs12 = new PKCS12 { Password = "stand-in" };
+            pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(key)));
+            pkcs12.AddPkcs8ShroudedKeyBag(key);
+            return new X509Certificate2(pkcs12.GetBytes(), "stand-in");
+        }
+
+        private static Stream Tunnel(Stream stream)
+        {
+            byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+            stream.Write(established, 0, established.Length);
+            var tls = new SslStream(stream);
+            tls.AuthenticateAsServer(Certificate);
+            return tls;
         }
 
         private Response Dispatch(Request request)
@@ -152,7 +202,7 @@ namespace StandInServers
             return b < 0 && line.Length == 0 ? null : line.ToString();
         }
 
-        private static Request ReadRequest(Stream stream)
+        private static Request ReadRequest(Stream stream, string scheme)
         {
             string requestLine = ReadLine(stream);
             if (string.IsNullOrEmpty(requestLine))
@@ -167,8 +217,8 @@ namespace StandInServers
                 int colon = line.IndexOf(':');
                 request.Headers.Add(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
             }
-            string target = parts[1];
-            request.Url = target.StartsWith("/") ? new Uri("http://" + request.Headers["Host"] + target) : new Uri(target);
+            string target = request.Method == "CONNECT" ? "https://" + parts[1] + "/" : parts[1];
+            request.Url = target.StartsWith("/") ? new Uri(scheme + "://" + request.Headers["Host"] + target) : new Uri(target);
             int length;
             if (int.TryParse(request.Headers["Content-Length"], out length) && length > 0)
             {
@@ -189,8 +239,13 @@ namespace StandInServers
 
         private static void WriteResponse(Stream stream, Response response)
         {
-            string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
+            string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n",
                 response.Status, ((HttpStatusCode)response.Status).ToString(), response.ContentType, response.Body.Length);
+            foreach (string name in response.Headers)
+            {
+                head += name + ": " + response.Headers[name] + "\r\n";
+            }
+            head += "\r\n";
             byte[] headBytes = Encoding.ASCII.GetBytes(head);
             stream.Write(headBytes, 0, headBytes.Length);
             stream.Write(response.Body, 0, response.Body.Length);

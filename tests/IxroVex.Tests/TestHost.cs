@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using IxroVexHost;
 using StandInServers;
 using Xunit;
@@ -18,10 +19,16 @@ namespace IxroVex.Tests
             StandIns = new StandIns(0);
             StandIns.Server.Start();
             WebRequest.DefaultWebProxy = new WebProxy(StandIns.Server.ProxyUrl);
+            ServicePointManager.DefaultConnectionLimit = 16;
+            System.Threading.ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                certificate != null && certificate.GetCertHashString() == StandInServer.Certificate.GetCertHashString();
             Folder = Path.Combine(Path.GetTempPath(), "ixrovex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings"), Path.Combine(Folder, "host.settings"));
             Settings = new HostSettings(Path.Combine(Folder, "host.settings"));
+            // No view-server discovery unless a test asks for it: the last one was just now and no list is stored.
+            Settings["ViewServersDiscoveryTime"] = DateTime.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public StandIns StandIns { get; private set; }
@@ -31,6 +38,14 @@ namespace IxroVex.Tests
         public void Dispose()
         {
             StandIns.Server.Stop();
+            // The library starts these once per process; each test's host starts them anew (after the last event is sent).
+            FieldInfo eventsSending = typeof(UserDataEvents).GetField("isEventsBackgourndWorkerRunning", BindingFlags.NonPublic | BindingFlags.Static);
+            for (int i = 0; i < 500 && (bool)eventsSending.GetValue(null); i++)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+            typeof(TormeraViewServers).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(UserDataEvents).GetProperty("SessionId").SetValue(null, string.Empty);
             Directory.Delete(Folder, true);
         }
     }
