@@ -24,12 +24,14 @@ namespace IxroVexHost
             Interfaces = new HostInterfaces(settings);
             Sync = new HostSync(settings, Interfaces.Login);
             MusicOrganizer = new HostMusicOrganizer();
+            Services = new HostServices(Interfaces);
         }
 
         public HostInterfaces Interfaces { get; private set; }
         private HostMusicTelevision musicTelevision;
         public HostSync Sync { get; private set; }
         public HostMusicOrganizer MusicOrganizer { get; private set; }
+        public HostServices Services { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -42,6 +44,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Services.Start();
             Sync.Start();
             XmppConnection.XmppEncryption = false;     // the XMPP server on loopback offers no TLS
             TormeraEventsFacade.Instance.Start(Interfaces.Login, settings["UUID"], settings["XmppServer"], settings["XmppAnonymousServer"]);
@@ -62,6 +65,7 @@ namespace IxroVexHost
             Interfaces.Kernel.uninitializeComponents();
             TormeraEventsFacade.Instance.Stop();
             Sync.Stop();
+            Services.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
@@ -83,6 +87,9 @@ namespace IxroVexHost
             var settings = new HostSettings(settingsPath);
             ConfigureLog(settings.GetPath("LogFile"));
             WebRequest.DefaultWebProxy = new WebProxy(settings["Proxy"]);
+            ServicePointManager.DefaultConnectionLimit = 16; // the proxy stands for many servers: not 2 connections for all of them
+            ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            HostServices.TrustCertificate(settings.GetPath("ProxyCertificate"));
 
             var app = new HostApp(settings);
             var running = new DispatcherFrame();

@@ -49,7 +49,7 @@ namespace IxroVex.Tests
                 first.MusicOrganizer.LastPlaylistSync.Add(new List<LastPlaylistEntry> { new LastPlaylistEntry(), new LastPlaylistEntry() });
                 Assert.True(WaitFor(() => Live(test, "playlists") == 1 && Live(test, "playlistentries") == 2 && Live(test, "lastplaylistentries") == 2));
                 first.Stop();
-                TestHost.ResetSync();
+                TestHost.ResetLibrary();
 
                 test.Settings["SyncCachePath"] = "secondclient";
                 HostApp second = Start(test);
