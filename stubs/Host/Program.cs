@@ -23,12 +23,16 @@ namespace IxroVexHost
         {
             Interfaces = new HostInterfaces(settings);
             Sync = new HostSync(settings, Interfaces.Login);
+            MusicOrganizer = new HostMusicOrganizer();
+            Services = new HostServices(Interfaces);
             Radio = new HostRadio(Interfaces);
         }
 
         public HostInterfaces Interfaces { get; private set; }
         private HostMusicTelevision musicTelevision;
         public HostSync Sync { get; private set; }
+        public HostMusicOrganizer MusicOrganizer { get; private set; }
+        public HostServices Services { get; private set; }
         public HostRadio Radio { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
@@ -42,6 +46,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.AnonymousLoginUsername = settings["AnonymousUsername"];
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
+            Services.Start();
             Sync.Start();
             XmppConnection.XmppEncryption = false;     // the XMPP server on loopback offers no TLS
             TormeraEventsFacade.Instance.Start(Interfaces.Login, settings["UUID"], settings["XmppServer"], settings["XmppAnonymousServer"]);
@@ -50,6 +55,7 @@ namespace IxroVexHost
             musicTelevision = new HostMusicTelevision(settings);
             musicTelevision.Start(Interfaces);
             ArtistBrowserWindow.Show();
+            MusicOrganizer.Start();
             Radio.Start();
         }
 
@@ -57,11 +63,13 @@ namespace IxroVexHost
         {
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
+            MusicOrganizer.Stop();
             Radio.Stop();
             musicTelevision.Stop();
             Interfaces.Kernel.uninitializeComponents();
             TormeraEventsFacade.Instance.Stop();
             Sync.Stop();
+            Services.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
@@ -83,6 +91,9 @@ namespace IxroVexHost
             var settings = new HostSettings(settingsPath);
             ConfigureLog(settings.GetPath("LogFile"));
             WebRequest.DefaultWebProxy = new WebProxy(settings["Proxy"]);
+            ServicePointManager.DefaultConnectionLimit = 16; // the proxy stands for many servers: not 2 connections for all of them
+            ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            HostServices.TrustCertificate(settings.GetPath("ProxyCertificate"));
 
             var app = new HostApp(settings);
             var running = new DispatcherFrame();
