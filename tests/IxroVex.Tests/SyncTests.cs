@@ -65,7 +65,7 @@ namespace IxroVex.Tests
                 Sync.FavoriteStations.Add(Station(1, "Rock"));
                 WaitFor(() => IsLive(test, "testuser", 1, "Rock"));
                 first.Stop();
-                TestHost.ResetSync();
+                TestHost.ResetLibrary();
 
                 test.Settings["SyncCachePath"] = "secondclient";
                 HostApp second = Start(test);
@@ -142,7 +142,7 @@ namespace IxroVex.Tests
                 Sync.FavoriteStations.Add(Station(1, "Rock"));
                 WaitFor(() => IsLive(test, "testuser", 1, "Rock"));
                 online.Stop();
-                TestHost.ResetSync();
+                TestHost.ResetLibrary();
 
                 test.Settings["SyncBaseUrl"] = "http://offline.example/1.0/";
                 HostApp offline = Start(test);

@@ -20,6 +20,10 @@ namespace IxroVex.Tests
             StandIns = new StandIns(0);
             StandIns.Server.Start();
             WebRequest.DefaultWebProxy = new WebProxy(StandIns.Server.ProxyUrl);
+            ServicePointManager.DefaultConnectionLimit = 16;
+            System.Threading.ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                certificate != null && certificate.GetCertHashString() == StandInServer.Certificate.GetCertHashString();
             Folder = Path.Combine(Path.GetTempPath(), "ixrovex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings"), Path.Combine(Folder, "host.settings"));
@@ -29,6 +33,8 @@ namespace IxroVex.Tests
             probe.Start();
             Settings["AnywherePorts"] = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
             probe.Stop();
+            // No view-server discovery unless a test asks for it: the last one was just now and no list is stored.
+            Settings["ViewServersDiscoveryTime"] = DateTime.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public StandIns StandIns { get; private set; }
@@ -39,12 +45,20 @@ namespace IxroVex.Tests
         {
             StandIns.Server.Stop();
             Directory.Delete(Folder, true);
-            ResetSync();
+            ResetLibrary();
         }
 
-        // TormeraSync as before the host's first start: its collections belong to one run of the host.
-        public static void ResetSync()
+        // The library's parts that start once per process (sync collections, view servers, telemetry session)
+        // as before the host's first start: each host started by a test starts them anew.
+        public static void ResetLibrary()
         {
+            FieldInfo eventsSending = typeof(UserDataEvents).GetField("isEventsBackgourndWorkerRunning", BindingFlags.NonPublic | BindingFlags.Static);
+            for (int i = 0; i < 500 && (bool)eventsSending.GetValue(null); i++)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+            typeof(TormeraViewServers).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(UserDataEvents).GetProperty("SessionId").SetValue(null, string.Empty);
             typeof(TormeraSync.TormeraSync).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TormeraSync.TormeraSync());
         }
     }
