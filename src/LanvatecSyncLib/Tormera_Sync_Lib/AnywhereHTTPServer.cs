@@ -46,7 +46,7 @@ namespace IxroVex
                         mPort = port;
                         break;
                     }
-                    catch (HttpListenerException)
+                    catch (Exception)   // mono reports a port in use as SocketException
                     {
                         Logger.Instance().WriteLog(LogLevels.cLogDebug, String.Format("AnywhereHTTPServer failed to start for {0}", mAddress));
                     }
