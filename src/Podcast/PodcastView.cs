@@ -383,7 +383,6 @@ namespace Podcast
             TormeraSync.TormeraSync.Instance().FavoritePodcasts.MoveItem(currentFavoriteIndex, previousFavoriteIndex, string.Empty);
 
             favorites.RemoveAt(currentFavoriteIndex);
-            previousFavoriteIndex = favorites.IndexOf(favoriteDestination);
             favorites.Insert(previousFavoriteIndex, favoriteSource);
         }
     }

@@ -74,10 +74,12 @@ namespace IxroVexHost
     public class HostConfig : ITormeraConfig
     {
         private readonly HostCommonConfig commonConfig;
+        private readonly HostPodcastConfig podcastConfig;
 
         public HostConfig(HostSettings settings)
         {
             commonConfig = new HostCommonConfig(settings);
+            podcastConfig = new HostPodcastConfig(settings);
         }
 
         public ICommonConfig getCommonConfig()
@@ -93,7 +95,7 @@ namespace IxroVexHost
 
         public IPodcastConfig getPodcastConfig()
         {
-            return null;
+            return podcastConfig;
         }
     }
 }

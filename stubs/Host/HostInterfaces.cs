@@ -38,6 +38,7 @@ namespace IxroVexHost
             FeaturesValidator = new HostFeaturesValidator();
             ActionsMaster = new TormeraActionsMaster();
             Kernel = new TormeraKernel(this);
+            PostProcessor = new HostPostProcessing(Config.getPodcastConfig());
         }
 
         public HostSettings Settings { get; private set; }
@@ -46,6 +47,7 @@ namespace IxroVexHost
         public HostFeaturesValidator FeaturesValidator { get; private set; }
         public TormeraActionsMaster ActionsMaster { get; private set; }
         public TormeraKernel Kernel { get; private set; }
+        public HostPostProcessing PostProcessor { get; private set; }
 
         public ITormeraConfig getTormeraConfig()
         {
@@ -75,7 +77,7 @@ namespace IxroVexHost
         // Post-processing joins the host with the podcasts component.
         public PostProcessing.IPostProcessing getPostProcessing()
         {
-            return null;
+            return PostProcessor;
         }
     }
 

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace IxroVexHost
 {
-    public class HostSettings
+    public class HostSettings : ManagedInterfaces.ITormeraSettings
     {
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private readonly string path;

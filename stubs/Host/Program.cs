@@ -21,10 +21,12 @@ namespace IxroVexHost
         {
             Interfaces = new HostInterfaces(settings);
             Sync = new HostSync(settings, Interfaces.Login);
+            Podcasts = new HostPodcasts(Interfaces);
         }
 
         public HostInterfaces Interfaces { get; private set; }
         public HostSync Sync { get; private set; }
+        public HostPodcasts Podcasts { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -40,12 +42,14 @@ namespace IxroVexHost
             Sync.Start();
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
+            Podcasts.Start();
         }
 
         public void Stop()
         {
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
+            Podcasts.Stop();
             Interfaces.Kernel.uninitializeComponents();
             Sync.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");

@@ -13,11 +13,17 @@ namespace StandInServers
             Server.AddHost(SessionServer.Host, Sessions.Handle);
             Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
             Server.AddHost(StorageServer.Host, Storage.Handle);
+            Podcasts = new PodcastViewServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "podcasts.txt"));
+            foreach (string host in new[] { "view1.example", "view2.example", "view3.example" })
+            {
+                Server.AddHost(host, Podcasts.Handle);
+            }
         }
 
         public StandInServer Server { get; private set; }
         public SessionServer Sessions { get; private set; }
         public StorageServer Storage { get; private set; }
+        public PodcastViewServer Podcasts { get; private set; }
     }
 
     public static class Program

@@ -218,7 +218,7 @@ namespace Podcast
             }
 
 
-            if (!request.IsCancelled || request.Error == null)
+            if (!request.IsCancelled && request.Error == null)
             {
                 if (request.ResponseData != null)
                 {
@@ -352,7 +352,7 @@ namespace Podcast
                 UIDispatcher.BeginInvoke((Action)(() =>
                 {
                     PodcastLRUView.Instance.UpdateLRUItems();
-                    if (dataModel.View is PodcastFavoritesView)
+                    if (dataModel.View is PodcastLRUView || dataModel.View is PodcastRootView)
                     {
                         RequestPodcastView(PodcastLRUView.Instance);
                     }
@@ -396,7 +396,8 @@ namespace Podcast
 
         public void Unitialize()
         {
-            PodcastRecordedEpisodes.Instance.Save();
+            if (IsRootViewInitialized)
+                PodcastRecordedEpisodes.Instance.Save();
         }
 
         public void Refresh(PodcastItem podcast)

@@ -131,7 +131,7 @@ namespace Podcast
             pinnedItems = TormeraSync.Instance().PinnedPodcastCategories.ItemsFromList(string.Empty).Select(category => new PodcastNavigationItem(
                 category.content.OrderBy(breadcrumb => breadcrumb.index).ToList().Select(item => PodcastBreadcrumbItem.Create(new PodcastLabelItem(item.context, item.text, item.Logo).Logo, item.text, PodcastView.FindFirst(item.TypeNumber == 1 ? new PodcastSearchView(item.context) : new PodcastView(item.context, "")))).ToList())).ToList();
             var items = Items.Where(item => !(item is PodcastNavigationItem)).ToList();
-            int index = labelFavorites != null ? items.IndexOf(labelFavorites) + pinnedItems.Count + 1 : items.Count;
+            int index = labelFavorites != null ? items.IndexOf(labelFavorites) + 1 : items.Count;
             pinnedItems.ForEach(pinnedItem => items.Insert(index++, pinnedItem));
             Items = new ObservableCollection<object>(items);
         }
