@@ -37,7 +37,7 @@ namespace IxroVex.Tests
         }
 
         // Runs the UI thread's queue until the condition holds (at most 10 s).
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 200 && !condition(); i++)
             {

@@ -40,6 +40,14 @@ namespace IxroVex.Tests
         public static void ResetSync()
         {
             typeof(TormeraSync.TormeraSync).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TormeraSync.TormeraSync());
+            ResetPodcasts();
+        }
+
+        // The podcasts component's request parameters and recorded-episodes store, which it sets once per process.
+        public static void ResetPodcasts()
+        {
+            typeof(Podcast.PodcastsRequest).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Podcast.PodcastRecordedEpisodes).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
     }
 }
