@@ -22,11 +22,13 @@ namespace IxroVexHost
             Interfaces = new HostInterfaces(settings);
             Sync = new HostSync(settings, Interfaces.Login);
             Podcasts = new HostPodcasts(Interfaces);
+            Services = new HostServices(Interfaces);
         }
 
         public HostInterfaces Interfaces { get; private set; }
         public HostSync Sync { get; private set; }
         public HostPodcasts Podcasts { get; private set; }
+        public HostServices Services { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -40,6 +42,7 @@ namespace IxroVexHost
             TormeraInfo.Instance.JabberId = string.IsNullOrEmpty(settings["Username"]) ? string.Empty : IxroVex.Utils.Base32.Encode(settings["Username"]) + "@" + settings["XmppServer"];
 
             Sync.Start();
+            Services.Start();
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
             Podcasts.Start();
@@ -52,6 +55,7 @@ namespace IxroVexHost
             Podcasts.Stop();
             Interfaces.Kernel.uninitializeComponents();
             Sync.Stop();
+            Services.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
         }
 
@@ -72,6 +76,9 @@ namespace IxroVexHost
             var settings = new HostSettings(settingsPath);
             ConfigureLog(settings.GetPath("LogFile"));
             WebRequest.DefaultWebProxy = new WebProxy(settings["Proxy"]);
+            ServicePointManager.DefaultConnectionLimit = 16; // the proxy stands for many servers: not 2 connections for all of them
+            ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            HostServices.TrustCertificate(settings.GetPath("ProxyCertificate"));
 
             var app = new HostApp(settings);
             var running = new DispatcherFrame();

@@ -81,18 +81,19 @@ namespace IxroVex.Tests
                 TormeraSync.TormeraSync sync = TormeraSync.TormeraSync.Instance();
                 var favorites = new[] { new TormeraSync.FavoritePodcast { podcastId = 101 }, new TormeraSync.FavoritePodcast { podcastId = 104 } };
                 sync.FavoritePodcasts.Add(favorites);
-                favorites[1].IsAutoSubscribed = true;
-                sync.FavoritePodcasts.Modified(favorites[1]);
                 sync.LRUPodcasts.Add(new TormeraSync.LRUPodcast { podcastId = 103 });
                 var music = new TormeraSync.BreadcrumbItem { TypeNumber = 3, text = "Music", context = "/music", index = 1 };
                 sync.PinnedPodcastCategories.Add(new TormeraSync.PinnedCategory { content = { new TormeraSync.BreadcrumbItem(), music } });
-                // stored favourites with 104 alone subscribed, in their order on the server
+                // the stored favourites in their order on the server, "+" for auto-subscribed
                 Func<string> stored = () => string.Join(",", test.StandIns.Storage.Items("testuser", "podcasts")
-                    .Where(wbo => wbo.payload.Contains("true") == (wbo.id == "104")).OrderBy(wbo => wbo.sortindex).Select(wbo => wbo.id));
+                    .OrderBy(wbo => wbo.sortindex).Select(wbo => wbo.id + (wbo.payload.Contains("true") ? "+" : "")));
                 SyncTests.WaitFor(() => stored() == "101,104" && test.StandIns.Storage.Items("testuser", "lrupodcasts").Count == 1
                     && test.StandIns.Storage.Items("testuser", "pinnedpodcasts").Count == 1);
+                favorites[1].IsAutoSubscribed = true;
+                sync.FavoritePodcasts.Modified(favorites[1]);
+                SyncTests.WaitFor(() => stored() == "101,104+");
                 sync.FavoritePodcasts.MoveItem(1, 0, string.Empty);
-                SyncTests.WaitFor(() => stored() == "104,101");
+                SyncTests.WaitFor(() => stored() == "104+,101");
                 first.Stop();
                 TestHost.ResetSync();
 

@@ -19,10 +19,16 @@ namespace IxroVex.Tests
             StandIns = new StandIns(0);
             StandIns.Server.Start();
             WebRequest.DefaultWebProxy = new WebProxy(StandIns.Server.ProxyUrl);
+            ServicePointManager.DefaultConnectionLimit = 16;
+            System.Threading.ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                certificate != null && certificate.GetCertHashString() == StandInServer.Certificate.GetCertHashString();
             Folder = Path.Combine(Path.GetTempPath(), "ixrovex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.settings"), Path.Combine(Folder, "host.settings"));
             Settings = new HostSettings(Path.Combine(Folder, "host.settings"));
+            // No view-server discovery unless a test asks for it: the last one was just now and no list is stored.
+            Settings["ViewServersDiscoveryTime"] = DateTime.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public StandIns StandIns { get; private set; }
@@ -32,20 +38,23 @@ namespace IxroVex.Tests
         public void Dispose()
         {
             StandIns.Server.Stop();
-            Directory.Delete(Folder, true);
             ResetSync();
+            Directory.Delete(Folder, true);
         }
 
-        // TormeraSync as before the host's first start: its collections belong to one run of the host.
+        // The library's state that it starts once per process, as before the host's first start, so that each
+        // host run starts it anew: TormeraSync's collections, the view servers, the usage-events session (after
+        // its last event is sent), the podcasts component's request parameters and recorded-episodes store.
         public static void ResetSync()
         {
+            FieldInfo eventsSending = typeof(UserDataEvents).GetField("isEventsBackgourndWorkerRunning", BindingFlags.NonPublic | BindingFlags.Static);
+            for (int i = 0; i < 500 && (bool)eventsSending.GetValue(null); i++)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+            typeof(TormeraViewServers).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(UserDataEvents).GetProperty("SessionId").SetValue(null, string.Empty);
             typeof(TormeraSync.TormeraSync).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TormeraSync.TormeraSync());
-            ResetPodcasts();
-        }
-
-        // The podcasts component's request parameters and recorded-episodes store, which it sets once per process.
-        public static void ResetPodcasts()
-        {
             typeof(Podcast.PodcastsRequest).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             typeof(Podcast.PodcastRecordedEpisodes).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
