@@ -74,11 +74,13 @@ namespace IxroVexHost
     public class HostConfig : ITormeraConfig
     {
         private readonly HostCommonConfig commonConfig;
+        private readonly HostPodcastConfig podcastConfig;
 
         public HostConfig(HostSettings settings)
         {
             commonConfig = new HostCommonConfig(settings);
             AutoRip = new HostAutoRipConfig(settings);
+            podcastConfig = new HostPodcastConfig(settings);
         }
 
         public HostAutoRipConfig AutoRip { get; private set; }
@@ -96,7 +98,7 @@ namespace IxroVexHost
 
         public IPodcastConfig getPodcastConfig()
         {
-            return null;
+            return podcastConfig;
         }
     }
 }

@@ -24,6 +24,7 @@ namespace IxroVexHost
             Interfaces = new HostInterfaces(settings);
             Sync = new HostSync(settings, Interfaces.Login);
             MusicOrganizer = new HostMusicOrganizer();
+            Podcasts = new HostPodcasts(Interfaces);
             Services = new HostServices(Interfaces);
             Radio = new HostRadio(Interfaces);
         }
@@ -34,6 +35,7 @@ namespace IxroVexHost
         public HostMusicOrganizer MusicOrganizer { get; private set; }
         public HostServices Services { get; private set; }
         public HostRadio Radio { get; private set; }
+        public HostPodcasts Podcasts { get; private set; }
 
         // Called on the main thread, which runs the Dispatcher.
         public void Start()
@@ -52,6 +54,7 @@ namespace IxroVexHost
             TormeraEventsFacade.Instance.Start(Interfaces.Login, settings["UUID"], settings["XmppServer"], settings["XmppAnonymousServer"]);
             Interfaces.Kernel.initializeComponentsAndInterfaces();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + IxroVex.TormeraSessions.TormeraSession.Instance.SessionId + " opened");
+            Podcasts.Start();
             musicTelevision = new HostMusicTelevision(settings);
             musicTelevision.Start(Interfaces);
             ArtistBrowserWindow.Show();
@@ -63,6 +66,7 @@ namespace IxroVexHost
         {
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
+            Podcasts.Stop();
             MusicOrganizer.Stop();
             Radio.Stop();
             musicTelevision.Stop();

@@ -24,6 +24,8 @@ namespace StandInServers
             {
                 Server.AddHost(host, ViewServers.Handle);
             }
+            Podcasts = new PodcastViewServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "podcasts.txt"));
+            ViewServers.Parts.Add(Podcasts.Handle);
             UsageEvents = new UsageEventsServer();
             Server.AddHost(UsageEventsServer.Host, UsageEvents.Handle);
             GeoIp = new GeoIpServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "geoip.txt"));
@@ -43,6 +45,7 @@ namespace StandInServers
         public StandInServer Server { get; private set; }
         public SessionServer Sessions { get; private set; }
         public StorageServer Storage { get; private set; }
+        public PodcastViewServer Podcasts { get; private set; }
         public ViewServers ViewServers { get; private set; }
         public UsageEventsServer UsageEvents { get; private set; }
         public GeoIpServer GeoIp { get; private set; }

@@ -16,7 +16,6 @@ namespace StandInServers
         // host -> response delay in ms
         private readonly Dictionary<string, int> delays = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private readonly StringBuilder list = new StringBuilder();
-
         // Lines: server URL, weighting factor, the stand-in's response delay in ms.
         public ViewServers(string dataFile)
         {
@@ -36,7 +35,7 @@ namespace StandInServers
             get { return delays.Keys; }
         }
 
-        // The views of the areas (radio, ...): each answers its own requests and null to the others.
+        // The views of the areas (radio, podcasts, ...): each answers its own requests and null to the others.
         public readonly List<RequestHandler> Parts = new List<RequestHandler>();
 
         public Response Handle(Request request)

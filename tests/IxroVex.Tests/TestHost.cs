@@ -60,6 +60,8 @@ namespace IxroVex.Tests
             typeof(TormeraViewServers).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             typeof(UserDataEvents).GetProperty("SessionId").SetValue(null, string.Empty);
             typeof(TormeraSync.TormeraSync).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TormeraSync.TormeraSync());
+            typeof(Podcast.PodcastsRequest).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Podcast.PodcastRecordedEpisodes).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
     }
 }

@@ -1,4 +1,4 @@
 using System.Runtime.CompilerServices;
 
-// The tests reach the internal radio classes (limits, job priorities) directly.
+// The tests reach the internal classes (radio limits and job priorities, podcast views, requests and stores) directly.
 [assembly: InternalsVisibleTo("IxroVex.Tests")]
