@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -146,7 +147,15 @@ namespace StandInServers
         // A 1024-bit key: mono makes a 2048-bit one in seconds.
         private static X509Certificate2 CreateCertificate()
         {
-            var key = new RSACryptoServiceProvider(1024);
+            RSACryptoServiceProvider key;
+            RSAParameters parameters;
+            do
+            {
+                // mono's TLS (btls) fails to load a key from the PKCS#12 when a parameter starts with a zero byte
+                key = new RSACryptoServiceProvider(1024);
+                parameters = key.ExportParameters(true);
+            }
+            while (new[] { parameters.Modulus, parameters.D, parameters.P, parameters.Q, parameters.DP, parameters.DQ, parameters.InverseQ }.Any(b => b[0] == 0));
             var builder = new X509CertificateBuilder(3)
             {
                 SerialNumber = Guid.NewGuid().ToByteArray(),
