@@ -90,7 +90,6 @@ namespace IxroVexHost
             return commonConfig;
         }
 
-        // The radio and podcast settings join the host with their components.
         public IAutoRipConfig getAutoRipConfig()
         {
             return AutoRip;

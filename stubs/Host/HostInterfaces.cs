@@ -74,7 +74,6 @@ namespace IxroVexHost
             return Login;
         }
 
-        // Post-processing joins the host with the podcasts component.
         public PostProcessing.IPostProcessing getPostProcessing()
         {
             return PostProcessor;

@@ -18,7 +18,7 @@ namespace IxroVex.Tests
     // Real-time events against the Prosody of stubs/xmpp (test.sh starts it).
     public class EventsTests
     {
-        private class XmlPayload : PayloadBuilder
+        internal class XmlPayload : PayloadBuilder
         {
             public override XmlElement BuildPayload(XmlDocument doc, params object[] args)
             {

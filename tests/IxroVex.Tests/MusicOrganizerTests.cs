@@ -79,16 +79,6 @@ namespace IxroVex.Tests
             }
         }
 
-        private class XmlPayload : PayloadBuilder
-        {
-            public override XmlElement BuildPayload(XmlDocument doc, params object[] args)
-            {
-                var payload = new XmlDocument();
-                payload.LoadXml((string)args[0]);
-                return (XmlElement)doc.ImportNode(payload.DocumentElement, true);
-            }
-        }
-
         [Fact]
         public void ChangesPublishedOnTheUsersNodeReachTheHostsNotifiers()
         {
@@ -97,7 +87,7 @@ namespace IxroVex.Tests
                 HostApp app = Start(test);
                 var device = new PubSubXmppConnection("localhost", 0);
                 Assert.True(device.Login("orsxg5dvonsxe", "testpass", "mbs-device"));
-                Action<string> publish = xml => Assert.True(device.PublishToNode("/user_orsxg5dvonsxe", new XmlPayload(), xml));
+                Action<string> publish = xml => Assert.True(device.PublishToNode("/user_orsxg5dvonsxe", new EventsTests.XmlPayload(), xml));
                 const string anywhere = "Anywhere information changed";
 
                 // until the host's events connection listens
