@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Run: Prosody, the stand-in servers, then the host stand-in (close standard input or press Ctrl+C to stop).
+# Run: Prosody, the stand-in servers, then the host stand-in (a line of standard input is a radio tab command,
+# see README; close standard input or press Ctrl+C to stop).
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build IxroVex.sln -v q -nologo

@@ -1,10 +1,12 @@
 // Native host stand-in: the host's radio tab. It creates the library's radio controller (RTBusinessLogic)
 // on the main thread, hands it the host's radio engine (a plain IManagedRadioBussinessLogic that logs what it
 // is told and keeps the wake-up times, the stations with a song history and the mini-player's favourites),
-// answers its dialogs in the log, opens the radio view, polls the stations whose track changed and calls
-// OnExit on shutdown. Without WPF (mono) the controller cannot load: the host logs which type stopped it.
+// answers its dialogs in the log, opens the radio view, polls the stations whose track changed, presses the
+// tab's buttons as told on its standard input and calls OnExit on shutdown. Without WPF (mono) the controller
+// cannot load: the host logs which type stopped it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using AutoRip;
@@ -209,6 +211,7 @@ namespace IxroVexHost
             if (Radio != null)
             {
                 trackChangeTimer.Stop();
+                Radio.StopRTItemPlay();     // the host's player stops: OnExit waits for every stream to end
                 Radio.OnExit();
             }
         }
@@ -246,6 +249,71 @@ namespace IxroVexHost
             trackChangeTimer.Tick += (sender, e) => Radio.RequestServersForTrackChange();
             trackChangeTimer.Start();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: radio tab started");
+        }
+
+        // The radio tab's buttons, pressed by a line of the host's standard input (the tab's view is not in the
+        // library): "home", "open <label>" (a label of the list by name or target, e.g. favorites, LRU),
+        // "listen <stream id>" (no id: stop listening), "record <stream id> ..." (the manual recording button
+        // for these stations), "stop <stream id>" (a row's stop button), "favourite <stream id> ...", "mass"
+        // (the mass recording button) and "timer <stream id> <start> <end>" (a recording-timer job, local times).
+        public void Command(string line)
+        {
+            string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (Radio == null || words.Length == 0)
+            {
+                return;
+            }
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host: radio tab command \"" + line + "\"");
+            var list = ((RTDataModel)Radio.DataModel).RipDataContext;
+            List<RTListServerItem> stations = words.Skip(1).Select(word => int.TryParse(word, out int streamId) ? Station(streamId) : null).Where(station => station != null).ToList();
+            switch (words[0])
+            {
+                case "home":
+                    Radio.NavigateHome();
+                    break;
+                case "open":
+                    string name = line.Substring(line.IndexOf(words[1], StringComparison.Ordinal));
+                    RTListLabelItem label = list.TheList.OfType<RTListLabelItem>().FirstOrDefault(item => string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(item.Target, name, StringComparison.OrdinalIgnoreCase));
+                    if (label != null)
+                    {
+                        Radio.NavigateToListItem(label);
+                    }
+                    break;
+                case "listen":
+                    if (stations.Count == 0)
+                    {
+                        Radio.StopRTItemPlay();
+                    }
+                    else
+                    {
+                        Radio.StartRTItemPlay(stations[0]);
+                    }
+                    break;
+                case "record":
+                    list.SelectedItems = stations.Cast<object>().ToList();
+                    Radio.ListSelectionChanged();
+                    Radio.OnStartStopRipSelectionButton();
+                    break;
+                case "stop":
+                    stations.ForEach(Radio.UserStopRTItemRipping);
+                    break;
+                case "favourite":
+                    Radio.AddFavoriteStations(stations);
+                    break;
+                case "mass":
+                    Radio.OnStartStopRippingButton();
+                    break;
+                case "timer":
+                    Radio.RecordingTimerBusinessLogic.AddRecordingJob(new RecordingTimerJob { StreamID = stations[0].StreamId, ServerItm = stations[0], StartDate = DateTime.Parse(words[2]), EndDate = DateTime.Parse(words[3]), RecordingStatus = eRecordingTimerStatus.scheduled });
+                    break;
+            }
+        }
+
+        // A station of the list, or else the view server's.
+        private RTListServerItem Station(int streamId)
+        {
+            return ((RTDataModel)Radio.DataModel).RipDataContext.FindItem(streamId) as RTListServerItem
+                ?? Radio.GetServerList(new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(streamId, -1) }, 1, false, false).FirstOrDefault();
         }
 
         // A message box of the radio tab, answered with the given button.

@@ -1,7 +1,7 @@
 // Native host stand-in: the program that loads the library in the product. It reads its settings,
 // configures the log, hands the library its interfaces, starts the library's start classes in the order
-// the code needs, runs the main thread's Dispatcher and shuts everything down when standard input
-// closes or on Ctrl+C.
+// the code needs, runs the main thread's Dispatcher, hands each line of standard input to the radio tab
+// (HostRadio.Command) and shuts everything down when standard input closes or on Ctrl+C.
 using System;
 using System.IO;
 using System.Net;
@@ -104,7 +104,16 @@ namespace IxroVexHost
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
             Action exit = () => dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => running.Continue = false));
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; exit(); };
-            new Thread(() => { while (Console.In.ReadLine() != null) { } exit(); }) { IsBackground = true }.Start();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    string command = line;
+                    dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => app.Radio.Command(command)));
+                }
+                exit();
+            }) { IsBackground = true }.Start();
 
             app.Start();
             Dispatcher.PushFrame(running);

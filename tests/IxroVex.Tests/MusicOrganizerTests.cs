@@ -14,19 +14,6 @@ namespace IxroVex.Tests
 {
     public class MusicOrganizerTests
     {
-        // Runs the UI thread's queue until the condition holds (at most the given seconds).
-        private static bool WaitFor(Func<bool> condition, int seconds = 10)
-        {
-            for (int i = 0; i < seconds * 20 && !condition(); i++)
-            {
-                var frame = new DispatcherFrame();
-                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
-                Dispatcher.PushFrame(frame);
-                Thread.Sleep(50);
-            }
-            return condition();
-        }
-
         private static HostApp Start(TestHost test)
         {
             var app = new HostApp(test.Settings);
@@ -47,7 +34,7 @@ namespace IxroVex.Tests
                 HostApp first = Start(test);
                 string id = first.MusicOrganizer.PlaylistsSync.AddNew("Road trip", new List<PlaylistEntry> { new PlaylistEntry(), new PlaylistEntry() });
                 first.MusicOrganizer.LastPlaylistSync.Add(new List<LastPlaylistEntry> { new LastPlaylistEntry(), new LastPlaylistEntry() });
-                Assert.True(WaitFor(() => Live(test, "playlists") == 1 && Live(test, "playlistentries") == 2 && Live(test, "lastplaylistentries") == 2));
+                Assert.True(TestHost.WaitFor(() => Live(test, "playlists") == 1 && Live(test, "playlistentries") == 2 && Live(test, "lastplaylistentries") == 2));
                 first.Stop();
                 TestHost.ResetLibrary();
 
@@ -74,7 +61,7 @@ namespace IxroVex.Tests
                 app.Interfaces.Login.SwitchAccount("testuser", "testpass", true);
                 string[] expected = { "playlists of the new account: 1 playlists", "last playlist of the new account: 1 entries",
                     "playlists refreshed: 1 playlists", "last playlist refreshed: 1 entries" };
-                Assert.True(WaitFor(() => expected.All(app.MusicOrganizer.Notices.Contains)), string.Join("; ", app.MusicOrganizer.Notices));
+                Assert.True(TestHost.WaitFor(() => expected.All(app.MusicOrganizer.Notices.Contains)), string.Join("; ", app.MusicOrganizer.Notices));
                 app.Stop();
             }
         }
@@ -91,7 +78,7 @@ namespace IxroVex.Tests
                 const string anywhere = "Anywhere information changed";
 
                 // until the host's events connection listens
-                for (int i = 0; i < 20 && !WaitFor(() => app.MusicOrganizer.Notices.Contains(anywhere), 1); i++)
+                for (int i = 0; i < 20 && !TestHost.WaitFor(() => app.MusicOrganizer.Notices.Contains(anywhere), 1); i++)
                 {
                     publish("<sync><collectionid>anywhere</collectionid></sync>");
                 }
@@ -99,7 +86,7 @@ namespace IxroVex.Tests
                 publish("<mbs publisher_resource='pc-1'><dev>DEV42</dev><changes/></mbs>");
                 publish("<mbs publisher_resource='pc-1'><dev>DEV42</dev><changes>added:3</changes></mbs>");
                 string changed = "music collection of device DEV42 changed: added:3 (from pc-1)";
-                Assert.True(WaitFor(() => app.MusicOrganizer.Notices.Contains(changed)));
+                Assert.True(TestHost.WaitFor(() => app.MusicOrganizer.Notices.Contains(changed)));
                 Assert.Equal(new[] { anywhere, changed }, app.MusicOrganizer.Notices.Distinct());
                 device.Logout();
                 app.Stop();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -16,9 +17,109 @@ using Xunit;
 namespace IxroVex.Tests
 {
     // Radio recording. RipperManager, RTBusinessLogic and the station rows need WPF (RTListServerItem does not
-    // load under mono), so their rules are tested through the classes they rest on.
+    // load under mono): their jobs are tested through the host's radio tab where WPF is present, the rules they
+    // rest on also through the classes that load under mono.
     public class RecordingTests
     {
+        // The host started with its radio tab's main view loaded.
+        private static HostApp StartHost(TestHost test)
+        {
+            var app = new HostApp(test.Settings);
+            app.Start();
+            Assert.True(TestHost.WaitFor(() => ((RTDataModel)app.Radio.Radio.DataModel).RipDataContext.TheList.Count > 0, 30));
+            return app;
+        }
+
+        private static string Timer(int streamId, int startSeconds, int endSeconds)
+        {
+            return string.Format("timer {0} {1:HH:mm:ss} {2:HH:mm:ss}", streamId, DateTime.Now.AddSeconds(startSeconds), DateTime.Now.AddSeconds(endSeconds));
+        }
+
+        [WpfFact]
+        public void NoRecordingStartsWhileTheFeaturesValidatorRefuses()
+        {
+            using (var test = new TestHost())
+            {
+                HostApp app = StartHost(test);
+                HostRadio tab = app.Radio;
+                RipperManager ripper = tab.Radio.RipManager;
+
+                tab.Command("record 101");
+                tab.Command("mass");
+                tab.Command(Timer(401, 2, 10));
+                RecordingTimerJob job = tab.Radio.RecordingTimerBusinessLogic.RecordingTimerDataModel.RecordingTimerList.Last();
+                Assert.True(TestHost.WaitFor(() => job.RecordingStatus != eRecordingTimerStatus.scheduled, 30));
+                Assert.Equal(eRecordingTimerStatus.failed, job.RecordingStatus);
+                Assert.Equal(0, ripper.RunningServers);
+                Assert.False(ripper.IsAutomaticRunning);
+
+                // listening is no recording; allowed by the test, the manual recording starts
+                tab.Command("listen 201");
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+                tab.Command("record 101");
+                Assert.True(TestHost.WaitFor(() => ripper.NotJustStartedServersCount == 2, 30));
+                Assert.True(((RTListServerItem)((RTDataModel)tab.Radio.DataModel).RunningItems[101]).IsDownloading);
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
+        public void AutomaticRecordingKeepsTheStationLimitYieldsToManualRefillsAndSoftStops()
+        {
+            using (var test = new TestHost())
+            {
+                test.Settings["RadioMaxNrOfServers"] = "2";
+                test.Settings["RadioStopAllDialogAnswer"] = "softStop";
+                HostApp app = StartHost(test);
+                HostRadio tab = app.Radio;
+                RipperManager ripper = tab.Radio.RipManager;
+                var model = (RTDataModel)tab.Radio.DataModel;
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+
+                tab.Command("mass");
+                Assert.True(TestHost.WaitFor(() => ripper.NotJustStartedServersCount == 2, 30));
+                Assert.Equal(2, ripper.AutomaticRunningServers);
+                Assert.Equal(EnumRippingButtonState.oRipping, model.RippingButtonState);
+
+                // a manual recording takes the place of the lowest automatic one; stopped, the place is refilled
+                int manual = new[] { 101, 201, 401, 601 }.First(id => !model.RunningItems.ContainsKey(id));
+                tab.Command("record " + manual);
+                Assert.True(TestHost.WaitFor(() => ripper.RunningServers == 2 && ripper.AutomaticRunningServers == 1, 30));
+                tab.Command("stop " + manual);
+                Assert.True(TestHost.WaitFor(() => ripper.AutomaticRunningServers == 2, 30));
+                Assert.False(model.RunningItems.ContainsKey(manual));
+
+                // soft stop: recordings without a whole track stop at once, then automatic recording ends
+                tab.Command("mass");
+                Assert.True(TestHost.WaitFor(() => !ripper.IsAutomaticRunning, 30));
+                Assert.Equal(0, ripper.RunningServers);
+                Assert.False(ripper.IsSoftStopActive);
+                Assert.Equal(EnumRippingButtonState.StartMassRecording, model.RippingButtonState);
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
+        public void RecordingTimerJobStartsAndStopsOnTime()
+        {
+            using (var test = new TestHost())
+            {
+                HostApp app = StartHost(test);
+                HostRadio tab = app.Radio;
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+
+                tab.Command(Timer(401, 2, 6));
+                RecordingTimerJob job = tab.Radio.RecordingTimerBusinessLogic.RecordingTimerDataModel.RecordingTimerList.Last();
+                Assert.True(TestHost.WaitFor(() => job.RecordingStatus == eRecordingTimerStatus.running && job.TrackId != null, 30));
+                Assert.True(tab.Radio.RipManager.RunningServers == 1 && File.Exists(job.TrackId));
+                Assert.True(TestHost.WaitFor(() => job.RecordingStatus == eRecordingTimerStatus.stopped, 30));
+                Assert.Equal(eRecordingTimerStopCode.finished, job.StopCode);
+                Assert.Equal(0, tab.Radio.RipManager.RunningServers);
+                Assert.True(new FileInfo(job.TrackId).Length > 16000);
+                app.Stop();
+            }
+        }
+
         private class Limits : IRipperManagerLimits
         {
             public int Stations, Kbps;

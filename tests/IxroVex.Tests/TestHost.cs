@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Threading;
 using IxroVexHost;
 using StandInServers;
 using Xunit;
@@ -21,7 +23,7 @@ namespace IxroVex.Tests
             StandIns.Server.Start();
             WebRequest.DefaultWebProxy = new WebProxy(StandIns.Server.ProxyUrl);
             ServicePointManager.DefaultConnectionLimit = 16;
-            System.Threading.ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
+            ThreadPool.SetMinThreads(16, 16); // mono's synchronous web requests wait for pool threads
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
                 certificate != null && certificate.GetCertHashString() == StandInServer.Certificate.GetCertHashString();
             Folder = Path.Combine(Path.GetTempPath(), "ixrovex-tests-" + Guid.NewGuid().ToString("N"));
@@ -35,6 +37,19 @@ namespace IxroVex.Tests
             probe.Stop();
             // No view-server discovery unless a test asks for it: the last one was just now and no list is stored.
             Settings["ViewServersDiscoveryTime"] = DateTime.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // Runs the UI thread's queue until the condition holds (at most the given seconds).
+        public static bool WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+            {
+                var frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
+                Dispatcher.PushFrame(frame);
+                Thread.Sleep(50);
+            }
+            return condition();
         }
 
         public StandIns StandIns { get; private set; }
@@ -55,13 +70,25 @@ namespace IxroVex.Tests
             FieldInfo eventsSending = typeof(UserDataEvents).GetField("isEventsBackgourndWorkerRunning", BindingFlags.NonPublic | BindingFlags.Static);
             for (int i = 0; i < 500 && (bool)eventsSending.GetValue(null); i++)
             {
-                System.Threading.Thread.Sleep(20);
+                Thread.Sleep(20);
             }
             typeof(TormeraViewServers).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             typeof(UserDataEvents).GetProperty("SessionId").SetValue(null, string.Empty);
             typeof(TormeraSync.TormeraSync).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TormeraSync.TormeraSync());
             typeof(Podcast.PodcastsRequest).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             typeof(Podcast.PodcastRecordedEpisodes).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+    }
+
+    // A test of classes that need WPF (PresentationCore): it runs where WPF is present and is skipped under mono.
+    public sealed class WpfFactAttribute : FactAttribute
+    {
+        public WpfFactAttribute()
+        {
+            if (Type.GetType("System.Windows.Media.ImageSource, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null)
+            {
+                Skip = "needs WPF, which mono does not have";
+            }
         }
     }
 }
