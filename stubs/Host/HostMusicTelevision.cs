@@ -154,6 +154,7 @@ namespace IxroVexHost
     {
         private readonly HostSettings settings;
         private ITormeraComponent component;
+        private Thread loader;
 
         public HostMusicTelevision(HostSettings settings)
         {
@@ -187,8 +188,8 @@ namespace IxroVexHost
                     + string.Join(", ", MissingReferences(typeof(MusicTelevisionTormeraComponent).Assembly)) + ")");
                 return;
             }
-            IComponentThreadSafeOperations loader = component.getComponentThreadSafeOperations();
-            new Thread(loader.InitOrUpdateComponentDataOnMyThread) { IsBackground = true, Name = "MusicTelevisionLoader" }.Start();
+            loader = new Thread(component.getComponentThreadSafeOperations().InitOrUpdateComponentDataOnMyThread) { IsBackground = true, Name = "MusicTelevisionLoader" };
+            loader.Start();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: Music TV component started");
         }
 
@@ -213,6 +214,12 @@ namespace IxroVexHost
         {
             if (component != null)
             {
+                // the loader hands its data to the UI thread: the host waits for it before it closes
+                while (loader.IsAlive)
+                {
+                    HostApp.RunQueue();
+                }
+                HostApp.RunQueue();
                 component.uninitializeComponent();
             }
         }

@@ -211,6 +211,12 @@ namespace IxroVexHost
             if (Radio != null)
             {
                 trackChangeTimer.Stop();
+                // OnExit needs the view the start navigates to: a host closed at once waits for it (10 s at most)
+                for (int i = 0; i < 200 && ((RTDataModel)Radio.DataModel).CurrentRadioNavigation == null; i++)
+                {
+                    HostApp.RunQueue();
+                    System.Threading.Thread.Sleep(50);
+                }
                 Radio.StopRTItemPlay();     // the host's player stops: OnExit waits for every stream to end
                 Radio.OnExit();
             }

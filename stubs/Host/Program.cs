@@ -64,6 +64,7 @@ namespace IxroVexHost
 
         public void Stop()
         {
+            RunQueue();     // what the main thread was handed before the host closes
             TormeraStatus.Instance.ShutDownInProgress = true;
             string sessionId = IxroVex.TormeraSessions.TormeraSession.Instance.SessionId;
             Podcasts.Stop();
@@ -75,6 +76,14 @@ namespace IxroVexHost
             Sync.Stop();
             Services.Stop();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: session " + sessionId + " deleted, components uninitialised");
+        }
+
+        // Runs the main thread's Dispatcher until the operations queued so far have run.
+        public static void RunQueue()
+        {
+            var frame = new DispatcherFrame();
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
         }
 
         public static void ConfigureLog(string logFile)
