@@ -148,7 +148,7 @@ namespace IxroVex.Tests
                 // a station added by hand keeps what the radio needs to play it without the directory
                 var manual = new SynchronizedStation { StationId = 2000000000, UberId = 2000000000, FavouriteList = "Favourites", Name = "My Stream", Url = "http://streams.example/manual", Bitrate = "128", StreamType = "4", Country = "DE" };
                 TormeraSync.TormeraSync.Instance().FavoriteStations.Add(manual);
-                WaitFor(() => test.StandIns.Storage.Items("testuser", "pinnedradio").Count == 1 && test.StandIns.Storage.Items("testuser", "favourites").Count == 1);
+                WaitFor(() => test.StandIns.Storage.Items("testuser", "pinnedradio").Count == 1 && test.StandIns.Storage.Items("testuser", "favourites").Any(w => w.payload.Contains("My Stream")));
                 app.Stop();
                 TestHost.ResetLibrary();
 

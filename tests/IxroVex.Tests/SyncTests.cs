@@ -94,7 +94,8 @@ namespace IxroVex.Tests
                 favourites.RenameList("Pop", "Blues");
                 favourites.DeleteList("Pop");
                 Assert.Equal(0, favourites.CountItemsInList("Pop"));
-                Assert.Equal(new[] { "Jazz" }, favourites.Items().Keys);
+                // (where WPF is present, the radio tab has given the new account its active list)
+                Assert.Equal(new[] { "Jazz" }, favourites.Items().Keys.Where(list => list != test.Settings["RadioActiveFavoriteList"]));
                 Assert.Equal(1, favourites.CountItemsInList("Jazz"));
                 app.Stop();
             }
