@@ -100,6 +100,55 @@ namespace IxroVex.Tests
         }
 
         [WpfFact]
+        public void MassRecordingTakesTheOpenFavouritesOrRecentStations()
+        {
+            using (var test = new TestHost())
+            {
+                HostApp app = StartHost(test);
+                HostRadio tab = app.Radio;
+                RipperManager ripper = tab.Radio.RipManager;
+                var model = (RTDataModel)tab.Radio.DataModel;
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+
+                tab.Command("favourite 201 601");
+                tab.Command("open favorites");
+                Assert.True(TestHost.WaitFor(() => model.CurrentRadioNavigationType == eRadioViewNavigationType.favorite, 30));
+                tab.Command("mass");
+                Assert.True(TestHost.WaitFor(() => ripper.AutomaticRunningServers == 2, 30));
+                Assert.Equal(new[] { 201, 601 }, model.RunningItems.Keys.OrderBy(id => id));
+                tab.Command("mass");
+                Assert.True(TestHost.WaitFor(() => ripper.RunningServers == 0 && model.RunningItems.Count == 0, 30));
+
+                tab.Command("listen 401");
+                tab.Command("listen");
+                tab.Command("home");
+                Assert.True(TestHost.WaitFor(() => model.RipDataContext.TheList.OfType<RTListLabelItem>().Any(label => label.Target == "LRU"), 30));
+                tab.Command("open LRU");
+                Assert.True(TestHost.WaitFor(() => model.CurrentRadioNavigationType == eRadioViewNavigationType.lru, 30));
+                tab.Command("mass");
+                Assert.True(TestHost.WaitFor(() => model.RunningItems.ContainsKey(401) && ripper.AutomaticRunningServers > 0, 30));
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
+        public void WishHuntingRecordsTheStationTheServerFindsForTheObservedStream()
+        {
+            using (var test = new TestHost())
+            {
+                HostApp app = StartHost(test);
+                RTBusinessLogic radio = app.Radio.Radio;
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+
+                // what the host's track observer hands on when a wished track starts
+                radio.StartRTItemRippingFromObserver("http://streams.example/601", -1, "Madonna", "Music", "Madonna - Music");
+                Assert.True(TestHost.WaitFor(() => radio.RipManager.WishhuntingRunningServers == 1, 30));
+                Assert.True(((RTDataModel)radio.DataModel).RunningItems[601].IsWishHunting);
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
         public void RecordingTimerJobStartsAndStopsOnTime()
         {
             using (var test = new TestHost())
