@@ -80,6 +80,7 @@ namespace IxroVex.Tests
                 Assert.True(TestHost.WaitFor(() => ripper.NotJustStartedServersCount == 2, 30));
                 Assert.Equal(2, ripper.AutomaticRunningServers);
                 Assert.Equal(EnumRippingButtonState.oRipping, model.RippingButtonState);
+                Assert.NotEqual(ELedState.idle, AllActionsActivityStatesHandler.Instance.getTabIconStates(ETabButtonsSelection.Dumpster).LedState);
 
                 // a manual recording takes the place of the lowest automatic one; stopped, the place is refilled
                 int manual = new[] { 101, 201, 401, 601 }.First(id => !model.RunningItems.ContainsKey(id));
@@ -95,6 +96,7 @@ namespace IxroVex.Tests
                 Assert.Equal(0, ripper.RunningServers);
                 Assert.False(ripper.IsSoftStopActive);
                 Assert.Equal(EnumRippingButtonState.StartMassRecording, model.RippingButtonState);
+                Assert.Equal(ELedState.idle, AllActionsActivityStatesHandler.Instance.getTabIconStates(ETabButtonsSelection.Dumpster).LedState);
                 app.Stop();
             }
         }
@@ -144,6 +146,7 @@ namespace IxroVex.Tests
                 radio.StartRTItemRippingFromObserver("http://streams.example/601", -1, "Madonna", "Music", "Madonna - Music");
                 Assert.True(TestHost.WaitFor(() => radio.RipManager.WishhuntingRunningServers == 1, 30));
                 Assert.True(((RTDataModel)radio.DataModel).RunningItems[601].IsWishHunting);
+                Assert.NotEqual(ELedState.idle, AllActionsActivityStatesHandler.Instance.getTabIconStates(ETabButtonsSelection.Wishlist).LedState);
                 app.Stop();
             }
         }
@@ -235,6 +238,27 @@ namespace IxroVex.Tests
                 Assert.Equal(new[] { int.MaxValue, 1024 }, new[] { limits.Stations, limits.Kbps });
                 var saved = new HostSettings(Path.Combine(test.Folder, "host.settings"));
                 Assert.Equal(new[] { "false", "true", "1024" }, new[] { saved["RadioLimitServers"], saved["RadioLimitBandwidth"], saved["RadioUserBandwidth"] });
+            }
+        }
+
+        [Fact]
+        public void BandwidthCheckStopsBelowTheStopThresholdAndStartsWhenTheStreamsKeepUp()
+        {
+            using (var test = new TestHost())
+            {
+                // thresholds of host.settings: stop below 80 %, start from 95 % of the nominal bitrate
+                var threshold = new BandwidthThreshold(new HostInterfaces(test.Settings).Config.AutoRip.getRippingThresholdConfig());
+                Assert.Equal(BandwidthThreshold.eAction.shouldStart, threshold.CheckAction(0, 0, 0));
+                threshold.LastTime = 0;     // the check timer stopped: the next check only sets the time base
+                Assert.Equal(BandwidthThreshold.eAction.shouldKeep, threshold.CheckAction(256, 320000, 2));
+                Func<long, BandwidthThreshold.eAction> tenSeconds = bytes =>
+                {
+                    threshold.LastTime = DateTime.UtcNow.Ticks - 10 * TimeSpan.TicksPerSecond;
+                    return threshold.CheckAction(256, bytes, 2);
+                };
+                Assert.Equal(BandwidthThreshold.eAction.shouldStart, tenSeconds(320000));
+                Assert.Equal(BandwidthThreshold.eAction.shouldKeep, tenSeconds(288000));
+                Assert.Equal(BandwidthThreshold.eAction.shouldStop, tenSeconds(160000));
             }
         }
 
