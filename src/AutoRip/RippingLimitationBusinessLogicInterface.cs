@@ -3,5 +3,6 @@ namespace AutoRip
     public interface RippingLimitationBusinessLogicInterface
     {
         RippingLimitationDataModelInterface LimitationDataModel { get; }
+        void UpdateLimits();
     }
 }

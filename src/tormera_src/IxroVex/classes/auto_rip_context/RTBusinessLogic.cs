@@ -1151,6 +1151,7 @@ namespace IxroVex.AutoRipContext
         private void OnLicenseChanged_OnUIThread()
         {
             LimitationBusinessLogic.LimitationDataModel.Update();
+            LimitationBusinessLogic.UpdateLimits();
             ManagedRadioBussinessLogic.OnLicenseChanged();
         }
 
