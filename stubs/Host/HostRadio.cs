@@ -1,7 +1,7 @@
 // Native host stand-in: the host's radio tab. It creates the library's radio controller (RTBusinessLogic)
 // on the main thread, hands it the host's radio engine (a plain IManagedRadioBussinessLogic that logs what it
 // is told and keeps the wake-up times, the stations with a song history and the mini-player's favourites),
-// answers its dialogs in the log, opens the radio view, polls the stations whose track changed, presses the
+// answers its dialogs in the log, opens the radio view and waits for it, polls the stations whose track changed, presses the
 // tab's buttons as told on its standard input and calls OnExit on shutdown. Without WPF (mono) the controller
 // cannot load: the host logs which type stopped it.
 using System;
@@ -211,12 +211,6 @@ namespace IxroVexHost
             if (Radio != null)
             {
                 trackChangeTimer.Stop();
-                // OnExit needs the view the start navigates to: a host closed at once waits for it (10 s at most)
-                for (int i = 0; i < 200 && ((RTDataModel)Radio.DataModel).CurrentRadioNavigation == null; i++)
-                {
-                    HostApp.RunQueue();
-                    System.Threading.Thread.Sleep(50);
-                }
                 Radio.StopRTItemPlay();     // the host's player stops: OnExit waits for every stream to end
                 Radio.OnExit();
             }
@@ -251,6 +245,12 @@ namespace IxroVexHost
             favorites.showFavWarningMessage_2MessageEvent += (count, toAdd, max) => Warn(string.Format("only {0} of {1} stations fit into the favourites list", max - count, toAdd), true);
             Radio.LoadRecordingJobs();
             Radio.InitMainView();
+            // the tab's first view comes before anything else reaches the tab, which reads it (10 s at most)
+            for (int i = 0; i < 200 && ((RTDataModel)Radio.DataModel).CurrentRadioNavigation == null; i++)
+            {
+                HostApp.RunQueue();
+                System.Threading.Thread.Sleep(50);
+            }
             trackChangeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
             trackChangeTimer.Tick += (sender, e) => Radio.RequestServersForTrackChange();
             trackChangeTimer.Start();

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Threading;
 using IxroVexHost;
 using StandInServers;
 using Xunit;
@@ -44,9 +43,7 @@ namespace IxroVex.Tests
         {
             for (int i = 0; i < seconds * 20 && !condition(); i++)
             {
-                var frame = new DispatcherFrame();
-                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
-                Dispatcher.PushFrame(frame);
+                HostApp.RunQueue();
                 Thread.Sleep(50);
             }
             return condition();
@@ -59,7 +56,19 @@ namespace IxroVex.Tests
         public void Dispose()
         {
             StandIns.Server.Stop();
-            Directory.Delete(Folder, true);
+            // a sync collection's delayed save may still be writing its cache file: then try again
+            for (int tries = 1; ; tries++)
+            {
+                try
+                {
+                    Directory.Delete(Folder, true);
+                    break;
+                }
+                catch (IOException) when (tries < 10)
+                {
+                    Thread.Sleep(200);
+                }
+            }
             ResetLibrary();
         }
 
