@@ -102,6 +102,28 @@ namespace IxroVex.Tests
         }
 
         [WpfFact]
+        public void AutomaticRecordingKeepsTheBandwidthLimitTheFeatureAllows()
+        {
+            using (var test = new TestHost())
+            {
+                test.Settings["RadioLimitServers"] = "false";
+                test.Settings["RadioLimitBandwidth"] = "true";
+                test.Settings["RadioUserBandwidth"] = "512";
+                var app = new HostApp(test.Settings);
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+                app.Start();
+                RipperManager ripper = app.Radio.Radio.RipManager;
+
+                // by rank 101 (128 kbps), 401 (320), 201 (192), 601 (128), 301 (96): the last three do not fit
+                app.Radio.Command("mass");
+                Assert.True(TestHost.WaitFor(() => ripper.NotJustStartedServersCount == 2, 30));
+                Assert.Equal(new[] { 101, 401 }, ((RTDataModel)app.Radio.Radio.DataModel).RunningItems.Keys.OrderBy(id => id));
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
         public void MassRecordingTakesTheOpenFavouritesOrRecentStations()
         {
             using (var test = new TestHost())
