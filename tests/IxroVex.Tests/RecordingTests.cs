@@ -124,6 +124,28 @@ namespace IxroVex.Tests
         }
 
         [WpfFact]
+        public void LicenceChangeHandsTheRipperTheStationLimitOfTheNewFeatures()
+        {
+            using (var test = new TestHost())
+            {
+                test.Settings["RadioMaxNrOfServers"] = "10";
+                HostApp app = StartHost(test);
+                RTBusinessLogic radio = app.Radio.Radio;
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+
+                // without unlimited stations at most 7
+                app.Radio.Command("record 101 102 201 401 501 601 602 701");
+                Assert.Equal(7, radio.RipManager.RunningServers);
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
+                radio.OnLicenseChanged();
+                HostApp.RunQueue();
+                app.Radio.Command("record 701 801");
+                Assert.Equal(9, radio.RipManager.RunningServers);
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
         public void MassRecordingTakesTheOpenFavouritesOrRecentStations()
         {
             using (var test = new TestHost())
