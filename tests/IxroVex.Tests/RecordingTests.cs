@@ -32,7 +32,7 @@ namespace IxroVex.Tests
 
         private static string Timer(int streamId, int startSeconds, int endSeconds)
         {
-            return string.Format("timer {0} {1:HH:mm:ss} {2:HH:mm:ss}", streamId, DateTime.Now.AddSeconds(startSeconds), DateTime.Now.AddSeconds(endSeconds));
+            return string.Format("timer {0} {1:s} {2:s}", streamId, DateTime.Now.AddSeconds(startSeconds), DateTime.Now.AddSeconds(endSeconds));
         }
 
         [WpfFact]
