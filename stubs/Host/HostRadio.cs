@@ -1,9 +1,9 @@
 // Native host stand-in: the host's radio tab. It creates the library's radio controller (RTBusinessLogic)
 // on the main thread, hands it the host's radio engine (a plain IManagedRadioBussinessLogic that logs what it
 // is told and keeps the wake-up times, the stations with a song history and the mini-player's favourites),
-// answers its dialogs in the log, opens the radio view and waits for it, polls the stations whose track changed, presses the
-// tab's buttons as told on its standard input and calls OnExit on shutdown. Without WPF (mono) the controller
-// cannot load: the host logs which type stopped it.
+// answers its dialogs in the log, opens the radio view and waits for it, polls the stations whose track
+// changed, presses the tab's buttons as told on its standard input and calls OnExit on shutdown. Without WPF
+// (mono) the controller cannot load: the host logs which type stopped it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
