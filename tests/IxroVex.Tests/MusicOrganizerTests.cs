@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Windows.Threading;
 using System.Xml;
 using IxroVexHost;
 using JabberNetWrapper;
