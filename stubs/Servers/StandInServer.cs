@@ -250,7 +250,9 @@ namespace StandInServers
 
         private static void WriteResponse(Stream stream, Response response)
         {
-            string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\n{3}Connection: close\r\n",
+            // every connection ends with its answer; behind a proxy (also in a CONNECT tunnel) mono reads that from
+            // Proxy-Connection, and without it sends its next request on the closed connection
+            string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\n{3}Connection: close\r\nProxy-Connection: close\r\n",
                 response.Status, ((HttpStatusCode)response.Status).ToString(), response.ContentType, response.Writer != null ? "" : "Content-Length: " + response.Body.Length + "\r\n");
             foreach (string name in response.Headers)
             {
