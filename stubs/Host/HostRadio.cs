@@ -227,10 +227,6 @@ namespace IxroVexHost
         {
             Radio.ManagedRadioBussinessLogic = Engine;
             new HostRipper(interfaces.Settings.GetPath("RadioRecordingFolder")).Attach(Radio);
-            if (interfaces.Settings["RadioWishHunting"] == "true")
-            {
-                new HostWishObserver(interfaces.Settings, Radio).Start();
-            }
             Radio.showSoftStopFinnishMessageEvent += forceStop => Warn("the soft stop has ended (forced: " + forceStop + ")", true);
             Radio.showRecordingJobFailedMessageEvent += message => Warn("recording jobs failed: " + message, true);
             Radio.showRadioRestrictionsWishHuntingWarningMessage += parent => Warn("the station restrictions leave nothing to wish-hunt", false);
@@ -244,12 +240,17 @@ namespace IxroVexHost
             favorites.showFavWarningMessage_1MessageEvent += (count, toAdd, max) => Warn(string.Format("the favourites list is full ({0} + {1} > {2})", count, toAdd, max), false);
             favorites.showFavWarningMessage_2MessageEvent += (count, toAdd, max) => Warn(string.Format("only {0} of {1} stations fit into the favourites list", max - count, toAdd), true);
             Radio.LoadRecordingJobs();
+            Radio.ShowFailedRecordingJobMessage();      // the jobs missed while the program was not running
             Radio.InitMainView();
             // the tab's first view comes before anything else reaches the tab, which reads it (10 s at most)
             for (int i = 0; i < 200 && ((RTDataModel)Radio.DataModel).CurrentRadioNavigation == null; i++)
             {
                 HostApp.RunQueue();
                 System.Threading.Thread.Sleep(50);
+            }
+            if (interfaces.Settings["RadioWishHunting"] == "true")
+            {
+                new HostWishObserver(interfaces.Settings, Radio).Start();
             }
             trackChangeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
             trackChangeTimer.Tick += (sender, e) => Radio.RequestServersForTrackChange();
@@ -307,7 +308,10 @@ namespace IxroVexHost
                     Radio.AddFavoriteStations(stations);
                     break;
                 case "mass":
-                    Radio.OnStartStopRippingButton();
+                    if (((RTDataModel)Radio.DataModel).IsRippingButtonEnabled)
+                    {
+                        Radio.OnStartStopRippingButton();
+                    }
                     break;
                 case "timer":
                     Radio.RecordingTimerBusinessLogic.AddRecordingJob(new RecordingTimerJob { StreamID = stations[0].StreamId, ServerItm = stations[0], StartDate = DateTime.Parse(words[2]), EndDate = DateTime.Parse(words[3]), RecordingStatus = eRecordingTimerStatus.scheduled });
@@ -315,10 +319,12 @@ namespace IxroVexHost
             }
         }
 
-        // A station of the list, or else the view server's.
+        // A station that plays or records, else one of the list, or else the view server's.
         private RTListServerItem Station(int streamId)
         {
-            return ((RTDataModel)Radio.DataModel).RipDataContext.FindItem(streamId) as RTListServerItem
+            var model = (RTDataModel)Radio.DataModel;
+            return (model.RunningItems.TryGetValue(streamId, out RTListItem running) ? running as RTListServerItem : null)
+                ?? model.RipDataContext.FindItem(streamId) as RTListServerItem
                 ?? Radio.GetServerList(new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(streamId, -1) }, 1, false, false).FirstOrDefault();
         }
 

@@ -3,7 +3,9 @@
 // the recording folder: a file per whole track (cut recording), or one file from the start (continuous manual
 // recording, recording-timer jobs). It reports to the radio controller as the host does: started, track names,
 // the track id of a recording, track done (a whole track was recorded) and stopped with the stop code it was
-// given, or bad_connection when the stream failed.
+// given, or bad_connection when the stream failed. It reports each job's connection state as the native radio engine
+// does (RTBusinessLogic.UpdateServerStatus): connecting, running once the stream answers, idle when stopped, and
+// the lost connection when the stream failed.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,6 +33,14 @@ namespace IxroVexHost
         public event Action<int, string, string> TrackStarted;
         public event Action<int> TrackDone;
         public event Action<int, int> Stopped;
+        // stream id, connection state (the host's codes of UpdateServerStatus)
+        public event Action<int, int> StatusChanged;
+
+        // the host's connection states (RTBusinessLogic.UpdateServerStatus)
+        internal const int Connecting = 2;
+        internal const int Running = (int)eServerStatus.SERVER_DATAFEED;
+        internal const int Idle = (int)eServerStatus.SERVER_IDLE;
+        internal const int ConnectionLost = (int)eServerStatus.SERVER_CONNECTION_LOST;
 
         // Hands the ripper to the radio controller and its reports back to it.
         public void Attach(RTBusinessLogic radio)
@@ -46,6 +56,7 @@ namespace IxroVexHost
             };
             TrackDone += radio.OnTrackDone;
             Stopped += radio.OnRipperStopped;
+            StatusChanged += radio.UpdateServerStatus;
             radio.SetRipManagerWrapper(this);
         }
 
@@ -67,6 +78,11 @@ namespace IxroVexHost
         internal void OnTrackDone(int streamId)
         {
             TrackDone?.Invoke(streamId);
+        }
+
+        internal void OnStatusChanged(int streamId, int status)
+        {
+            StatusChanged?.Invoke(streamId, status);
         }
 
         internal void OnStopped(int streamId, int stopCode)
@@ -205,9 +221,11 @@ namespace IxroVexHost
         {
             try
             {
+                ripper.OnStatusChanged(ServerItem.StreamId, HostRipper.Connecting);
                 using (WebResponse response = request.GetResponse())
                 using (Stream stream = response.GetResponseStream())
                 {
+                    ripper.OnStatusChanged(ServerItem.StreamId, HostRipper.Running);
                     ripper.OnStarted(ServerItem.StreamId);
                     int metaInt = int.Parse(response.Headers["icy-metaint"] ?? "0");
                     byte[] audio = new byte[metaInt > 0 ? metaInt : 8192];
@@ -251,7 +269,8 @@ namespace IxroVexHost
                 Close(!continuous);
             }
             // not stopped by the manager: the stream failed or ended
-            Interlocked.CompareExchange(ref stopCode, (int)eRecorderStopCodes.bad_connection, -1);
+            bool failed = Interlocked.CompareExchange(ref stopCode, (int)eRecorderStopCodes.bad_connection, -1) < 0;
+            ripper.OnStatusChanged(ServerItem.StreamId, failed ? HostRipper.ConnectionLost : HostRipper.Idle);
             ripper.OnStopped(ServerItem.StreamId, stopCode);
         }
 

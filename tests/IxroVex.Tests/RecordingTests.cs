@@ -215,6 +215,52 @@ namespace IxroVex.Tests
             }
         }
 
+        [WpfFact]
+        public void HostStartsWithWishHuntingOnAndReportsTheMissedTimerJobs()
+        {
+            using (var test = new TestHost())
+            {
+                test.Settings["RadioWishHunting"] = "true";
+                HostAutoRipConfig config = new HostInterfaces(test.Settings).Config.AutoRip;
+                var saved = new RTRecordingTimerBusinessLogic(config, null);
+                saved.RecordingTimerDataModel.RecordingTimerList.Add(new RecordingTimerJob { StreamID = 401, StartDate = DateTime.Now.AddHours(-2), EndDate = DateTime.Now.AddHours(-1), RecordingStatus = eRecordingTimerStatus.scheduled, Comment = "Morning show" });
+                saved.SaveListToXML();
+                var log = new log4net.Appender.MemoryAppender();
+                log4net.Config.BasicConfigurator.Configure(log);
+
+                HostApp app = StartHost(test);
+                Assert.True(app.Radio.Radio.DataModel.IsWishHuntingActive);
+                Assert.Contains(log.GetEvents(), line => line.RenderedMessage.Contains("recording jobs failed") && line.RenderedMessage.Contains("Morning show"));
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
+        public void StationRowsShowTheRipperStateAndARunningStationKeepsItsJob()
+        {
+            using (var test = new TestHost())
+            {
+                HostApp app = StartHost(test);
+                HostRadio tab = app.Radio;
+                var model = (RTDataModel)tab.Radio.DataModel;
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+
+                tab.Command("listen 201");
+                Assert.True(TestHost.WaitFor(() => model.RunningItems.ContainsKey(201) && ((RTListServerItem)model.RunningItems[201]).ServerStatus == eServerStatus.SERVER_DATAFEED, 30));
+                // out of the current view the playing station is still the row that plays: no second job
+                tab.Command("open favorites");
+                Assert.True(TestHost.WaitFor(() => model.CurrentRadioNavigationType == eRadioViewNavigationType.favorite, 30));
+                tab.Command("record 201");
+                Assert.True(TestHost.WaitFor(() => ((RTListServerItem)model.RunningItems[201]).IsDownloading, 30));
+                Assert.Equal(1, tab.Radio.RipManager.RunningServers);
+                var row = (RTListServerItem)model.RunningItems[201];
+                tab.Command("listen");
+                tab.Command("stop 201");
+                Assert.True(TestHost.WaitFor(() => row.ServerStatus == eServerStatus.SERVER_IDLE && !model.RunningItems.ContainsKey(201), 30));
+                app.Stop();
+            }
+        }
+
         private class Limits : IRipperManagerLimits
         {
             public int Stations, Kbps;

@@ -2036,6 +2036,7 @@ namespace IxroVex.AutoRipContext
                 srvItem.IsDownloading = false;
                 srvItem.IsContinous = false;
                 srvItem.IsRecordingTimer = false;
+                srvItem.IsWishHunting = false;
                 if (srvItem.IsListening)
                 {
                     srvItem.IsListening = false;
