@@ -15,7 +15,7 @@ namespace MOP
 
     public enum QualityTypes
     {
-        Reviewed
+        Reviewed = 1    // 0, the default of every item, is not reviewed
     }
 
     public enum ItemTextColorType

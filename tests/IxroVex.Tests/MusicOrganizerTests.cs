@@ -91,6 +91,18 @@ namespace IxroVex.Tests
             }
         }
 
+        // The organizer's rows and the mini player's items are ItemDisplayData (WPF).
+        [WpfFact]
+        public void OnlyAnItemOfReviewedQualityShowsAsReviewed()
+        {
+            var rows = new UVItemListViewModel();
+            Assert.False(rows.add(new UVItem()).IsReviewed);
+            Assert.True(rows.add(new UVItem { Quality = QualityTypes.Reviewed }).IsReviewed);
+            var item = new MiniPlayerItem();
+            item.Quality = QualityTypes.Reviewed;
+            Assert.True(item.IsReviewed);
+        }
+
         [Fact]
         public void FilterRadioButtonsSetTheirFilter()
         {
