@@ -53,5 +53,10 @@ namespace MusicTelevision
             return businessLogic != null ? new MusicTelevisionDataLoader(businessLogic) : null;
         }
         #endregion
+
+        public MusicTelevisionBusinessLogic getBusinessLogic()
+        {
+            return businessLogic;
+        }
     }
 }
