@@ -1,8 +1,9 @@
 // Native host stand-in: the host's part in the podcasts. Its podcast settings (IPodcastConfig), its
 // post-processing (IPostProcessing: downloads the queued episodes one after the other into the podcast folder
 // and moves each episode's item state along: waiting, running, recorded, failed or removed) and the start
-// and stop of the podcasts component (Podcast.PodcastTormeraComponent). Under mono the component cannot
-// load its WPF types; the host logs which one stopped it and goes on.
+// and stop of the podcasts component (Podcast.PodcastTormeraComponent), whose tab opens its first view on the
+// main thread at start. Under mono the component cannot load its WPF types; the host logs which one stopped
+// it and goes on.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -183,6 +184,8 @@ namespace IxroVexHost
                 component = new Podcast.PodcastTormeraComponent();
                 component.initializeComponent(interfaces.Settings);
                 component.initializeBussinessLogic(interfaces, false);
+                // the podcast tab opens its first view (home, recent, favourites, pins, recorded episodes)
+                ((Podcast.PodcastTormeraComponent)component).getBusinessLogic().InitializeRootView();
                 Logger.Instance().WriteLog(LogLevels.logINFO, "Host: podcasts component started");
             }
             catch (Exception e) when (e.GetBaseException() is TypeLoadException)
