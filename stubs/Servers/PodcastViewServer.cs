@@ -2,10 +2,11 @@
 // 2012/podcast_view.php (the entries of a directory context, or a search with query=),
 // 2012/podcast_view_from_favs.php (the podcasts whose ids are posted, in that order),
 // 2012/podcast_episode_view.php (the episodes of a podcast, newest first) and the episode files these link
-// (podcast_episodes/<podcast id>/<episode id>.mp3|mp4). The directory is read from data/podcasts.txt;
-// directory and search list only podcasts of the request's podcast_lang. Answers are jData.ResultSet objects
-// written by the fastJSON replacement with $type markers; a view request without the signature headers is
-// answered 401.
+// (podcast_episodes/<podcast id>/<episode id>.mp3|mp4), the label logos (/<logo>) and the podcast artwork
+// (/podcast_logo<encoded / or \><logo>) that data/podcasts.txt names, from data/images. The directory is read
+// from data/podcasts.txt; directory and search list only podcasts of the request's podcast_lang. Answers are
+// jData.ResultSet objects written by the fastJSON replacement with $type markers; a view request without the
+// signature headers is answered 401.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -25,9 +26,11 @@ namespace StandInServers
         private readonly List<string[]> labels = new List<string[]>();
         private readonly List<string[]> podcasts = new List<string[]>();
         private readonly List<string[]> episodes = new List<string[]>();
+        private readonly string imagesFolder;
 
-        public PodcastViewServer(string dataFile)
+        public PodcastViewServer(string dataFile, string imagesFolder)
         {
+            this.imagesFolder = imagesFolder;
             foreach (string line in File.ReadAllLines(dataFile))
             {
                 string[] fields = line.Split('\t');
@@ -56,6 +59,17 @@ namespace StandInServers
             if (path.StartsWith("/podcast_episodes/"))
             {
                 return EpisodeFile(path);
+            }
+            // the client URL-encodes the logo's name, the artwork's with the platform's folder separator
+            string logo = Uri.UnescapeDataString(path.Substring(1));
+            if (logo.StartsWith("podcast_logo/") || logo.StartsWith("podcast_logo\\"))
+            {
+                logo = logo.Substring("podcast_logo/".Length);
+                return podcasts.Any(podcast => podcast[5] == logo) ? RadioViewServer.Image(imagesFolder, logo) : null;
+            }
+            if (labels.Any(label => label[4] == logo))
+            {
+                return RadioViewServer.Image(imagesFolder, logo);
             }
             if (!path.StartsWith("/2012/podcast_"))
             {

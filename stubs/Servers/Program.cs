@@ -24,7 +24,7 @@ namespace StandInServers
             {
                 Server.AddHost(host, ViewServers.Handle);
             }
-            Podcasts = new PodcastViewServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "podcasts.txt"));
+            Podcasts = new PodcastViewServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "podcasts.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"));
             ViewServers.Parts.Add(Podcasts.Handle);
             UsageEvents = new UsageEventsServer();
             Server.AddHost(UsageEventsServer.Host, UsageEvents.Handle);
