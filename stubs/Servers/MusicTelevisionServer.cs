@@ -58,7 +58,8 @@ namespace StandInServers
             return version;
         }
 
-        // /version.xml; /channelList.zip (every channel), /channelList_<country>.zip (that country, 00 = every country)
+        // /version.xml; /channelList.zip (every channel), /channelList_<country>.zip (that country's channels and those
+        // of country 00, which are for every country)
         public Response Handle(Request request)
         {
             List<Channel> channels;
@@ -73,7 +74,7 @@ namespace StandInServers
                 return null;
             }
             string country = name.Substring(11, name.Length - 15).TrimStart('_');
-            List<Channel> selected = channels.Where(c => country.Length == 0 || c.Country.Equals(country, StringComparison.OrdinalIgnoreCase)).ToList();
+            List<Channel> selected = channels.Where(c => country.Length == 0 || c.Country.Equals(country, StringComparison.OrdinalIgnoreCase) || c.Country == "00").ToList();
             if (selected.Count == 0)
             {
                 return Response.Text(404, "no channel list for " + country);
