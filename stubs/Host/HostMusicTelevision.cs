@@ -1,15 +1,18 @@
 // Native host stand-in: its Music TV part. The Music TV settings (IMusicTelevisionConfig, kept in the settings
 // file), a plain native player for TV channels (IGlobalPlayerCLIHelper: it opens a channel's URL over HTTP and
-// reports what it found there) and the start of the Music TV component: its business logic on the UI thread,
-// its channel-list loader on a worker thread.
+// reports what it found there; IVolumeControlListener: it takes the global player's volume and mute, registered
+// at start with the settings' start values) and the start of the Music TV component: its business logic on the
+// UI thread, its channel-list loader on a worker thread.
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using BelsaTra.Utils;
+using GlobalPlayer;
 using ManagedInterfaces;
 using MusicTelevision;
 
@@ -84,10 +87,26 @@ namespace IxroVexHost
         }
     }
 
-    public class HostTvPlayer : IGlobalPlayerCLIHelper
+    public class HostTvPlayer : IGlobalPlayerCLIHelper, IVolumeControlListener
     {
         private int testNumber;
         private volatile string testFound;
+
+        // the volume (percent) and mute of what it plays, as the global player's controls set them
+        public int Volume { get; private set; }
+        public bool IsMuted { get; private set; }
+
+        public void setMuted(bool muted)
+        {
+            IsMuted = muted;
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host player: " + (muted ? "muted" : "not muted"));
+        }
+
+        public void setVolume(int percent)
+        {
+            Volume = percent;
+            Logger.Instance().WriteLog(LogLevels.logINFO, "Host player: volume " + percent + "%");
+        }
 
         // The content type of a video stream at the URL; null when there is none.
         private static string OpenStream(string url)
@@ -159,16 +178,27 @@ namespace IxroVexHost
         public HostMusicTelevision(HostSettings settings)
         {
             this.settings = settings;
+            Player = new HostTvPlayer();
         }
+
+        public HostTvPlayer Player { get; private set; }
 
         // Called on the UI thread.
         public void Start(ITormeraInterfaces interfaces)
         {
+            try
+            {
+                ConnectVolume();
+            }
+            catch (Exception ex) when (ex is TypeLoadException || ex is BadImageFormatException)
+            {
+                Logger.Instance().WriteLog(LogLevels.logERROR, "Host: the player gets no volume here, the global player's data model does not load: " + ex.Message);
+            }
             var config = new HostMusicTelevisionConfig(settings);
             try
             {
                 Directory.CreateDirectory(config.MusicTelevisionUserFolderPath);
-                component = new MusicTelevisionTormeraComponent(config, new HostTvPlayer());
+                component = new MusicTelevisionTormeraComponent(config, Player);
                 component.initializeComponent(null);
                 component.initializeBussinessLogic(interfaces, false);
             }
@@ -191,6 +221,16 @@ namespace IxroVexHost
             loader = new Thread(component.getComponentThreadSafeOperations().InitOrUpdateComponentDataOnMyThread) { IsBackground = true, Name = "MusicTelevisionLoader" };
             loader.Start();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: Music TV component started");
+        }
+
+        // The global player's volume and mute start as the settings give them and reach the player from then on.
+        // A method of its own: the global player's data model needs WPF, which fails it (mono: a type or field that
+        // does not load).
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ConnectVolume()
+        {
+            GlobalPlayerControlsDataModel.Instance.InitializeVolume(int.Parse(settings["PlayerVolume"]), settings["PlayerMuted"] == "true");
+            GlobalPlayerControlsDataModel.Instance.addVolumeControlListener(Player);
         }
 
         // The assemblies the library was built against that do not exist here (WPF under mono).
