@@ -1,9 +1,11 @@
 // Native host stand-in: the host's login object and its account store. The signed-in account comes from
-// the settings; SwitchAccount changes it and tells every registered ITormeraAccountChangesListener.
+// the settings; SwitchAccount changes it and tells every registered ITormeraAccountChangesListener. The login
+// view's model (TormeraLoginDataModel) shows the signed-in account from the start and after each switch.
 using System;
 using System.Collections.Generic;
 using System.Text;
 using BelsaTra.Utils;
+using IxroVex;
 using ManagedInterfaces;
 
 namespace IxroVexHost
@@ -39,6 +41,7 @@ namespace IxroVexHost
         {
             this.settings = settings;
             currentAccount = string.IsNullOrEmpty(settings["Username"]) ? AnonymousAccount() : new HostAccount(settings["Username"], settings["Password"], false, settings["SyncBaseUrl"]);
+            ShowAccount();
         }
 
         public int AuthenticationFailures { get; private set; }
@@ -80,6 +83,7 @@ namespace IxroVexHost
         {
             currentAccount = string.IsNullOrEmpty(username) ? AnonymousAccount() : new HostAccount(username, password, false, settings["SyncBaseUrl"]);
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: account changed to " + currentAccount.Username);
+            ShowAccount();
             ITormeraAccountChangesListener[] current;
             lock (listeners)
             {
@@ -89,6 +93,14 @@ namespace IxroVexHost
             {
                 listener.onAccountChanged(currentAccount, keepSyncData);
             }
+        }
+
+        // The login view shows the signed-in user's name, none for the anonymous account; the host signs in no
+        // Facebook user.
+        private void ShowAccount()
+        {
+            TormeraLoginDataModel.Instance.LoginedUsername = currentAccount.IsAnonymous ? string.Empty : currentAccount.Username;
+            TormeraLoginDataModel.Instance.IsFbLogined = false;
         }
 
         private ITormeraLoginAccount AnonymousAccount()

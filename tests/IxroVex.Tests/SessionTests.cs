@@ -41,6 +41,21 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void LoginViewShowsTheSignedInAccountFromTheStartAndAfterASwitch()
+        {
+            using (var test = new TestHost())
+            {
+                test.Settings["Username"] = string.Empty;
+                var app = new HostApp(test.Settings);
+                Assert.Equal(string.Empty, TormeraLoginDataModel.Instance.LoginedUsername);
+
+                app.Interfaces.Login.SwitchAccount("testuser2", "testpass", false);
+                Assert.Equal("testuser2", TormeraLoginDataModel.Instance.LoginedUsername);
+                Assert.False(TormeraLoginDataModel.Instance.IsFbLogined);
+            }
+        }
+
+        [Fact]
         public void SessionIsRenewedAfterAnUnknownSessionPingAndAnAccountChange()
         {
             using (var test = new TestHost())
