@@ -172,16 +172,14 @@ namespace IxroVexHost
     public class HostMusicTelevision
     {
         private readonly HostSettings settings;
+        private readonly HostTvPlayer player = new HostTvPlayer();
         private ITormeraComponent component;
         private Thread loader;
 
         public HostMusicTelevision(HostSettings settings)
         {
             this.settings = settings;
-            Player = new HostTvPlayer();
         }
-
-        public HostTvPlayer Player { get; private set; }
 
         // Called on the UI thread.
         public void Start(ITormeraInterfaces interfaces)
@@ -198,7 +196,7 @@ namespace IxroVexHost
             try
             {
                 Directory.CreateDirectory(config.MusicTelevisionUserFolderPath);
-                component = new MusicTelevisionTormeraComponent(config, Player);
+                component = new MusicTelevisionTormeraComponent(config, player);
                 component.initializeComponent(null);
                 component.initializeBussinessLogic(interfaces, false);
             }
@@ -230,7 +228,7 @@ namespace IxroVexHost
         private void ConnectVolume()
         {
             GlobalPlayerControlsDataModel.Instance.InitializeVolume(int.Parse(settings["PlayerVolume"]), settings["PlayerMuted"] == "true");
-            GlobalPlayerControlsDataModel.Instance.addVolumeControlListener(Player);
+            GlobalPlayerControlsDataModel.Instance.addVolumeControlListener(player);
         }
 
         // The assemblies the library was built against that do not exist here (WPF under mono).
