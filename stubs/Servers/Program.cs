@@ -1,15 +1,21 @@
 // Stand-in servers program: starts every stand-in on one loopback port (given as the first argument,
 // default 8089) and runs until it is killed.
 // It writes the https stand-ins' certificate to the file given as the second argument (default stand-in.cer beside it).
+// The third argument is the XMPP server the stand-ins publish through ("host" or "host:port", default localhost),
+// the fourth the length of every station's tracks in seconds (default 180).
 using System;
 
 namespace StandInServers
 {
     public class StandIns
     {
-        public StandIns(int port)
+        private readonly XmppPublisher xmpp;
+        private readonly StationStreamServer streams;
+
+        public StandIns(int port, string xmppServer = "localhost", int trackSeconds = 180)
         {
             Server = new StandInServer(port);
+            xmpp = new XmppPublisher(xmppServer);
             Sessions = new SessionServer();
             Server.AddHost(SessionServer.Host, Sessions.Handle);
             var musicTelevision = new MusicTelevisionServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "mtv-channels.txt"));
@@ -17,7 +23,7 @@ namespace StandInServers
             Server.AddHost(MusicTelevisionServer.CdnHost, musicTelevision.HandleCdn);
             Server.AddHost(MusicTelevisionServer.StreamHost, musicTelevision.HandleStream);
             new ArtistServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Register(Server);
-            Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
+            Storage = new StorageServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"), xmpp);
             Server.AddHost(StorageServer.Host, Storage.Handle);
             ViewServers = new ViewServers(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "view_servers.txt"));
             foreach (string host in ViewServers.Hosts)
@@ -37,9 +43,17 @@ namespace StandInServers
             Server.AddHost(FbMapperServer.Host, FbMapper.Handle);
             TrackInfo = new TrackInfoServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_tracks.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"));
             Server.AddHost(TrackInfoServer.Host, TrackInfo.Handle);
-            Radio = new RadioViewServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_stations.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"));
+            Radio = new RadioViewServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_stations.txt"), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "images"), trackSeconds);
             ViewServers.Parts.Add(Radio.Handle);
-            new StationStreamServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_stations.txt")).Register(Server);
+            streams = new StationStreamServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "radio_stations.txt"), trackSeconds, xmpp);
+            streams.Register(Server);
+        }
+
+        public void Stop()
+        {
+            Server.Stop();
+            streams.Stop();
+            xmpp.Stop();
         }
 
         public StandInServer Server { get; private set; }
@@ -59,7 +73,7 @@ namespace StandInServers
     {
         public static void Main(string[] args)
         {
-            var standIns = new StandIns(args.Length > 0 ? int.Parse(args[0]) : 8089);
+            var standIns = new StandIns(args.Length > 0 ? int.Parse(args[0]) : 8089, args.Length > 2 ? args[2] : "localhost", args.Length > 3 ? int.Parse(args[3]) : 180);
             standIns.Server.Start();
             System.IO.File.WriteAllBytes(args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stand-in.cer"),
                 StandInServer.Certificate.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert));

@@ -18,14 +18,13 @@ namespace StandInServers
 {
     public class RadioViewServer
     {
-        private const int TrackSeconds = 180;
         private const double LocalKilometres = 400;
 
         // One stream of a station: a "station" line of the data file.
         private class Stream
         {
             public string[] Fields;
-            public int StationId, StreamId, Bitrate, StreamType, CutQuality, Ranking;
+            public int StationId, StreamId, Bitrate, StreamType, CutQuality, Ranking, TrackSeconds;
             public string Name, Country, Genre;
             public List<string> Urls;
             public string[] Playlist;
@@ -66,7 +65,7 @@ namespace StandInServers
         private readonly Dictionary<string, string> countries = new Dictionary<string, string>();
         private readonly string imagesFolder;
 
-        public RadioViewServer(string dataFile, string imagesFolder)
+        public RadioViewServer(string dataFile, string imagesFolder, int trackSeconds)
         {
             this.imagesFolder = imagesFolder;
             foreach (string line in File.ReadAllLines(dataFile))
@@ -82,7 +81,7 @@ namespace StandInServers
                     {
                         Fields = f, StationId = int.Parse(f[1]), StreamId = int.Parse(f[2]), Name = f[3], Country = f[4], Genre = f[5],
                         Bitrate = int.Parse(f[6]), StreamType = int.Parse(f[7]), CutQuality = int.Parse(f[8]), Ranking = int.Parse(f[9]),
-                        Urls = f[16].Split(',').ToList(), Playlist = f[17].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries)
+                        Urls = f[16].Split(',').ToList(), Playlist = f[17].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries), TrackSeconds = trackSeconds
                     });
                 }
             }

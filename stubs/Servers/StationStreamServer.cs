@@ -1,7 +1,9 @@
 // Stand-in for the radio stations' stream servers: every stream URL of data/radio_stations.txt (the stream and
 // its mirrors) is an endless byte stream sent at the station's nominal bitrate. A client asking for ICY
 // metadata (Icy-MetaData: 1) gets "icy-metaint" and, after every MetaInt bytes, the title now playing: the
-// station's playlist on the same clock as the view server stand-in (RadioViewServer), each track 180 s.
+// station's playlist on the same clock as the view server stand-in (RadioViewServer), each track as long as the
+// stand-ins' track length setting (180 s unless set). When a station's track changes it publishes
+// <stream>ID</stream> on the node "/stream_<id>" (XmppPublisher).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,7 +16,6 @@ namespace StandInServers
     public class StationStreamServer
     {
         public const int MetaInt = 8192;
-        private const int TrackSeconds = 180;
 
         private class StationStream
         {
@@ -25,9 +26,15 @@ namespace StandInServers
 
         // stream URL -> stream
         private readonly Dictionary<string, StationStream> streams = new Dictionary<string, StationStream>(StringComparer.OrdinalIgnoreCase);
+        private readonly int trackSeconds;
+        private readonly XmppPublisher xmpp;
+        private readonly Timer trackChanges;
 
-        public StationStreamServer(string dataFile)
+        public StationStreamServer(string dataFile, int trackSeconds, XmppPublisher xmpp)
         {
+            this.trackSeconds = trackSeconds;
+            this.xmpp = xmpp;
+            trackChanges = new Timer(PublishTrackChanges);
             foreach (string line in File.ReadAllLines(dataFile))
             {
                 string[] f = line.Split('\t');
@@ -48,6 +55,37 @@ namespace StandInServers
             {
                 server.AddHost(new Uri(url).Host, Handle);
             }
+            trackChanges.Change(MillisToNextTrack(), Timeout.Infinite);
+        }
+
+        public void Stop()
+        {
+            trackChanges.Dispose();
+        }
+
+        // At the start of each track: every station whose playlist has more than one track has a new one.
+        private void PublishTrackChanges(object state)
+        {
+            foreach (StationStream stream in new HashSet<StationStream>(streams.Values))
+            {
+                if (stream.Playlist.Length > 1)
+                {
+                    xmpp.Publish("/stream_" + stream.StreamId, "<stream>" + stream.StreamId + "</stream>");
+                }
+            }
+            try
+            {
+                trackChanges.Change(MillisToNextTrack(), Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+                // stopped meanwhile
+            }
+        }
+
+        private int MillisToNextTrack()
+        {
+            return (int)(trackSeconds * 1000 - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() % (trackSeconds * 1000));
         }
 
         public Response Handle(Request request)
@@ -92,10 +130,10 @@ namespace StandInServers
             }
         }
 
-        private static string NowPlaying(StationStream stream)
+        private string NowPlaying(StationStream stream)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            return stream.Playlist[(int)((now / TrackSeconds + stream.StreamId) % stream.Playlist.Length)];
+            return stream.Playlist[(int)((now / trackSeconds + stream.StreamId) % stream.Playlist.Length)];
         }
     }
 }

@@ -3,7 +3,8 @@
 // WBOs posted to it: GET answers them (full, sort=index|newest, newer, limit), POST stores an array of WBOs
 // with a new server timestamp and answers it with the accepted ids, DELETE drops the collection. A request
 // whose "Authorization: Basic" header names no account of data/accounts.txt, or another user than the
-// path's, is answered 401.
+// path's, is answered 401. After a POST or DELETE that changed a collection it publishes
+// <collectionid>NAME</collectionid> on the user's node "/user_<base32 user>", so the account's running clients resync.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,6 +13,7 @@ using System.Linq;
 using System.Text;
 using fastJSON;
 using IxroVex.TormeraSync.Engine;
+using IxroVex.Utils;
 
 namespace StandInServers
 {
@@ -22,10 +24,12 @@ namespace StandInServers
         private readonly Dictionary<string, string> accounts = new Dictionary<string, string>();
         // "<user>/<collection>" -> id -> the WBO as stored
         private readonly Dictionary<string, Dictionary<string, WeaveBasicObject>> collections = new Dictionary<string, Dictionary<string, WeaveBasicObject>>();
+        private readonly XmppPublisher xmpp;
         private double lastModified;
 
-        public StorageServer(string accountsFile)
+        public StorageServer(string accountsFile, XmppPublisher xmpp)
         {
+            this.xmpp = xmpp;
             foreach (string line in File.ReadAllLines(accountsFile))
             {
                 int colon = line.IndexOf(':');
@@ -68,11 +72,21 @@ namespace StandInServers
                     case "POST":
                         return Post(key, request.BodyText);
                     case "DELETE":
-                        collections.Remove(key);
+                        if (collections.Remove(key))
+                        {
+                            Changed(key);
+                        }
                         return Response.Text(200, "true");
                 }
             }
             return null;
+        }
+
+        // "<user>/<collection>" changed: the user's node gets the collection's name
+        private void Changed(string key)
+        {
+            string[] names = key.Split('/');
+            xmpp.Publish("/user_" + Base32.Encode(names[0]), "<sync><collectionid>" + names[1] + "</collectionid></sync>");
         }
 
         private bool IsAuthenticated(Request request, string user)
@@ -155,6 +169,10 @@ namespace StandInServers
                 }
                 stored[wbo.id] = new WeaveBasicObject(wbo.id, wbo.payload) { modified = modified, sortindex = wbo.sortindex };
                 success.Add(wbo.id);
+            }
+            if (success.Count > 0)
+            {
+                Changed(key);
             }
             var answer = new Dictionary<string, object> { { "modified", modified }, { "success", success }, { "failed", failed } };
             return Response.Text(200, JSON.Instance.ToJSON(answer, false));

@@ -36,7 +36,7 @@ allow_unencrypted_plain_auth = true
 authentication = "internal_hashed"
 storage = "internal"
 
--- Accounts (testuser, testuser2) are made by start.sh with prosodyctl.
+-- Accounts (testuser, testuser2; standins, under which the stand-in servers publish) are made by start.sh with prosodyctl.
 VirtualHost "localhost"
 	modules_enabled = { "pubsub_user_node" }
 

@@ -2,7 +2,7 @@
 # Stands in for the product's XMPP server: starts the Prosody of stubs/xmpp in the background
 # unless it already runs, waits until port 5222 answers and makes the test accounts. The XMPP user is the
 # base32 (lower case, unpadded) of the Tormera user name: testuser -> orsxg5dvonsxe, testuser2 -> orsxg5dvonsxemq,
-# both with password testpass.
+# both with password testpass. The stand-in servers publish under their own account standins (password standins).
 # Data, pid and log go to $IXROVEX_XMPP_DIR (default /tmp/ixrovex-xmpp).
 set -e
 here="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
@@ -37,4 +37,5 @@ fi
 for user in orsxg5dvonsxe orsxg5dvonsxemq; do
     prosodyctl --config "$cfg" register "$user" localhost testpass
 done
+prosodyctl --config "$cfg" register standins localhost standins
 echo "prosody ready on 127.0.0.1:5222 (data in $IXROVEX_XMPP_DIR)"

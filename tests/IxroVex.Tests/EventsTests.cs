@@ -63,7 +63,7 @@ namespace IxroVex.Tests
         [Fact]
         public void HostLogsInTheAccountAndRaisesStreamAndMusicCollectionEvents()
         {
-            using (var test = new TestHost())
+            using (var test = new TestHost(2))     // the stations' tracks change every 2 s
             {
                 var tracks = new BlockingCollection<XmlElement>();
                 var music = new BlockingCollection<XmlElement>();
@@ -77,8 +77,8 @@ namespace IxroVex.Tests
 
                 TormeraEventsFacade.Instance.SubscribeStreams(new List<int> { 101, 102 });
                 WaitFor(() => StreamNodes(probe, facadeJid) == "/stream_101 /stream_102");
-                Assert.True(probe.PublishToNode("/stream_102", new XmlPayload(), "<stream>102</stream>"));
-                Assert.Equal("102", Take(tracks).InnerText);
+                var changed = new HashSet<string>();     // the station stand-in's track changes
+                WaitFor(() => changed.Add(Take(tracks).InnerText) && changed.SetEquals(new[] { "101", "102" }));
 
                 Assert.True(probe.PublishToNode("/user_" + Base32.Encode("testuser"), new XmlPayload(), "<mbs publisher_resource='probe'><dev>d1</dev><changes>tracks</changes></mbs>"));
                 XmlElement change = Take(music);
@@ -87,7 +87,6 @@ namespace IxroVex.Tests
 
                 TormeraEventsFacade.Instance.UnsubscribeAllRadioNodes();
                 WaitFor(() => StreamNodes(probe, facadeJid) == "");
-                Assert.Empty(tracks);
 
                 probe.Logout();
                 app.Stop();
@@ -125,7 +124,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void CollectionIdOnTheUserNodeMakesTormeraSyncResyncThatCollection()
+        public void AnotherClientsChangeReachesTheRunningClient()
         {
             using (var test = new TestHost())
             {
@@ -142,10 +141,7 @@ namespace IxroVex.Tests
                 string otherCache = Directory.CreateDirectory(Path.Combine(test.Folder, "other")).FullName + Path.DirectorySeparatorChar;
                 other.Init(otherCache, new HostLogin(test.Settings), "other-device", null, null);
                 other.FavoriteStations.Add(new SynchronizedStation { StationId = 5, UberId = 1005, FavouriteList = "Rock" });
-                WaitFor(() => test.StandIns.Storage.Items("testuser", "favourites").Count == 1);
-                Assert.Equal(0, favourites.CountItemsInList("Rock"));
-
-                Assert.True(probe.PublishToNode("/user_" + Base32.Encode("testuser"), new XmlPayload(), "<sync><collectionid>favourites</collectionid></sync>"));
+                // the storage stand-in tells the account's running clients
                 WaitFor(() => favourites.CountItemsInList("Rock") == 1);
 
                 other.Cleanup();

@@ -12,13 +12,14 @@ using Xunit;
 
 namespace IxroVex.Tests
 {
-    // The stand-in servers on a free loopback port, reached as the program's HTTP proxy, and the host
-    // stand-in's settings in a folder of their own.
+    // The stand-in servers on a free loopback port, reached as the program's HTTP proxy, publishing through the
+    // Prosody that test.sh starts (stations' tracks of the given length), and the host stand-in's settings in a
+    // folder of their own.
     public sealed class TestHost : IDisposable
     {
-        public TestHost()
+        public TestHost(int trackSeconds = 180)
         {
-            StandIns = new StandIns(0);
+            StandIns = new StandIns(0, "localhost", trackSeconds);
             StandIns.Server.Start();
             WebRequest.DefaultWebProxy = new WebProxy(StandIns.Server.ProxyUrl);
             ServicePointManager.DefaultConnectionLimit = 16;
@@ -55,7 +56,7 @@ namespace IxroVex.Tests
 
         public void Dispose()
         {
-            StandIns.Server.Stop();
+            StandIns.Stop();
             // a sync collection's delayed save may still be writing its cache file: then try again
             for (int tries = 1; ; tries++)
             {
