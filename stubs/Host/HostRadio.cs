@@ -254,7 +254,25 @@ namespace IxroVexHost
             trackChangeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
             trackChangeTimer.Tick += (sender, e) => Radio.RequestServersForTrackChange();
             trackChangeTimer.Start();
+            SubscribeLoadedViews();
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host: radio tab started");
+        }
+
+        // As the tab's view does: each view loaded (a new list of rows) subscribes the track changes of its stations.
+        private void SubscribeLoadedViews()
+        {
+            RTListDataContext rows = ((RTDataModel)Radio.DataModel).RipDataContext;
+            object subscribed = null;
+            System.ComponentModel.PropertyChangedEventHandler loaded = (sender, e) =>
+            {
+                if (e.PropertyName == "TheList" && rows.TheList != subscribed && rows.TheList.OfType<RTListServerItem>().Any())
+                {
+                    subscribed = rows.TheList;
+                    Radio.SubscribeServerListToTCEvent(rows.TheList.OfType<RTListServerItem>().Select(item => item.StreamId).ToList());
+                }
+            };
+            rows.PropertyChanged += loaded;
+            loaded(rows, new System.ComponentModel.PropertyChangedEventArgs("TheList"));    // the first view is loaded already
         }
 
         // The radio tab's buttons, pressed by a line of the host's standard input (the tab's view is not in the
