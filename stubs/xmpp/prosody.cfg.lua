@@ -44,9 +44,11 @@ VirtualHost "localhost"
 VirtualHost "anon.localhost"
 	authentication = "anonymous"
 
--- Pubsub service of the regular host: nodes are made on the first subscribe or publish,
--- every user may subscribe, publish and create.
+-- Pubsub service of the regular host: nodes are made on the first subscribe or publish, every user may
+-- subscribe; the stand-in servers publish on the station and user nodes, a user on its own node.
 Component "pubsub.localhost" "pubsub"
 	autocreate_on_publish = true
 	autocreate_on_subscribe = true
-	modules_enabled = { "pubsub_open" }
+	modules_enabled = { "pubsub_publishers" }
+	pubsub_publishers_account = "standins@localhost"
+	pubsub_users_host = "localhost"

@@ -98,7 +98,7 @@ namespace IxroVex.Tests
         [Fact]
         public void AccountChangeLogsInAnonymouslyAndSubscribesTheStreamsAgain()
         {
-            using (var test = new TestHost())
+            using (var test = new TestHost(2))     // the stations' tracks change every 2 s
             {
                 var tracks = new BlockingCollection<XmlElement>();
                 TormeraEventDelegate onTrack = tracks.Add;
@@ -107,14 +107,15 @@ namespace IxroVex.Tests
                 app.Start();
                 PubSubXmppConnection probe = Probe();
                 string facadeJid = UserJid + "/" + test.Settings["UUID"];
-                TormeraEventsFacade.Instance.SubscribeStreams(new List<int> { 103 });
-                WaitFor(() => StreamNodes(probe, facadeJid) == "/stream_103");
+                TormeraEventsFacade.Instance.SubscribeStreams(new List<int> { 201 });
+                WaitFor(() => StreamNodes(probe, facadeJid) == "/stream_201");
 
                 app.Interfaces.Login.SwitchAccount(null, null, false);
                 WaitFor(() => StreamNodes(probe, facadeJid) == "");
-                XmlElement payload = null;
-                WaitFor(() => probe.PublishToNode("/stream_103", new XmlPayload(), "<stream>103</stream>") && tracks.TryTake(out payload, 1000));
-                Assert.Equal("103", payload.InnerText);
+                while (tracks.TryTake(out XmlElement before))
+                {
+                }
+                Assert.Equal("201", Take(tracks).InnerText);    // the station stand-in's next track change
 
                 TormeraEventsFacade.Instance.UnsubscribeAllRadioNodes();
                 probe.Logout();
