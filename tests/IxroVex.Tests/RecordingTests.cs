@@ -245,15 +245,15 @@ namespace IxroVex.Tests
                 var model = (RTDataModel)tab.Radio.DataModel;
                 app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
 
-                tab.Command("listen 201");
+                tab.Command("record 201");
                 Assert.True(TestHost.WaitFor(() => model.RunningItems.ContainsKey(201) && ((RTListServerItem)model.RunningItems[201]).ServerStatus == eServerStatus.SERVER_DATAFEED, 30));
-                // out of the current view the playing station is still the row that plays: no second job
+                var row = (RTListServerItem)model.RunningItems[201];
+                // out of the current view the recording station is still the row that records: no second job
                 tab.Command("open favorites");
                 Assert.True(TestHost.WaitFor(() => model.CurrentRadioNavigationType == eRadioViewNavigationType.favorite, 30));
-                tab.Command("record 201");
-                Assert.True(TestHost.WaitFor(() => ((RTListServerItem)model.RunningItems[201]).IsDownloading, 30));
+                tab.Command("listen 201");
+                Assert.True(row.IsListening && row.IsDownloading);
                 Assert.Equal(1, tab.Radio.RipManager.RunningServers);
-                var row = (RTListServerItem)model.RunningItems[201];
                 tab.Command("listen");
                 tab.Command("stop 201");
                 Assert.True(TestHost.WaitFor(() => row.ServerStatus == eServerStatus.SERVER_IDLE && !model.RunningItems.ContainsKey(201), 30));
