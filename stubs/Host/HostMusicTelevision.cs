@@ -92,19 +92,14 @@ namespace IxroVexHost
         private int testNumber;
         private volatile string testFound;
 
-        // the volume (percent) and mute of what it plays, as the global player's controls set them
-        public int Volume { get; private set; }
-        public bool IsMuted { get; private set; }
-
+        // the volume (percent) and mute of what it plays, as the global player's controls set them: logged
         public void setMuted(bool muted)
         {
-            IsMuted = muted;
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host player: " + (muted ? "muted" : "not muted"));
         }
 
         public void setVolume(int percent)
         {
-            Volume = percent;
             Logger.Instance().WriteLog(LogLevels.logINFO, "Host player: volume " + percent + "%");
         }
 
