@@ -127,7 +127,7 @@ namespace NewArtistBrowser
                 Canvas.SetLeft(imageControl, data.centerX - data.imagesEllipsis.maxRadiusX);
                 Canvas.SetTop(imageControl, data.centerY - data.imagesEllipsis.maxRadiusY);
 
-                label.Width = imageControl.ActualWidth;
+                label.Width = imageControl.Width;
                 Canvas.SetLeft(label, data.centerX - data.imagesEllipsis.maxRadiusX);
                 Canvas.SetTop(label, data.centerY + data.imagesEllipsis.maxRadiusY);
             }
