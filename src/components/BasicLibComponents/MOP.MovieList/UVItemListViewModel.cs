@@ -143,8 +143,8 @@ namespace MOP
 
         public void updateAlternationIndex()
         {
-            if (this.Count > 0)
-                this[0].AlternationIndex = 0;
+            for (int i = 0; i < this.Count; i++)
+                this[i].AlternationIndex = i;
         }
         public void update()
         {
