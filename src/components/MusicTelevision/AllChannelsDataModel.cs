@@ -149,9 +149,11 @@ namespace MusicTelevision
                         File.Delete(imageNonPseudonamespacedName);
                     }
 
-                    WebClient webClient = new WebClient();
-                    Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to download logo from " + imageURL);
-                    webClient.DownloadFile(imageURL, imageNonPseudonamespacedName);
+                    using (WebClient webClient = new WebClient())
+                    {
+                        Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to download logo from " + imageURL);
+                        webClient.DownloadFile(imageURL, imageNonPseudonamespacedName);
+                    }
 
                     Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to load logo from disk " + imageNonPseudonamespacedName);
                     Logo = ImageUtils.GetImageFromFile(imageNonPseudonamespacedName, true);
