@@ -187,6 +187,7 @@ namespace MusicTelevision
 					Logger.Instance().WriteLog(LogLevels.ALL_LOG, ee.Message);
 				}
 			}
+			net.Dispose();
 			Logger.Instance().WriteLog(LogLevels.ALL_LOG, "d/l" + (!String.IsNullOrEmpty(strRet) ? " SUCCEEDED" : " FAILED"));
 			return strRet;
 		}
@@ -214,19 +215,22 @@ namespace MusicTelevision
 				string process = Path.Combine(GenUtils.GetAppDir(), "7za.exe");
 				string args = "e -y -o\"" + strTempFolder + "\" \"" + strDLFullPath + "\"";
 				ProcessStartInfo psi = new ProcessStartInfo(process, args) { WindowStyle = ProcessWindowStyle.Hidden };
-				System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi);
-				proc.WaitForExit(300000); //wait for 5 whole minutes for 7za to unzip the fickle file
-				bool isOK = proc.HasExited;
-				Logger.Instance().WriteLog(LogLevels.ALL_LOG, "unpack has " + (isOK ? "succeeded, now will move file to place" : "failed"));
-				if (!isOK)
+				bool isOK;
+				using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
 				{
-					proc.Kill();
-					if (File.Exists(strExtractDestination))
-						File.Delete(strExtractDestination);
-				}
-				else
-				{
-					FileMoves(strExtractDestination, m_strStationsFullPath + ".new");
+					proc.WaitForExit(300000); //wait for 5 whole minutes for 7za to unzip the fickle file
+					isOK = proc.HasExited;
+					Logger.Instance().WriteLog(LogLevels.ALL_LOG, "unpack has " + (isOK ? "succeeded, now will move file to place" : "failed"));
+					if (!isOK)
+					{
+						proc.Kill();
+						if (File.Exists(strExtractDestination))
+							File.Delete(strExtractDestination);
+					}
+					else
+					{
+						FileMoves(strExtractDestination, m_strStationsFullPath + ".new");
+					}
 				}
 
 				if (File.Exists(strDLFullPath))
@@ -248,8 +252,11 @@ namespace MusicTelevision
 			try
 			{
 				int nVersion = 0;
-				WebClient net = new WebClient();
-				byte[] b = net.DownloadData(mtvBusinessLogic.Config.VersionURL);
+				byte[] b;
+				using (WebClient net = new WebClient())
+				{
+					b = net.DownloadData(mtvBusinessLogic.Config.VersionURL);
+				}
 				MemoryStream ms = new MemoryStream(b);
 				XmlTextReader tr = new XmlTextReader(ms);
 				tr.XmlResolver = null;
