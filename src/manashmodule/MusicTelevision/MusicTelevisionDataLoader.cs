@@ -215,23 +215,21 @@ namespace MusicTelevision
 				string process = Path.Combine(GenUtils.GetAppDir(), "7za.exe");
 				string args = "e -y -o\"" + strTempFolder + "\" \"" + strDLFullPath + "\"";
 				ProcessStartInfo psi = new ProcessStartInfo(process, args) { WindowStyle = ProcessWindowStyle.Hidden };
-				bool isOK;
-				using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
+				System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi);
+				proc.WaitForExit(300000); //wait for 5 whole minutes for 7za to unzip the fickle file
+				bool isOK = proc.HasExited;
+				Logger.Instance().WriteLog(LogLevels.ALL_LOG, "unpack has " + (isOK ? "succeeded, now will move file to place" : "failed"));
+				if (!isOK)
 				{
-					proc.WaitForExit(300000); //wait for 5 whole minutes for 7za to unzip the fickle file
-					isOK = proc.HasExited;
-					Logger.Instance().WriteLog(LogLevels.ALL_LOG, "unpack has " + (isOK ? "succeeded, now will move file to place" : "failed"));
-					if (!isOK)
-					{
-						proc.Kill();
-						if (File.Exists(strExtractDestination))
-							File.Delete(strExtractDestination);
-					}
-					else
-					{
-						FileMoves(strExtractDestination, m_strStationsFullPath + ".new");
-					}
+					proc.Kill();
+					if (File.Exists(strExtractDestination))
+						File.Delete(strExtractDestination);
 				}
+				else
+				{
+					FileMoves(strExtractDestination, m_strStationsFullPath + ".new");
+				}
+				proc.Dispose();
 
 				if (File.Exists(strDLFullPath))
 				{
