@@ -352,7 +352,8 @@ namespace Podcast
                 UIDispatcher.BeginInvoke((Action)(() =>
                 {
                     PodcastLRUView.Instance.UpdateLRUItems();
-                    if (dataModel.View is PodcastLRUView || dataModel.View is PodcastRootView)
+                    // while the root view loads, its completion requests the LRU podcasts itself
+                    if (dataModel.View is PodcastLRUView || (dataModel.View is PodcastRootView && !PodcastRootView.Instance.IsRefreshing))
                     {
                         RequestPodcastView(PodcastLRUView.Instance);
                     }
