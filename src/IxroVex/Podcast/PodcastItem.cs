@@ -352,7 +352,7 @@ namespace Podcast {
     }
 
     private void episode_RecordingChangedEvent(PodcastEpisodeItem episode) {
-      if (!IsProcessing) {
+      if (!episode.IsProcessing) {
         recordingEpisodes.Remove(episode);
       } else if (!recordingEpisodes.ContainsKey(episode) || IsAutoSubscribed) {
         recordingEpisodes[episode] = IsAutoSubscribed;
