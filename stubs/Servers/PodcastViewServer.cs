@@ -60,7 +60,7 @@ namespace StandInServers
             {
                 return EpisodeFile(path);
             }
-            // the client URL-encodes the logo's name, the artwork's with the platform's folder separator
+            // the client escapes the label logo's path and URL-encodes the artwork's name with the platform's folder separator
             string logo = Uri.UnescapeDataString(path.Substring(1));
             if (logo.StartsWith("podcast_logo/") || logo.StartsWith("podcast_logo\\"))
             {

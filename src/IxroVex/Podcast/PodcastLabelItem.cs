@@ -53,7 +53,7 @@ namespace Podcast
 				try
 				{
 					UriBuilder uriBuilder = new UriBuilder(IxroVex.TormeraViewServers.BestServer);
-					uriBuilder.Path = HttpUtility.UrlEncode(logo);
+					uriBuilder.Path = logo;
 					return new CachedImage(logo, uriBuilder.Uri.AbsoluteUri);
 				}
 				catch( Exception ) {  }
