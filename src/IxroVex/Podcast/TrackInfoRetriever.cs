@@ -82,7 +82,7 @@ namespace IxroVex.Utils {
 
     public TrackInfo RetrieveTrackInfo(string artist, string trackName, object userData) {
       Dictionary<TrackInfo, HashSet<object>> tracksToRetrieve = null;
-      lock (pendingTracks) {
+      lock (pendingTracks) lock (cachedTracks) {
         var trackInfo = new TrackInfo(artist, trackName);
         if (cachedTracks.ContainsKey(trackInfo)) {
           return cachedTracks[trackInfo];
@@ -108,7 +108,7 @@ namespace IxroVex.Utils {
         IEnumerable userData = tracksToRetrieve[trackInfo];
         string response = RequestTrackInfo(trackInfo);
         if (ParseResponseAndCompleteTrackInfo(response, trackInfo)) {
-          lock (pendingTracks) {
+          lock (cachedTracks) {
             if (!cachedTracks.ContainsKey(trackInfo)) {
               cachedTracks[trackInfo] = trackInfo;
             }
@@ -143,10 +143,15 @@ namespace IxroVex.Utils {
         uriBuilder.Query = QueryFrom(trackInfo);
         HttpWebRequest request = WebRequest.Create(uriBuilder.Uri.AbsoluteUri) as HttpWebRequest;
         request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-        var response = request.GetResponse();
-        var stream = response.GetResponseStream();
-        var reader = new StreamReader(stream, Encoding.UTF8);
-        return reader.ReadToEnd();
+        using (var response = request.GetResponse())
+        using (var stream = response.GetResponseStream())
+        using (var reader = new StreamReader(stream, Encoding.UTF8)) {
+          return reader.ReadToEnd();
+        }
+      } catch (WebException e) {
+        if (e.Response != null) {
+          e.Response.Close();
+        }
       } catch (Exception) {}
       return String.Empty;
     }
