@@ -51,7 +51,10 @@ namespace Podcast
             {
                 try
                 {
-                    cache[PodcastId].Remove(Id);
+                    if (!cache[PodcastId][Id].IsAlive)
+                    {
+                        cache[PodcastId].Remove(Id);
+                    }
                     if (cache[PodcastId].Count == 0)
                     {
                         cache.Remove(PodcastId);

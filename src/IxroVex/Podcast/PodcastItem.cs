@@ -48,17 +48,20 @@ namespace Podcast {
     ~PodcastItem() {
       lock (cache) {
         try {
-          cache.Remove(GetHashCode());
+          var key = Tuple.Create(IsSearchResult, GetHashCode());
+          if (!cache[key].IsAlive) {
+            cache.Remove(key);
+          }
         } catch (Exception e) {
           var t = e.Message;
         }
       }
     }
 
-    private static PodcastItem TryToGetFromCache(int hashCode) {
+    private static PodcastItem TryToGetFromCache(Tuple<bool, int> key) {
       lock (cache) {
-        if (cache.ContainsKey(hashCode)) {
-          PodcastItem cachedItem = cache[hashCode].Target as PodcastItem;
+        if (cache.ContainsKey(key)) {
+          PodcastItem cachedItem = cache[key].Target as PodcastItem;
           if (cachedItem != null) {
             return cachedItem;
           }
@@ -68,7 +71,7 @@ namespace Podcast {
     }
 
     internal static PodcastItem Create(jData.Podcast jPodcast) {
-      PodcastItem cachedItem = TryToGetFromCache(jPodcast.podcastId);
+      PodcastItem cachedItem = TryToGetFromCache(Tuple.Create(false, jPodcast.podcastId));
       if (cachedItem == null) {
         cachedItem = new PodcastItem(jPodcast);
       }
@@ -77,7 +80,7 @@ namespace Podcast {
 
     internal static PodcastItem Create(jData.PodcastEpisodeSearchResult searchResult) {
       int hashCode = PodcastEpisodeItem.Create(searchResult).GetHashCode();
-      PodcastItem cachedItem = TryToGetFromCache(hashCode);
+      PodcastItem cachedItem = TryToGetFromCache(Tuple.Create(true, hashCode));
       if (cachedItem == null) {
         cachedItem = new PodcastItem(searchResult);
       }
@@ -86,7 +89,7 @@ namespace Podcast {
 
     private static void PutIntoCache(PodcastItem podcast) {
       lock (cache) {
-        cache[podcast.GetHashCode()] = new WeakReference(podcast);
+        cache[Tuple.Create(podcast.IsSearchResult, podcast.GetHashCode())] = new WeakReference(podcast);
       }
     }
 
@@ -399,7 +402,7 @@ namespace Podcast {
     private DateTime lastRecordedEpisodeTime = DateTime.MinValue;
     private bool isArtworkLoadingAllowed = true;
 
-    private static Dictionary<int, WeakReference> cache = new Dictionary<int, WeakReference>();
+    private static Dictionary<Tuple<bool, int>, WeakReference> cache = new Dictionary<Tuple<bool, int>, WeakReference>();
     private static Dictionary<PodcastEpisodeItem, bool> recordingEpisodes = new Dictionary<PodcastEpisodeItem, bool>();
     private bool isFavorite = false;
     private bool isAutoSubscribed = false;

@@ -109,7 +109,10 @@ namespace Podcast
             {
                 try
                 {
-                    cache.Remove(this.GetHashCode());
+                    if (!cache[this.GetHashCode()].IsAlive)
+                    {
+                        cache.Remove(this.GetHashCode());
+                    }
                 }
                 catch (System.Exception e)
                 {
@@ -209,8 +212,8 @@ namespace Podcast
             {
                 lock (cache)
                 {
-                    var item = from item2 in cache where (object)requestParams == (((item2.Value.Target) as PodcastEpisodesView).RequestUriParams) select item2;
-                    return item.First().Value.Target as PodcastEpisodesView;
+                    var item = from item2 in cache let view = item2.Value.Target as PodcastEpisodesView where view != null && (object)requestParams == view.RequestUriParams select view;
+                    return item.First();
                 }
             }
             catch (Exception) { return null; }
