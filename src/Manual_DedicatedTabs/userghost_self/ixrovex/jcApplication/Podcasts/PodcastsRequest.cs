@@ -151,6 +151,10 @@ namespace Podcast
                     {
                         IsUnauthorized = true;
                     }
+                    if (we.Response != null)
+                    {
+                        we.Response.Close();
+                    }
                 }
             }
         }
