@@ -35,7 +35,7 @@ namespace IxroVex.Utils
             {
                 try
                 {
-                    Path = System.IO.Path.Combine(CacheFolder, System.IO.Path.GetFileName(uri));
+                    Path = System.IO.Path.Combine(CacheFolder, System.Uri.EscapeDataString(uri));
                     isImageLoadingAllowed = true;
                 }
                 catch (Exception)
