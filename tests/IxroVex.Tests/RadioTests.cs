@@ -52,6 +52,9 @@ namespace IxroVex.Tests
                 Assert.Equal(b + "radio_view.php?query=jazz+berlin&" + common + "&" + simple, builder.BuildUrl(eRadioViewNavigationType.search, "/", "jazz berlin", false));
                 Assert.Equal(b + "radio_view_from_favs.php?" + common.Replace("rank", "none") + "&" + simple + "&limit=3", builder.BuildRequestServersUrl(3, false, false));
                 Assert.Equal(b + "radio_view_get_all_mirrors.php?streamId=101&" + common, builder.BuildStreamMirrorsUrl(101));
+                // wish hunting asks for the station of an observed stream: an address with its own query part stays one value
+                Assert.Equal(b + "radio_view_from_tc.php?url=http%3a%2f%2fstreams.example%2flive%3fid%3d7%26fmt%3dmp3&streamId=-1&" + common,
+                    builder.BuildWishHuntingServerUrl("http://streams.example/live?id=7&fmt=mp3", -1));
 
                 // advanced restrictions: per-format minimums, browse values or those for mass recording
                 restrictions.SwitchToAdvancedView();

@@ -468,7 +468,7 @@ namespace IxroVex.AutoRipContext
 
 		public string BuildWishHuntingServerUrl(string url,int streamId)
 		{
-			string url2 = string.Format(WISHHUNTING_SERVER_URL, url, streamId);
+			string url2 = string.Format(WISHHUNTING_SERVER_URL, HttpUtility.UrlEncode(url), streamId);
 			return AddCommonParam(url2, true);
 		}
 
