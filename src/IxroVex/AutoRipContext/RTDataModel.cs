@@ -242,8 +242,8 @@ namespace IxroVex.AutoRipContext
 
         public AutoRip.EnumOpenRecordingTimerButtonState OpenRecordingTimerButtonState
         {
-          get;
-          set;
+          get { return openRecordingTimerButtonState; }
+          set { SetAndNotify(ref openRecordingTimerButtonState, value, "OpenRecordingTimerButtonState"); }
         }
 
         public bool IsFacebookButtonEnabled
