@@ -1026,7 +1026,7 @@ namespace IxroVex.AutoRipContext
             }
             if (_serverLimit != int.MaxValue)
             {
-              _maxAlowedBandwidth = _bandwidthThreshold.MaxBitrate * _serverLimit;
+              _maxAlowedBandwidth = Math.Min(_bandwidthThreshold.MaxBitrate * _serverLimit, _bandwidthLimit);
             }
           }
 

@@ -123,6 +123,32 @@ namespace IxroVex.Tests
         }
 
         [WpfFact]
+        public void RaisingTheStationLimitWhileAutomaticRecordingRunsKeepsTheBandwidthLimit()
+        {
+            using (var test = new TestHost())
+            {
+                // both limits set in the config: 2 stations, 512 kbps
+                test.Settings["RadioMaxNrOfServers"] = "2";
+                test.Settings["RadioLimitBandwidth"] = "true";
+                test.Settings["RadioUserBandwidth"] = "512";
+                var app = new HostApp(test.Settings);
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
+                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+                app.Start();
+                RTBusinessLogic radio = app.Radio.Radio;
+                app.Radio.Command("mass");
+                Assert.True(TestHost.WaitFor(() => radio.RipManager.NotJustStartedServersCount == 2, 30));
+
+                // 5 stations now: 101 and 401 take 448 kbps, none of the others fits into the 512
+                var limits = (RippingLimitationDataModel)radio.LimitationBusinessLogic.LimitationDataModel;
+                ((RippingLimitation)limits.StationLimitation).CurrentLimit = 5;
+                radio.LimitationBusinessLogic.UpdateLimits();
+                Assert.Equal(new[] { 101, 401 }, ((RTDataModel)radio.DataModel).RunningItems.Keys.OrderBy(id => id));
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
         public void LicenceChangeHandsTheRipperTheStationLimitOfTheNewFeatures()
         {
             using (var test = new TestHost())
