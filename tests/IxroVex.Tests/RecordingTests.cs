@@ -203,6 +203,26 @@ namespace IxroVex.Tests
         }
 
         [WpfFact]
+        public void SelectingAFavouritesListWhenNoListIsLeftMarksNoStation()
+        {
+            using (var test = new TestHost())
+            {
+                HostApp app = StartHost(test);
+                RTBusinessLogic radio = app.Radio.Radio;
+                var favorites = (RadioFavoritesBusinessLogic)radio.RadioFavBsLogic;
+                foreach (string list in radio.DataModel.AllFavoriteStations.Keys.ToList())
+                {
+                    favorites.DeleteFavoriteList(list);
+                }
+
+                // the list asked for is gone as well: nothing to select, the mini player marks no favourite
+                radio.SelectFavoriteList("Jazz");
+                Assert.Empty(app.Radio.Engine.MiniPlayerFavorites);
+                app.Stop();
+            }
+        }
+
+        [WpfFact]
         public void WishHuntingRecordsTheStationTheServerFindsForTheObservedStream()
         {
             using (var test = new TestHost())

@@ -629,9 +629,12 @@ namespace IxroVex.AutoRipContext
 
             ManagedRadioBussinessLogic.ClearMiniPlayStationsFavState();
             List<int> streaIDList = new List<int>();
-            foreach (ManagedInterfaces.SynchronizedStation stn in _rtDataModel.AllFavoriteStations[_rtDataModel.ActiveFavoriteListName])
+            if (!string.IsNullOrEmpty(_rtDataModel.ActiveFavoriteListName) && _rtDataModel.AllFavoriteStations.ContainsKey(_rtDataModel.ActiveFavoriteListName))
             {
-                streaIDList.Add(stn.StationId);
+                foreach (ManagedInterfaces.SynchronizedStation stn in _rtDataModel.AllFavoriteStations[_rtDataModel.ActiveFavoriteListName])
+                {
+                    streaIDList.Add(stn.StationId);
+                }
             }
             ManagedRadioBussinessLogic.UpdateMiniPlayStationsFavState(streaIDList, true);
 
