@@ -126,7 +126,7 @@ namespace IxroVex.Favorites
         public virtual bool Equals(AutoRip.FavoriteStationInterface obj)
         {
             if (obj == null)
-                throw new NullReferenceException();
+                return false;
 
             if (String.Compare(this.Id, obj.Id, true) == 0)
                 return true;

@@ -92,8 +92,9 @@ namespace IxroVex.AutoRipContext
             {
                 HandleWebException(wx);
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Logger.Instance().WriteLog(LogLevels.logERROR, String.Format("View server request {0} failed: {1}", url, ex.Message));
             }
             finally
             {
@@ -142,9 +143,11 @@ namespace IxroVex.AutoRipContext
                     Stopwatch sw = Stopwatch.StartNew();
 
                     Stream requestStream = req.GetRequestStream();
-                    StreamWriter streamWriter = new StreamWriter(requestStream);
-                    streamWriter.Write(data);
-                    streamWriter.Flush();
+                    using (StreamWriter streamWriter = new StreamWriter(requestStream))
+                    {
+                        streamWriter.Write(data);
+                        streamWriter.Flush();
+                    }
                     requestStream.Close();
 
                     response = req.GetResponse() as HttpWebResponse;
@@ -156,8 +159,9 @@ namespace IxroVex.AutoRipContext
                 {
                     HandleWebException(wx);
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    Logger.Instance().WriteLog(LogLevels.logERROR, String.Format("View server post {0} failed: {1}", url, ex.Message));
                 }
                 finally
                 {

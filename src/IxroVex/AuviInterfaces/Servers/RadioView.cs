@@ -185,7 +185,10 @@ namespace IxroVex.AutoRipContext
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Logger.Instance().WriteLog(LogLevels.logERROR, "Cannot parse the radio view server response: " + ex.Message);
+            }
 
             return serverResultSet;
         }
