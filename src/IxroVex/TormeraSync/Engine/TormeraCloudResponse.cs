@@ -13,10 +13,16 @@ namespace IxroVex.TormeraSync.Engine
 
         public TormeraCloudResponse(string jsonString)
         {
-            Dictionary<string, object> response = JSON.Instance.Parse(jsonString) as Dictionary<string, object>;
-            if (response != null)
+            try
             {
-                this.response = response;
+                Dictionary<string, object> response = JSON.Instance.Parse(jsonString) as Dictionary<string, object>;
+                if (response != null)
+                {
+                    this.response = response;
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 
