@@ -8,6 +8,7 @@ using BelsaTra.Utils;
 using IxroVex.TormeraSync.Engine;
 using IxroVexHost;
 using ManagedInterfaces;
+using StandInServers;
 using Xunit;
 
 namespace IxroVex.Tests
@@ -97,6 +98,44 @@ namespace IxroVex.Tests
                 // (where WPF is present, the radio tab has given the new account its active list)
                 Assert.Equal(new[] { "Jazz" }, favourites.Items().Keys.Where(list => list != test.Settings["RadioActiveFavoriteList"]));
                 Assert.Equal(1, favourites.CountItemsInList("Jazz"));
+                app.Stop();
+            }
+        }
+
+        [Fact]
+        public void StationChangesMadeWhileTheServerRefusesUploadsReachItLater()
+        {
+            using (var test = new TestHost())
+            {
+                // the storage server takes no POST while it is busy
+                bool busy = false;
+                int refused = 0;
+                test.StandIns.Server.AddHost(StorageServer.Host, request =>
+                {
+                    if (busy && request.Method == "POST")
+                    {
+                        Interlocked.Increment(ref refused);
+                        return Response.Text(503, "\"busy\"");
+                    }
+                    return test.StandIns.Storage.Handle(request);
+                });
+                HostApp app = Start(test);
+                TormeraSync.ISyncCollection<SynchronizedStation> favourites = Sync.FavoriteStations;
+                favourites.Add(Station(1, "Rock"));
+                WaitFor(() => IsLive(test, "testuser", 1, "Rock"));
+
+                busy = true;
+                favourites.Add(Station(2, "Rock"));
+                WaitFor(() => refused == 1);
+                favourites.Synchronize();
+                WaitFor(() => refused == 2);
+                Thread.Sleep(500); // the client takes the refusal in
+                // uploads now wait for the retry, which takes the station's new name along
+                SynchronizedStation renamed = Station(1, "Rock");
+                renamed.Name = "Rock FM";
+                favourites.Add(new[] { renamed });
+                busy = false;
+                WaitFor(() => IsLive(test, "testuser", 2, "Rock") && Stored(test, "testuser", 1, "Rock").payload.Contains("Rock FM"));
                 app.Stop();
             }
         }

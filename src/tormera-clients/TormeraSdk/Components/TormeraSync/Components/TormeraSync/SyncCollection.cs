@@ -314,6 +314,7 @@ namespace IxroVex.TormeraSync
                     {
                         metadata = existentItem.SyncInfo;
                         existentItem.Payload = item;
+                        SetModified(existentItem);
                         _GroupedPayloadToWboSyncItem[_payloadMetadata.GroupByProperty(existentItem.Payload)].updateItemData(existentItem);
                         newItem = false;
                     }
@@ -360,6 +361,7 @@ namespace IxroVex.TormeraSync
                 {
                     metadata = existentItem.SyncInfo;
                     existentItem.Payload = item;
+                    SetModified(existentItem);
                     _GroupedPayloadToWboSyncItem[_payloadMetadata.GroupByProperty(existentItem.Payload)].updateItemData(existentItem);
                     isNewItem = false;
                 }
