@@ -97,7 +97,7 @@ namespace IxroVex
                     mThread.Start();
                     return true;
                 }
-                catch (HttpListenerException)
+                catch (Exception)   // mono reports a port in use as SocketException
                 {
                     Logger.Instance().WriteLog(LogLevels.cLogDebug, String.Format("AnywhereHTTPServer failed to start for {0}", mAddress));
                     return false;

@@ -250,8 +250,11 @@ namespace IxroVex.TormeraSync
 
             if (!string.IsNullOrEmpty(changedColId))
             {
-                eCollection colType = (eCollection)Enum.Parse(typeof(eCollection), changedColId); 
-                OnTormeraSyncCollectionChanged(colType);
+                eCollection colType;
+                if (Enum.TryParse(changedColId, out colType))
+                {
+                    OnTormeraSyncCollectionChanged(colType);
+                }
             }
 
         }

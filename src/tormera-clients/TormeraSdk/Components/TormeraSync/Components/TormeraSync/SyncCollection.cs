@@ -206,6 +206,7 @@ namespace IxroVex.TormeraSync
             {
                 if (!synchronizationInProgress)
                 {
+                    synchronizationInProgress = true;
                     synchorinizationDelegate.BeginInvoke(new AsyncCallback(SynchronizeCallback), null);
                 }
                 else if(!delayedSyncTimer.Enabled)
@@ -712,7 +713,7 @@ namespace IxroVex.TormeraSync
                         foreach (PropertyInfo property in properties)
                         {
 
-                            if (property.GetValue(item.Payload, null) as string == _payloadMetadata.GroupByProperty(item.Payload))
+                            if (property.Equals(_payloadMetadata.GroupByPropertyInfo(item.Payload)))
                             {
                                 property.SetValue(newPayload, newName, null);
                             }
@@ -723,6 +724,7 @@ namespace IxroVex.TormeraSync
                         }
 
                         SyncInfo newMetadata = new SyncInfo(_payloadMetadata.GenerateId(newPayload), -1, item.SyncInfo.SortIndex);
+                        _payloadMetadata.SetSyncId(newPayload, newMetadata.Id);
                         newWboItem.SyncInfo = newMetadata;
                         newWboItem.Payload = newPayload;
                         _GroupedPayloadToWboSyncItem[newName].Add(newWboItem);
@@ -1275,8 +1277,8 @@ namespace IxroVex.TormeraSync
         {
             lock (threadLock)
             {
-                Synchronize();
                 delayedSyncTimer.Enabled = false;
+                Synchronize();
             }
         }
 
