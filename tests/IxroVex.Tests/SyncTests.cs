@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -102,40 +103,86 @@ namespace IxroVex.Tests
             }
         }
 
+        // The storage server, refusing the program's uploads (POSTs naming its UUID) while it is busy.
+        private sealed class BusyStorage
+        {
+            public volatile bool Busy;
+            public int Refused;
+
+            public BusyStorage(TestHost test)
+            {
+                test.StandIns.Server.AddHost(StorageServer.Host, request =>
+                {
+                    if (Busy && request.Method == "POST" && request.Headers["X-TORMERA-EVENT-RESOURCE"] == test.Settings["UUID"])
+                    {
+                        Interlocked.Increment(ref Refused);
+                        return Response.Text(503, "\"busy\"");
+                    }
+                    return test.StandIns.Storage.Handle(request);
+                });
+            }
+        }
+
         [Fact]
         public void StationChangesMadeWhileTheServerRefusesUploadsReachItLater()
         {
             using (var test = new TestHost())
             {
-                // the storage server takes no POST while it is busy
-                bool busy = false;
-                int refused = 0;
-                test.StandIns.Server.AddHost(StorageServer.Host, request =>
-                {
-                    if (busy && request.Method == "POST")
-                    {
-                        Interlocked.Increment(ref refused);
-                        return Response.Text(503, "\"busy\"");
-                    }
-                    return test.StandIns.Storage.Handle(request);
-                });
+                var storage = new BusyStorage(test);
                 HostApp app = Start(test);
                 TormeraSync.ISyncCollection<SynchronizedStation> favourites = Sync.FavoriteStations;
                 favourites.Add(Station(1, "Rock"));
                 WaitFor(() => IsLive(test, "testuser", 1, "Rock"));
 
-                busy = true;
+                storage.Busy = true;
                 favourites.Add(Station(2, "Rock"));
-                WaitFor(() => refused == 1);
+                WaitFor(() => storage.Refused >= 1);
                 favourites.Synchronize();
-                WaitFor(() => refused == 2);
+                WaitFor(() => storage.Refused >= 2);
                 Thread.Sleep(500); // the client takes the refusal in
                 // uploads now wait for the retry, which takes the station's new name along
                 SynchronizedStation renamed = Station(1, "Rock");
                 renamed.Name = "Rock FM";
                 favourites.Add(new[] { renamed });
-                busy = false;
+                storage.Busy = false;
                 WaitFor(() => IsLive(test, "testuser", 2, "Rock") && Stored(test, "testuser", 1, "Rock").payload.Contains("Rock FM"));
+                app.Stop();
+            }
+        }
+
+        // Another device of the account stores an entry of the last playlist.
+        private static void AddFromAnotherDevice(HostApp app, LastPlaylistEntry entry)
+        {
+            new TormeraCloudComunicator(app.Interfaces.Login.getCurrentAccount(), TormeraSync.eCollection.lastplaylistentries).UpdateWBO(new List<WeaveBasicObject>
+            {
+                new WeaveBasicObject(Guid.NewGuid().ToString(), fastJSON.JSON.Instance.ToJSON(entry, false)) { sortindex = 100 }
+            });
+        }
+
+        [Fact]
+        public void EntryInsertedAtTheEndOfTheLastPlaylistWhileARemovalWaitsForTheServer()
+        {
+            using (var test = new TestHost())
+            {
+                var storage = new BusyStorage(test);
+                var app = new HostApp(test.Settings);
+                var played = new LastPlaylistEntry();
+                AddFromAnotherDevice(app, played);
+                app.Start();
+                TormeraSync.ISyncCollection<LastPlaylistEntry> lastPlaylist = Sync.LastPlaylistEntries;
+                storage.Busy = true;
+                lastPlaylist.Remove(lastPlaylist.ItemsFromList(string.Empty).Single());
+                WaitFor(() => storage.Refused >= 1);
+
+                // an entry played before comes in while the removal waits: the list holds it and the removed one
+                AddFromAnotherDevice(app, new LastPlaylistEntry { CreationTime = played.CreationTime.AddHours(-1) });
+                lastPlaylist.Synchronize();
+                WaitFor(() => lastPlaylist.ItemsFromList(string.Empty).Count() == 1);
+
+                lastPlaylist.Insert(new[] { new LastPlaylistEntry() }, 1);
+                storage.Busy = false;
+                lastPlaylist.Synchronize();
+                WaitFor(() => test.StandIns.Storage.Items("testuser", "lastplaylistentries").Count(w => w.sortindex >= 0) == 2);
                 app.Stop();
             }
         }

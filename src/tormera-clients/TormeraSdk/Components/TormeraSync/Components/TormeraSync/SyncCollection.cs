@@ -447,7 +447,7 @@ namespace IxroVex.TormeraSync
 
                     }
 
-                    sortIndexOfItemOnPrevIndex = itemCollection.Items()[index].SyncInfo.SortIndex;
+                    sortIndexOfItemOnPrevIndex = index < itemCollection.Items().Count ? itemCollection.Items()[index].SyncInfo.SortIndex : 0;
                 }
                 else
                 {
@@ -512,7 +512,7 @@ namespace IxroVex.TormeraSync
 
                     }
 
-                    sortIndexOfItemOnPrevIndex = itemCollection.Items()[index].SyncInfo.SortIndex;
+                    sortIndexOfItemOnPrevIndex = index < itemCollection.Items().Count ? itemCollection.Items()[index].SyncInfo.SortIndex : 0;
                 }
                 else
                 {
@@ -585,7 +585,7 @@ namespace IxroVex.TormeraSync
 
                     }
 
-                    sortIndexOfItemOnPrevIndex = itemCollection.Items()[index].SyncInfo.SortIndex;
+                    sortIndexOfItemOnPrevIndex = index < itemCollection.Items().Count ? itemCollection.Items()[index].SyncInfo.SortIndex : 0;
                 }
                 else
                 {
