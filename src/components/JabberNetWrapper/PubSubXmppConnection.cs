@@ -133,10 +133,10 @@ namespace JabberNetWrapper
                         continue;
                     }
 
-                    // add in array
-                    if (nodeName != null)
+                    // filter by node, add in array
+                    if (nodeName != null && sub.NodeName != nodeName)
                     {
-                        sub.NodeName = nodeName;
+                        continue;
                     }
                     subscriptionsList.Add(sub);
                 }
