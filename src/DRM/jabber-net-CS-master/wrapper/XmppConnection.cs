@@ -51,7 +51,11 @@ namespace JabberNetWrapper
 
         ~XmppConnection() 
         {
-            Logout();
+            // ends the stream without waiting for its end: the finalizer thread must not block
+            if (jClient.IsAuthenticated)
+            {
+                jClient.Close();
+            }
         }
 
         private static bool jClient_OnInvalidCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
