@@ -36,7 +36,7 @@ namespace JabberNetWrapper
             string nodeName = subElem.GetAttribute("node");
             string jid = subElem.GetAttribute("jid");
             string subId = subElem.GetAttribute("subid");
-            if (nodeName == null || jid == null || subId == null) return null;
+            if (nodeName.Length == 0 || jid.Length == 0) return null; // subid is optional
             return new Subscription(nodeName, jid, subId);
         }
     }
