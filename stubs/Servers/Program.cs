@@ -16,7 +16,7 @@ namespace StandInServers
         {
             Server = new StandInServer(port);
             xmpp = new XmppPublisher(xmppServer);
-            Sessions = new SessionServer();
+            Sessions = new SessionServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "accounts.txt"));
             Server.AddHost(SessionServer.Host, Sessions.Handle);
             var musicTelevision = new MusicTelevisionServer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "mtv-channels.txt"));
             Server.AddHost(MusicTelevisionServer.Host, musicTelevision.Handle);

@@ -1,8 +1,10 @@
-// Stand-in for the Tormera session server (http://session-server.example/1.0/): opens, pings and deletes
-// server sessions tied to the account that opened them, and answers the Facebook like/share requests of a
-// session with the documented status codes and error numbers.
+// Stand-in for the Tormera session server (https://session-server.example/1.0/, answered over https only): opens
+// server sessions tied to the account that opened them (none, or an account of data/accounts.txt with its
+// password), pings and deletes them, and answers the Facebook like/share requests of a session with the
+// documented status codes and error numbers.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using fastJSON;
 using IxroVex.TormeraSessions;
 
@@ -14,6 +16,19 @@ namespace StandInServers
 
         // session id -> the request that opened it (account, client uuid, version)
         private readonly Dictionary<string, SessionRequestData> sessions = new Dictionary<string, SessionRequestData>();
+        private readonly Dictionary<string, string> accounts = new Dictionary<string, string>();
+
+        public SessionServer(string accountsFile)
+        {
+            foreach (string line in File.ReadAllLines(accountsFile))
+            {
+                int colon = line.IndexOf(':');
+                if (colon > 0 && !line.StartsWith("#"))
+                {
+                    accounts[line.Substring(0, colon)] = line.Substring(colon + 1);
+                }
+            }
+        }
 
         public SessionRequestData GetSession(string sessionId)
         {
@@ -31,6 +46,10 @@ namespace StandInServers
 
         public Response Handle(Request request)
         {
+            if (request.Url.Scheme != "https")
+            {
+                return null;
+            }
             if (!request.IsSigned)
             {
                 return Error(401, 2, "request is not signed");
@@ -77,6 +96,11 @@ namespace StandInServers
             if (data == null || data.tormera_kind == null)
             {
                 return Error(400, 3, "missing session data");
+            }
+            string password;
+            if (!string.IsNullOrEmpty(data.username) && (!accounts.TryGetValue(data.username, out password) || password != (data.password ?? string.Empty)))
+            {
+                return Error(401, 1, "user name or password is wrong");
             }
             string sessionId = Guid.NewGuid().ToString("N");
             lock (sessions)

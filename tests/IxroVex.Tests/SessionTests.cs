@@ -10,7 +10,7 @@ namespace IxroVex.Tests
     {
         private static void DeleteOnServer(string sessionId)
         {
-            string url = "http://session-server.example/1.0/" + sessionId + "/session/delete";
+            string url = "https://session-server.example/1.0/" + sessionId + "/session/delete";
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentLength = 0;
@@ -31,7 +31,11 @@ namespace IxroVex.Tests
                 Assert.Equal("1.0.0.0", opened.tormera_version);
                 Assert.Equal("PC", opened.tormera_kind);
 
-                TormeraSession.Instance.PingSession();
+                // more pings than the connections the program opens at once: each one gives its connection back
+                for (int i = 0; i <= ServicePointManager.DefaultConnectionLimit; i++)
+                {
+                    TormeraSession.Instance.PingSession();
+                }
                 Assert.Equal(sessionId, TormeraSession.Instance.SessionId);
 
                 app.Stop();
@@ -56,7 +60,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void SessionIsRenewedAfterAnUnknownSessionPingAndAnAccountChange()
+        public void SessionIsRenewedAfterAnUnknownSessionPingAndAnAccountChangeButNotWithAWrongPassword()
         {
             using (var test = new TestHost())
             {
@@ -75,6 +79,10 @@ namespace IxroVex.Tests
                 Assert.NotEqual(second, third);
                 Assert.Null(test.StandIns.Sessions.GetSession(second));
                 Assert.Equal("testuser2", test.StandIns.Sessions.GetSession(third).username);
+
+                app.Interfaces.Login.SwitchAccount("testuser", "wrong", false);
+                Assert.Equal(string.Empty, TormeraSession.Instance.SessionId);
+                Assert.Equal(0, test.StandIns.Sessions.Count);
 
                 app.Stop();
                 Assert.Equal(0, test.StandIns.Sessions.Count);

@@ -41,7 +41,7 @@ namespace IxroVex.TormeraSessions
         #endregion
         
         #region Private variables
-        private const string baseUrl = "http://session-server.example/1.0/";
+        private const string baseUrl = "https://session-server.example/1.0/";
 
         const int pingingInterval = 200000;  // 200 seconds
         private ITormeraLogin tormeraLogin;
@@ -190,8 +190,12 @@ namespace IxroVex.TormeraSessions
             using (new ScopedTraceNET("TormeraSession.InitSession"))
             {
                 HttpWebResponse response = sendSessionRequest(SessionRequestTypes.Init, account);
-                if (response == null)
+                if (response == null || response.StatusCode != HttpStatusCode.OK)
                 {
+                    if (response != null)
+                    {
+                        response.Close();
+                    }
                     lastUsedTormeraAccount = null;
                     SessionId = String.Empty;
                     return false;
@@ -257,7 +261,11 @@ namespace IxroVex.TormeraSessions
         {
             stopPinging();
 
-            sendSessionRequest(SessionRequestTypes.Invalidate, null);
+            HttpWebResponse response = sendSessionRequest(SessionRequestTypes.Invalidate, null);
+            if (response != null)
+            {
+                response.Close();
+            }
             SessionId = String.Empty;
         }
 
@@ -278,6 +286,10 @@ namespace IxroVex.TormeraSessions
                 {
                     InitSession(lastUsedTormeraAccount);
                 }
+            }
+            if (response != null)
+            {
+                response.Close();
             }
         }
         #endregion
@@ -429,6 +441,7 @@ namespace IxroVex.TormeraSessions
                 switch (response.StatusCode)
                 {
                     case HttpStatusCode.OK:
+                        response.Close();
                         return FacebookRequestResponseType.Success;
                     case HttpStatusCode.BadRequest:
                         mustReconnect = (14 == getFacebookErrorResponseNumber(response));
@@ -444,6 +457,7 @@ namespace IxroVex.TormeraSessions
                         break;
                 }
                 Logger.Instance().WriteLog(LogLevels.logERROR, String.Format("Cannot like radio/podcast station on facebook; response={0}, requestNewToken={1}", response.StatusCode, mustReconnect.ToString()));
+                response.Close();
 
                 if (mustReconnect)
                 {
