@@ -156,7 +156,7 @@ namespace FbLogin
             ((HttpWebRequest)request).ServicePoint.Expect100Continue = false;
             request.Headers.Add(authenticationHeader);
             request.Method = "POST";
-            StringBuilder requestBody = new StringBuilder(string.Format("\"tormeralogin\": \"{0}\", \"password\": \"{1}\"", newUserName, newPassword));
+            StringBuilder requestBody = new StringBuilder(string.Format("\"tormeralogin\": \"{0}\", \"password\": \"{1}\"", HttpUtility.JavaScriptStringEncode(newUserName), HttpUtility.JavaScriptStringEncode(newPassword)));
             requestBody.Insert(0, "{");
             requestBody.Append("}");
             FbMapperError error;
@@ -212,12 +212,12 @@ namespace FbLogin
         {
             try
             {
-                Stream postStream = request.GetRequestStream();
-                StreamWriter sw = new StreamWriter(postStream);
-                sw.Write(requestMessage);
-                sw.Flush();
-
-                postStream.Close();
+                using (Stream postStream = request.GetRequestStream())
+                {
+                    StreamWriter sw = new StreamWriter(postStream);
+                    sw.Write(requestMessage);
+                    sw.Flush();
+                }
                 error = FbMapperError.NoError;
                 return GetResponse(request, out error);
             }
@@ -274,6 +274,7 @@ namespace FbLogin
                     string contents = reader.ReadToEnd();
                     errorCode = parseErrorCode(contents);
                 }
+                errorResponse.Close();
             }
 
             switch (errorCode)
@@ -354,7 +355,7 @@ namespace FbLogin
             int startPos = errorCode.IndexOf(needle);
             if (-1 != startPos)
             {
-                string nextDigit = errorCode.Substring(startPos + needle.Length, 3);
+                string nextDigit = errorCode.PadRight(startPos + needle.Length + 3).Substring(startPos + needle.Length, 3);
                 if (!int.TryParse(nextDigit, out ret))
                 {
                     nextDigit = nextDigit.Remove(2);

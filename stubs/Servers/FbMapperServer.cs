@@ -146,7 +146,7 @@ namespace StandInServers
         // The service's error body: the client reads the number after `errorno": `.
         private static Response Error(int status, int errorNumber, string description)
         {
-            return Response.Text(status, string.Format("{{\"errorno\": {0}, \"description\": \"{1}\"}}", errorNumber, description));
+            return Response.Text(status, string.Format("{{\"description\": \"{1}\", \"errorno\": {0}}}", errorNumber, description));
         }
     }
 }

@@ -159,6 +159,7 @@ namespace IxroVex.Tests
             using (new TestHost())
             {
                 var mapper = new FbMapper();
+                string secret = "se\"c\\ret"; // a quote and a backslash
                 string annaToken = null, benToken = null;
                 new FbConnect().ContainsAccessToken(SignInToFacebook("anna@example.org", "anna-pw"), ref annaToken);
                 new FbConnect().ContainsAccessToken(SignInToFacebook("ben@example.org", "ben-pw"), ref benToken);
@@ -169,22 +170,22 @@ namespace IxroVex.Tests
                 Assert.Equal(anna.tormeralogin, found.tormeralogin);
                 Assert.Equal("0", found.permanent);
 
-                Assert.Equal(FbMapperError.AuthenticationFailed, mapper.MakeTempAccountPermanent(anna.tormeralogin, Basic(anna.tormeralogin, "wrong"), "anna", "secret"));
-                Assert.Equal(FbMapperError.NoError, mapper.MakeTempAccountPermanent(anna.tormeralogin, Basic(anna.tormeralogin, anna.password), "anna", "secret"));
+                Assert.Equal(FbMapperError.AuthenticationFailed, mapper.MakeTempAccountPermanent(anna.tormeralogin, Basic(anna.tormeralogin, "wrong"), "anna", secret));
+                Assert.Equal(FbMapperError.NoError, mapper.MakeTempAccountPermanent(anna.tormeralogin, Basic(anna.tormeralogin, anna.password), "anna", secret));
                 mapper.GetTormeraLogin("100001", ref found);
                 Assert.Equal("anna", found.tormeralogin);
                 Assert.Equal("1", found.permanent);
 
-                Assert.Equal(FbMapperError.NoError, mapper.UpdateFbMapp("anna", Basic("anna", "secret"), "uuid-1", "100002", benToken));
+                Assert.Equal(FbMapperError.NoError, mapper.UpdateFbMapp("anna", Basic("anna", secret), "uuid-1", "100002", benToken));
                 ClientFb mapping = null;
-                Assert.Equal(FbMapperError.NoError, mapper.GetFbLogin("anna", Basic("anna", "secret"), ref mapping));
+                Assert.Equal(FbMapperError.NoError, mapper.GetFbLogin("anna", Basic("anna", secret), ref mapping));
                 Assert.Equal("Ben Cole", mapping.facebookname);
                 Assert.Equal(FbMapperError.NotFound, mapper.GetTormeraLogin("100001", ref found));
                 mapper.GetTormeraLogin("100002", ref found);
                 Assert.Equal("anna", found.tormeralogin);
 
-                mapper.DeleteMapping("anna", Basic("anna", "secret"));
-                Assert.Equal(FbMapperError.NotFound, mapper.GetFbLogin("anna", Basic("anna", "secret"), ref mapping));
+                mapper.DeleteMapping("anna", Basic("anna", secret));
+                Assert.Equal(FbMapperError.NotFound, mapper.GetFbLogin("anna", Basic("anna", secret), ref mapping));
             }
         }
     }
