@@ -51,8 +51,8 @@ namespace StandInServers
             {
                 return Error(401, "request is not signed");
             }
-            // the client sends the version part escaped: /ude%2f1.0/<session id or new_session>/<command>
-            string path = request.Url.AbsolutePath.Replace("%2f", "/").Replace("%2F", "/");
+            // /ude/1.0/<session id or new_session>/<command>
+            string path = request.Url.AbsolutePath;
             string[] parts = path.StartsWith(BasePath) ? path.Substring(BasePath.Length).Split(new[] { '/' }, 2) : new string[0];
             if (request.Method != "POST" || parts.Length != 2)
             {

@@ -84,7 +84,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void TelemetrySessionOpensTakesAnEventWithItsParametersAndEnds()
+        public void TelemetrySessionOpensTakesAnEventWithItsParametersEndsAndOpensAgain()
         {
             using (var test = new TestHost())
             {
@@ -100,8 +100,17 @@ namespace IxroVex.Tests
                 Assert.Equal("34", session.Find("podcast/12/play").Parameters["podcastId"]);
                 Assert.Equal("http://podcasts.example/e12.mp3", session.Find("podcast/12/play").Parameters["url"]);
 
-                app.Stop();
+                UserDataEvents.StopSession();
                 Assert.True(session.Ended);
+                UserDataEvents.StartSession(test.Settings["EventsServer"], test.Settings["AppVersion"], test.Settings["UUID"], test.Settings["AnonymousUsername"],
+                    int.Parse(test.Settings["RegistrationType"]), int.Parse(test.Settings["ProductType"]));
+                WaitFor(() => UserDataEvents.SessionId != string.Empty && UserDataEvents.SessionId != session.Id);
+                UsageSession again = test.StandIns.UsageEvents.GetSession(UserDataEvents.SessionId);
+                UserDataEvents.PodcastEpisodePlay(13, 34, "http://podcasts.example/e13.mp3");
+                WaitFor(() => again.Find("podcast/13/play") != null);
+
+                app.Stop();
+                Assert.True(again.Ended);
             }
         }
 

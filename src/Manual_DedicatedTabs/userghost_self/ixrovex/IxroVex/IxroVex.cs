@@ -262,7 +262,7 @@ namespace IxroVex
                             ServerName = serverName;
 
                         BaseUrl = VirtualPathUtility.AppendTrailingSlash(
-                            new UriBuilder(ServerName) { Path = HttpUtility.UrlEncode(string.Format("ude/{0}", ApiVersion)) }.Uri.AbsoluteUri);
+                            new UriBuilder(ServerName) { Path = string.Format("ude/{0}", ApiVersion) }.Uri.AbsoluteUri);
 
                         isSessionActive = true;
 
@@ -274,7 +274,7 @@ namespace IxroVex
 
                         request.Parameters.Add("uid", anonymousUserName);
                         request.Parameters.Add("regtype", maxRegistrationType.ToString());
-                        request.Parameters.Add("product ", viewType.ToString());
+                        request.Parameters.Add("product", viewType.ToString());
 
                         request.AddVirtualMemoryParam();
 
@@ -302,6 +302,7 @@ namespace IxroVex
             PingTimer.Stop();
 
             PostRequest(new EventRequest("session/end") { Timeout = 10000 }); // Push directly to improve chances to succeed before process termination
+            SessionId = string.Empty;
         }
 
         public static void ShutdownInProgress(string id)
