@@ -13,6 +13,8 @@ namespace IxroVex.Utils
 
         protected string ASK { get; set; }
 
+        private string unixTimestamp;
+
         public TormeraViewsSignature(string urlRequest, string tormeraAPIId = null, string tormeraUID = null)
         {
             URI_to_sign = new Uri(urlRequest).PathAndQuery;
@@ -41,9 +43,9 @@ namespace IxroVex.Utils
         {
             get
             {
-                return
+                return unixTimestamp ?? (unixTimestamp =
                     ((int) (DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds)
-                        .ToString();
+                        .ToString());
             }
         }
 
@@ -80,8 +82,10 @@ namespace IxroVex.Utils
         protected string GetSignature()
         {
             var bytes = Encoding.UTF8.GetBytes(GetStringToSign());
-            var hmac = new HMACSHA1(UnHexlify(ASK));
-            return Convert.ToBase64String(hmac.ComputeHash(bytes));
+            using (var hmac = new HMACSHA1(UnHexlify(ASK)))
+            {
+                return Convert.ToBase64String(hmac.ComputeHash(bytes));
+            }
         }
 
         protected string GetAuthorizationString()
