@@ -4,7 +4,6 @@
 // documented status codes and error numbers.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using fastJSON;
 using IxroVex.TormeraSessions;
 
@@ -16,18 +15,11 @@ namespace StandInServers
 
         // session id -> the request that opened it (account, client uuid, version)
         private readonly Dictionary<string, SessionRequestData> sessions = new Dictionary<string, SessionRequestData>();
-        private readonly Dictionary<string, string> accounts = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> accounts;
 
         public SessionServer(string accountsFile)
         {
-            foreach (string line in File.ReadAllLines(accountsFile))
-            {
-                int colon = line.IndexOf(':');
-                if (colon > 0 && !line.StartsWith("#"))
-                {
-                    accounts[line.Substring(0, colon)] = line.Substring(colon + 1);
-                }
-            }
+            accounts = StorageServer.ReadAccounts(accountsFile);
         }
 
         public SessionRequestData GetSession(string sessionId)

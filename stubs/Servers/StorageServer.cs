@@ -21,7 +21,7 @@ namespace StandInServers
     {
         public const string Host = "sync.example";
 
-        private readonly Dictionary<string, string> accounts = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> accounts;
         // "<user>/<collection>" -> id -> the WBO as stored
         private readonly Dictionary<string, Dictionary<string, WeaveBasicObject>> collections = new Dictionary<string, Dictionary<string, WeaveBasicObject>>();
         private readonly XmppPublisher xmpp;
@@ -30,6 +30,13 @@ namespace StandInServers
         public StorageServer(string accountsFile, XmppPublisher xmpp)
         {
             this.xmpp = xmpp;
+            accounts = ReadAccounts(accountsFile);
+        }
+
+        // data/accounts.txt: "<user>:<password>" a line, "#" starts a comment
+        public static Dictionary<string, string> ReadAccounts(string accountsFile)
+        {
+            var accounts = new Dictionary<string, string>();
             foreach (string line in File.ReadAllLines(accountsFile))
             {
                 int colon = line.IndexOf(':');
@@ -38,6 +45,7 @@ namespace StandInServers
                     accounts[line.Substring(0, colon)] = line.Substring(colon + 1);
                 }
             }
+            return accounts;
         }
 
         // The WBOs stored for the user's collection (deleted ones carry sortindex -1).
