@@ -29,6 +29,20 @@ namespace IxroVex.Tests
             return app;
         }
 
+        // Mass recording pressed with a 512 kbps bandwidth limit and the features it needs, until two stations run.
+        private static HostApp StartMassRecordingWithin512Kbps(TestHost test)
+        {
+            test.Settings["RadioLimitBandwidth"] = "true";
+            test.Settings["RadioUserBandwidth"] = "512";
+            var app = new HostApp(test.Settings);
+            app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
+            app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
+            app.Start();
+            app.Radio.Command("mass");
+            Assert.True(TestHost.WaitFor(() => app.Radio.Radio.RipManager.NotJustStartedServersCount == 2, 30));
+            return app;
+        }
+
         private static string Timer(int streamId, int startSeconds, int endSeconds)
         {
             return string.Format("timer {0} {1:s} {2:s}", streamId, DateTime.Now.AddSeconds(startSeconds), DateTime.Now.AddSeconds(endSeconds));
@@ -106,17 +120,8 @@ namespace IxroVex.Tests
             using (var test = new TestHost())
             {
                 test.Settings["RadioLimitServers"] = "false";
-                test.Settings["RadioLimitBandwidth"] = "true";
-                test.Settings["RadioUserBandwidth"] = "512";
-                var app = new HostApp(test.Settings);
-                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
-                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
-                app.Start();
-                RipperManager ripper = app.Radio.Radio.RipManager;
-
                 // by rank 101 (128 kbps), 401 (320), 201 (192), 601 (128), 301 (96): the last three do not fit
-                app.Radio.Command("mass");
-                Assert.True(TestHost.WaitFor(() => ripper.NotJustStartedServersCount == 2, 30));
+                HostApp app = StartMassRecordingWithin512Kbps(test);
                 Assert.Equal(new[] { 101, 401 }, ((RTDataModel)app.Radio.Radio.DataModel).RunningItems.Keys.OrderBy(id => id));
                 app.Stop();
             }
@@ -129,15 +134,8 @@ namespace IxroVex.Tests
             {
                 // both limits set in the config: 2 stations, 512 kbps
                 test.Settings["RadioMaxNrOfServers"] = "2";
-                test.Settings["RadioLimitBandwidth"] = "true";
-                test.Settings["RadioUserBandwidth"] = "512";
-                var app = new HostApp(test.Settings);
-                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.cAutoRipUnlimitedStations);
-                app.Interfaces.FeaturesValidator.AllowForTest(EnumTormeraFeatures.IF_RADIO_RECORDING);
-                app.Start();
+                HostApp app = StartMassRecordingWithin512Kbps(test);
                 RTBusinessLogic radio = app.Radio.Radio;
-                app.Radio.Command("mass");
-                Assert.True(TestHost.WaitFor(() => radio.RipManager.NotJustStartedServersCount == 2, 30));
 
                 // 5 stations now: 101 and 401 take 448 kbps, none of the others fits into the 512
                 var limits = (RippingLimitationDataModel)radio.LimitationBusinessLogic.LimitationDataModel;
