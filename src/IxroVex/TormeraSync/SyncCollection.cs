@@ -424,7 +424,7 @@ namespace IxroVex.TormeraSync
                 { 					
                     _GroupedPayloadToWboSyncItem[groupByName] = SyncInternalCollectionCreator.CreateCollection<TPayload>(_payloadComparer);
                 }
-                SyncItemsSortedCollection<TPayload> itemCollection = (SyncItemsSortedCollection<TPayload>)_GroupedPayloadToWboSyncItem[groupByName];
+                SyncItemsSortedCollection<TPayload> itemCollection = _GroupedPayloadToWboSyncItem[groupByName];
                 int sortIndexOfItemOnPrevIndex = 1;
 
                 if (index < itemCollection.Count())
@@ -489,7 +489,7 @@ namespace IxroVex.TormeraSync
                 {
                     _GroupedPayloadToWboSyncItem[groupByName] = SyncInternalCollectionCreator.CreateCollection<TPayload>(_payloadComparer);
                 }
-                SyncItemsSortedCollection<TPayload> itemCollection = (SyncItemsSortedCollection<TPayload>)_GroupedPayloadToWboSyncItem[groupByName];
+                SyncItemsSortedCollection<TPayload> itemCollection = _GroupedPayloadToWboSyncItem[groupByName];
                 int sortIndexOfItemOnPrevIndex = 1;
 
                 if (index < itemCollection.Count())
@@ -562,7 +562,7 @@ namespace IxroVex.TormeraSync
                 {
                     _GroupedPayloadToWboSyncItem[groupByName] = SyncInternalCollectionCreator.CreateCollection<TPayload>(_payloadComparer);
                 }
-                SyncItemsSortedCollection<TPayload> itemCollection = (SyncItemsSortedCollection<TPayload>)_GroupedPayloadToWboSyncItem[groupByName];
+                SyncItemsSortedCollection<TPayload> itemCollection = _GroupedPayloadToWboSyncItem[groupByName];
                 int sortIndexOfItemOnPrevIndex = 1;
 
                 if (index < itemCollection.Count())
@@ -1217,14 +1217,12 @@ namespace IxroVex.TormeraSync
 
         private List<WeaveBasicObject> GetAllRemoteWboList()
         {
-            List<WeaveBasicObject> wboList = _collectionCloud.GetWBOList(0);
-            return wboList;
+            return _collectionCloud.GetWBOList(0);
         }
         
         private List<WeaveBasicObject> GetRemoteWboList(double newerThan)
         {
-            List<WeaveBasicObject> wboList = _collectionCloud.GetWBOList(newerThan);
-            return wboList;
+            return _collectionCloud.GetWBOList(newerThan);
         }
 
         private List<WboSyncItem<TPayload>> ParseWboList(List<WeaveBasicObject> wboList)
