@@ -1227,13 +1227,13 @@ namespace IxroVex.TormeraSync
 
         private List<WboSyncItem<TPayload>> ParseWboList(List<WeaveBasicObject> wboList)
         {
-            List<WboSyncItem<TPayload>> returnNlstItem = new List<WboSyncItem<TPayload>>();
+            List<WboSyncItem<TPayload>> syncItems = new List<WboSyncItem<TPayload>>();
             foreach (var wboItem in wboList)
             {
-                var nlstItem = WboSyncItemConverter<TPayload>.Convert(wboItem);
-                returnNlstItem.Add(nlstItem);
+                var syncItem = WboSyncItemConverter<TPayload>.Convert(wboItem);
+                syncItems.Add(syncItem);
             }
-            return returnNlstItem;
+            return syncItems;
         }
 
         private bool IsDummyItem(WboSyncItem<TPayload> item)
