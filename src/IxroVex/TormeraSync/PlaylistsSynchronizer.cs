@@ -83,11 +83,9 @@ namespace IxroVex.TormeraSync
 
         public void Rename(string uuid, string newName)
         {
-            PlaylistDescription description;
             IEnumerable<PlaylistDescription> playlists = TormeraSync.Instance().Playlists.ItemsFromList(string.Empty);
-            foreach (PlaylistDescription current in playlists)
+            foreach (PlaylistDescription description in playlists)
             {
-                description = current;
                 if (description.GetUUID() == uuid)
                 {
                     description.Name = newName;
@@ -100,11 +98,9 @@ namespace IxroVex.TormeraSync
         public void Delete(string uuid)
         {
 
-            PlaylistDescription description;
             IEnumerable<PlaylistDescription> playlists = TormeraSync.Instance().Playlists.ItemsFromList(string.Empty);
-            foreach (PlaylistDescription current in playlists)
+            foreach (PlaylistDescription description in playlists)
             {
-                description = current;
                 if (description.GetUUID() == uuid)
                 {
                     TormeraSync.Instance().Playlists.Remove(description);
@@ -117,8 +113,7 @@ namespace IxroVex.TormeraSync
 
         public IEnumerable<PlaylistDescription> Refresh()
         {
-            IEnumerable<PlaylistDescription> playlists = TormeraSync.Instance().Playlists.ItemsFromList(string.Empty);
-            return playlists;
+            return TormeraSync.Instance().Playlists.ItemsFromList(string.Empty);
         }
 
         public int CountLists()
