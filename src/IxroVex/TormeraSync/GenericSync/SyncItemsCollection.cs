@@ -79,8 +79,7 @@ namespace IxroVex.TormeraSync.GenericSync
         public List<WboSyncItem<TPayload>> updateItemData(WboSyncItem<TPayload> updatedItem)
         {
             _collection.Remove(updatedItem);
-            List<WboSyncItem<TPayload>> itemsToUpload = this.Add(updatedItem);
-            return itemsToUpload;
+            return this.Add(updatedItem);
         }
 
         public List<WboSyncItem<TPayload>> MoveItem(int originalIndex, int destinationIndex)
@@ -117,9 +116,7 @@ namespace IxroVex.TormeraSync.GenericSync
             movedItem.SyncInfo.Modified = -1.0;
 
             //increase sort index until the item has its correct position 
-            List<WboSyncItem<TPayload>> itemsToUpload = this.Add(movedItem);
-
-            return itemsToUpload;
+            return this.Add(movedItem);
         }
 
         public virtual List<WboSyncItem<TPayload>> Items()
