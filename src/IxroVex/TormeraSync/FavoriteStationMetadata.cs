@@ -8,11 +8,10 @@ namespace IxroVex.TormeraSync
     {
         protected override string _GenerateId(SynchronizedStation station)
         {
-            var id = String.Format("{0}-{1}-{2}",
+            return String.Format("{0}-{1}-{2}",
                                     station.StationId.ToString(),
                                     station.UberId.ToString(),
                                     GenUtils.CalculateMD5Hash(station.FavouriteList));
-           return id;
         }
 
         protected override bool _IsDeleted(SynchronizedStation station)
