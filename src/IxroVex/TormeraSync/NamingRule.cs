@@ -19,10 +19,10 @@ namespace IxroVex.TormeraSync
 
         public override bool Equals(object obj)
         {
-            NamingRule item2 = obj as NamingRule;
+            NamingRule other = obj as NamingRule;
 
-            if (item2 != null)
-                return this.syncID.Equals(item2.syncID);
+            if (other != null)
+                return this.syncID.Equals(other.syncID);
 
             return false;
         }
