@@ -50,16 +50,16 @@ namespace IxroVex.TormeraSync.Engine
             DELETE
         }
 
-        private WebRequest CreateRequest(string url, eMethod mh)
+        private WebRequest CreateRequest(string url, eMethod method)
         {
             WebRequest request = HttpWebRequest.Create(url);
             request.Headers.Add(userAccount.AuthenticationHeader);
 			if (string.IsNullOrEmpty(uuid) == false)
 			{
-				if (mh == eMethod.POST || mh == eMethod.PUT)
+				if (method == eMethod.POST || method == eMethod.PUT)
 					request.Headers.Add(string.Format("X-TORMERA-EVENT-RESOURCE: {0}", uuid));
 			}
-            request.Method = mh.ToString();
+            request.Method = method.ToString();
             return request;
         }
 
