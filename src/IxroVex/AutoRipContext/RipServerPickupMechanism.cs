@@ -69,11 +69,11 @@ namespace IxroVex.AutoRipContext
 		{
 			var auto = new AutoRipRemoteData(true);
 			var autoParser = new AutoRipServerListParser();
-			var y = auto.GetData(this._queryBuilder.BuildWishHuntingServerUrl(url, streamID));
-			var soglasnik = (RadioViewServerResponse)autoParser.Parse(y);
+			var json = auto.GetData(this._queryBuilder.BuildWishHuntingServerUrl(url, streamID));
+			var response = (RadioViewServerResponse)autoParser.Parse(json);
 
-			if (soglasnik != null && soglasnik.ServerList != null && soglasnik.ServerList.Count > 0)
-				return soglasnik.ServerList.OfType<RTListServerItem>().FirstOrDefault();
+			if (response != null && response.ServerList != null && response.ServerList.Count > 0)
+				return response.ServerList.OfType<RTListServerItem>().FirstOrDefault();
 			else
 				return null;
 		}
