@@ -129,21 +129,21 @@ namespace IxroVex.AutoRipContext
 
             foreach (RTListServerItem srv in srvList.Take(addableFavCount))
             {
-                var x = new SynchronizedStation();
-                x.UberId = srv.Id;
-                x.StationId = srv.StreamId;
+                var station = new SynchronizedStation();
+                station.UberId = srv.Id;
+                station.StationId = srv.StreamId;
 
-                x.FavouriteList = curName;
+                station.FavouriteList = curName;
 
                 if (srv.Id >= RTListServerItem.MANUAL_MASK_STATION_ID)
                 {
-                    x.Name = srv.Name;
-                    x.Url = srv.StreamUrl;
-                    x.Bitrate = srv.getBitrateKbps().ToString();
-                    x.StreamType = ((int)srv.StreamType).ToString();
-                    x.Country = srv.Country;
+                    station.Name = srv.Name;
+                    station.Url = srv.StreamUrl;
+                    station.Bitrate = srv.getBitrateKbps().ToString();
+                    station.StreamType = ((int)srv.StreamType).ToString();
+                    station.Country = srv.Country;
                 }
-                addList.Add(x);
+                addList.Add(station);
             }
 
             if (addList.Count > 0)
@@ -199,12 +199,12 @@ namespace IxroVex.AutoRipContext
 
         public int GetAllFavoriteStationsCount()
         {
-            int num = 0;
+            int count = 0;
             foreach (string key in _radioBusinessLogic.DataModel.AllFavoriteStations.Keys)
             {
-                num += _radioBusinessLogic.DataModel.AllFavoriteStations[key].Count<SynchronizedStation>();
+                count += _radioBusinessLogic.DataModel.AllFavoriteStations[key].Count<SynchronizedStation>();
             }
-            return num;
+            return count;
         }
 
         public List<RTListServerItem> GetAllFavoritesServerList( int count)
@@ -238,29 +238,29 @@ namespace IxroVex.AutoRipContext
             {
                 IEnumerable<SynchronizedStation> favStationItems = _radioBusinessLogic.DataModel.AllFavoriteStations[favName];
                 rtListItems = Enumerable.Repeat<RTListServerItem>(rtListServerItem, favStationItems.Count()).ToList();
-                int num1 = 0;
+                int position = 0;
                 foreach (SynchronizedStation station in favStationItems)
                 {
                     if (station.StationId < RTListServerItem.MANUAL_MASK_STATION_ID)
                         keyValuePairList.Add(new KeyValuePair<int, int>(station.StationId, station.UberId));
                     else
-                        rtListItems.Insert(num1, new RTListServerItem(station));
-                    ++num1;
+                        rtListItems.Insert(position, new RTListServerItem(station));
+                    ++position;
                 }
             }
             List<RTListServerItem> srvList = this._radioBusinessLogic.GetServerList(keyValuePairList, count, massRipping, false);
 
             if (srvList != null && rtListItems != null)
             {
-                int num3 = 0;
-                foreach (RTListServerItem rtListServerItem1 in srvList)
+                int startIndex = 0;
+                foreach (RTListServerItem serverItem in srvList)
                 {
-                    for (int index = num3; index < rtListItems.Count; ++index)
+                    for (int index = startIndex; index < rtListItems.Count; ++index)
                     {
                         if (rtListItems[index] == null)
                         {
-                            rtListItems[index] = rtListServerItem1;
-                            num3 = index;
+                            rtListItems[index] = serverItem;
+                            startIndex = index;
                             break;
                         }
                     }
