@@ -468,23 +468,23 @@ namespace IxroVex.AutoRipContext
 
 		public string BuildWishHuntingServerUrl(string url,int streamId)
 		{
-			string url2 = string.Format(WISHHUNTING_SERVER_URL, HttpUtility.UrlEncode(url), streamId);
-			return AddCommonParam(url2, true);
+			string requestUrl = string.Format(WISHHUNTING_SERVER_URL, HttpUtility.UrlEncode(url), streamId);
+			return AddCommonParam(requestUrl, true);
 		}
 
 		public string BuildRequestServersUrl(int maxCount, bool massRipping,bool useCurrentOrder)
 		{
-			string top5url = AddCommonParam(REQUEST_SERVERS_URL,useCurrentOrder);
+			string url = AddCommonParam(REQUEST_SERVERS_URL,useCurrentOrder);
 			if (massRipping)
 			{
-				top5url = ConcatParam(top5url, MassRippingParam);
+				url = ConcatParam(url, MassRippingParam);
 			}
-			top5url = AddRestrictionParams(top5url, massRipping);
+			url = AddRestrictionParams(url, massRipping);
 			if (maxCount != -1)
 			{
-				top5url = AddLimitParam(top5url, maxCount);
+				url = AddLimitParam(url, maxCount);
 			}
-			return top5url;
+			return url;
 		}
 
 		public string BuildStationsCountUrl(bool massRiping)
