@@ -18,7 +18,7 @@ namespace IxroVex.AutoRipContext
 
         protected bool bCOinitiated;
         protected IAutoRipConfig _autoCfg;
-        protected DispatcherTimer _parseDispatcher;
+        protected DispatcherTimer _parseTimer;
         protected RTBusinessLogic _rtBusinessLogic;
 
         public RTRecordingTimerBusinessLogic(IAutoRipConfig cfg, RTBusinessLogic bs)
@@ -27,10 +27,10 @@ namespace IxroVex.AutoRipContext
             _autoCfg = cfg;
             RecordingTimerDataModel = new RTRecordingTimerDataModel();
             // timer to parse job list 
-            _parseDispatcher = new DispatcherTimer();
-            _parseDispatcher.Interval = new TimeSpan(0, 0, 1);
-            _parseDispatcher.Tick += new EventHandler(OnParseTimer_Tick);
-            _parseDispatcher.Start();
+            _parseTimer = new DispatcherTimer();
+            _parseTimer.Interval = new TimeSpan(0, 0, 1);
+            _parseTimer.Tick += new EventHandler(OnParseTimer_Tick);
+            _parseTimer.Start();
         }
 
         public RTRecordingTimerDataModel RecordingTimerDataModel { get; set; }
