@@ -280,8 +280,8 @@ namespace IxroVex.AutoRipContext
                 else
                 {
                     job.RecordingStatus = eRecordingTimerStatus.stopped;
-                    if (10 == stopCode) job.StopCode = eRecordingTimerStopCode.connect_error;
-                    else if (6 == stopCode) job.StopCode = eRecordingTimerStopCode.cancelled;
+                    if ((int)AutoRip.eRecorderStopCodes.bad_connection == stopCode) job.StopCode = eRecordingTimerStopCode.connect_error;
+                    else if ((int)AutoRip.eRecorderStopCodes.stop_on_user_impulse == stopCode) job.StopCode = eRecordingTimerStopCode.cancelled;
                     else job.StopCode = eRecordingTimerStopCode.unknown;
                 }
             }
