@@ -138,12 +138,12 @@ namespace IxroVex
 
         private static void StartBackgroundWorker()
         {
-            BackgroundWorker bgben = new BackgroundWorker();
+            BackgroundWorker worker = new BackgroundWorker();
 
-            bgben.DoWork += new DoWorkEventHandler(DoWork);
-            bgben.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted);
+            worker.DoWork += new DoWorkEventHandler(DoWork);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted);
 
-            bgben.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private static void DoWork(object sender, DoWorkEventArgs e)
