@@ -139,11 +139,11 @@ namespace IxroVex.TormeraSessions
                 //write the session request content
                 if (!String.IsNullOrEmpty(requestContent))
                 {
-                    using (Stream streamWriter = httpWebRequest.GetRequestStream())
+                    using (Stream requestStream = httpWebRequest.GetRequestStream())
                     {
-                        using (StreamWriter streamWriter2 = new StreamWriter(streamWriter, new UTF8Encoding(false)))
+                        using (StreamWriter streamWriter = new StreamWriter(requestStream, new UTF8Encoding(false)))
                         {
-                            streamWriter2.Write(requestContent);
+                            streamWriter.Write(requestContent);
                         }
                     }
                 }
@@ -358,11 +358,11 @@ namespace IxroVex.TormeraSessions
                 // write the request content
                 if (!String.IsNullOrEmpty(requestContent))
                 {
-                    using (Stream streamWriter = httpWebRequest.GetRequestStream())
+                    using (Stream requestStream = httpWebRequest.GetRequestStream())
                     {
-                        using (StreamWriter streamWriter2 = new StreamWriter(streamWriter, new UTF8Encoding(false)))
+                        using (StreamWriter streamWriter = new StreamWriter(requestStream, new UTF8Encoding(false)))
                         {
-                            streamWriter2.Write(requestContent);
+                            streamWriter.Write(requestContent);
                         }
                     }
                 }
