@@ -8,7 +8,7 @@ namespace IxroVex.Utils
     public class TormeraViewsSignature
     {
         public string AAI { get; set; }
-        public string A10_UID { get; set; }
+        public string AID_UID { get; set; }
         public string URI_to_sign { get; set; }
 
         protected string ASK { get; set; }
@@ -31,11 +31,11 @@ namespace IxroVex.Utils
 
             if (string.IsNullOrEmpty(tormeraUID))
             {
-                A10_UID = "00000000-0000-0000-0000-000000000000";
+                AID_UID = "00000000-0000-0000-0000-000000000000";
             }
             else
             {
-                A10_UID = tormeraUID;
+                AID_UID = tormeraUID;
             }
         }
 
@@ -51,7 +51,7 @@ namespace IxroVex.Utils
 
         protected string GetStringToSign()
         {
-            return URI_to_sign + UnixTimestamp + A10_UID;
+            return URI_to_sign + UnixTimestamp + AID_UID;
         }
 
         protected byte[] UnHexlify(string hexString)
@@ -98,7 +98,7 @@ namespace IxroVex.Utils
             return new WebHeaderCollection
             {
                 {"X-AID-Timestamp", UnixTimestamp},
-                {"X-AID-UID", A10_UID},
+                {"X-AID-UID", AID_UID},
                 {"Authorization", GetAuthorizationString()}
             };
         }
