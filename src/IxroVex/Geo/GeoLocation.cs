@@ -77,11 +77,11 @@ namespace IxroVex.Utils
         /// <summary>
         /// Parses the location data returned by the geo IP service.
         /// </summary>
-        /// <param name="o"></param>
+        /// <param name="locationData"></param>
         /// <returns>A Location object</returns>
-        private Location ParseLocatioData(String o)
+        private Location ParseLocatioData(String locationData)
         {
-            if (String.IsNullOrEmpty(o))
+            if (String.IsNullOrEmpty(locationData))
             {
                 return null;
             }
@@ -89,10 +89,10 @@ namespace IxroVex.Utils
             try
             {
                 // we still get an array from the service, but at most we want one element
-                o = o.Trim('[');
-                o = o.Trim(']');
+                locationData = locationData.Trim('[');
+                locationData = locationData.Trim(']');
 
-                return (Location)JSON.Instance.ToObject(o, typeof(Location));
+                return (Location)JSON.Instance.ToObject(locationData, typeof(Location));
             }
             catch (Exception )
             {
