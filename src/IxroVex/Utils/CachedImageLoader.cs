@@ -91,11 +91,11 @@ namespace IxroVex.Utils
 
 				using (WebClient webClient = new WebClient())
 				{
-					byte[] tempArray = webClient.DownloadData(new Uri(job.SourceUri));
+					byte[] imageData = webClient.DownloadData(new Uri(job.SourceUri));
 
-					if (tempArray != null)
+					if (imageData != null)
 					{
-						job.Image = BelsaTra.Utils.ImageUtils.GetImageFromStream(new MemoryStream(tempArray), BitmapCreateOptions.IgnoreColorProfile);
+						job.Image = BelsaTra.Utils.ImageUtils.GetImageFromStream(new MemoryStream(imageData), BitmapCreateOptions.IgnoreColorProfile);
 						Cache(job.ImagePath, job.Image);
 						if (job.Image != null)
 						{
@@ -105,7 +105,7 @@ namespace IxroVex.Utils
 							}
 							using (FileStream fileStream = File.Create(Path.GetFullPath(job.ImagePath)))
 							{
-								fileStream.Write(tempArray, 0, tempArray.Length);
+								fileStream.Write(imageData, 0, imageData.Length);
 							}
 							File.SetCreationTime(job.ImagePath, DateTime.Now);
 						}
