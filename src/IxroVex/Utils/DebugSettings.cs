@@ -14,8 +14,8 @@ namespace IxroVex.Utils
 
             var log = log4net.LogManager.GetLogger("DebugSettings");
 
-            var appDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var filepath = Path.Combine(appDirectory, "debug_settings.txt");
+            var documentsDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            var filepath = Path.Combine(documentsDirectory, "debug_settings.txt");
             if (File.Exists(filepath))
             {
                 log.Info("Loading debug settings from: " + filepath);
