@@ -347,15 +347,15 @@ namespace FbLogin
             return error;
         }
 
-        private int parseErrorCode(string errorCode)
+        private int parseErrorCode(string responseText)
         {
             string needle = "errorno\": ";
             int ret = 0;
 
-            int startPos = errorCode.IndexOf(needle);
+            int startPos = responseText.IndexOf(needle);
             if (-1 != startPos)
             {
-                string nextDigit = errorCode.PadRight(startPos + needle.Length + 3).Substring(startPos + needle.Length, 3);
+                string nextDigit = responseText.PadRight(startPos + needle.Length + 3).Substring(startPos + needle.Length, 3);
                 if (!int.TryParse(nextDigit, out ret))
                 {
                     nextDigit = nextDigit.Remove(2);
