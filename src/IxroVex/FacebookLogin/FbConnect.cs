@@ -53,7 +53,6 @@ namespace FbLogin
                 return new Dictionary<string, object>();
 
             string url = string.Format("https://graph.facebook.com/me?access_token={0}", accessToken);
-            string uploadResponse = string.Empty;
 
             WebRequest wr = System.Net.WebRequest.Create(url);
 
@@ -67,8 +66,7 @@ namespace FbLogin
 
                 myStreamReader = new System.IO.StreamReader(response.GetResponseStream());
 
-                uploadResponse = myStreamReader.ReadToEnd();
-                ResponseFbInfoJson = uploadResponse;
+                ResponseFbInfoJson = myStreamReader.ReadToEnd();
             }
             catch (Exception ex)
             {
