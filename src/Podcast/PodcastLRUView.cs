@@ -53,7 +53,7 @@ namespace Podcast
         {
             UpdatePrivateProperties(result);
 
-            var podcasts = (result.Data as List<object>).Where((data) => (data != null && data is jData.Podcast)).Select((data) => PodcastItem.Create(data as jData.Podcast));
+            var podcasts = result.Data.Where((data) => (data != null && data is jData.Podcast)).Select((data) => PodcastItem.Create(data as jData.Podcast));
             ArrangeItems(podcasts);
         }
 

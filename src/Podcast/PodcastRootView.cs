@@ -31,11 +31,11 @@ namespace Podcast
             labelFavorites = null;
 
             this.UpdatePrivateProperties(result);
-            List<object> items = new List<object>(((List<object>)result.Data).Count);
+            List<object> items = new List<object>(result.Data.Count);
 
             PodcastLabelItem item;
 
-            foreach (object obj in (List<object>)result.Data)
+            foreach (object obj in result.Data)
             {
                 if (obj != null)
                     if (obj is jData.Podcast)

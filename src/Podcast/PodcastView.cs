@@ -65,8 +65,8 @@ namespace Podcast
         {
             UpdatePrivateProperties(result);
 
-            var items = new List<object>(((List<object>)result.Data).Count);
-            foreach (object entry in (List<object>)result.Data)
+            var items = new List<object>(result.Data.Count);
+            foreach (object entry in result.Data)
             {
                 if (entry == null)
                 {
@@ -221,7 +221,7 @@ namespace Podcast
         {
             UpdatePrivateProperties(result);
 
-            var podcasts = (result.Data as List<object>).Where((data) => (data != null && data is jData.Podcast)).Select((data) => PodcastItem.Create(data as jData.Podcast)).ToList();
+            var podcasts = result.Data.Where((data) => (data != null && data is jData.Podcast)).Select((data) => PodcastItem.Create(data as jData.Podcast)).ToList();
             UpdateFavorites(podcasts);
         }
 

@@ -132,7 +132,7 @@ namespace Podcast
             IsUpdatedAtLeastOnce = true;
 
             // Create the new episodes and put them into the list.
-            Episodes = (result.Data as List<Object>).OfType<PodcastEpisode>().Select(jEpisode =>
+            Episodes = result.Data.OfType<PodcastEpisode>().Select(jEpisode =>
             {
                 // Populate the is audio property from this podcast.
                 PodcastEpisodeItem item = PodcastEpisodeItem.Create(jEpisode);

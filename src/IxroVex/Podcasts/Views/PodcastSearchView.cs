@@ -22,9 +22,9 @@ namespace Podcast
 
             HashSet<PodcastItem> uniqueItems = new HashSet<PodcastItem>();
 
-            List<object> items = new List<object>((result.Data as List<object>).Count);
+            List<object> items = new List<object>(result.Data.Count);
 
-            foreach (Object obj in result.Data as List<object>)
+            foreach (Object obj in result.Data)
             {
                 if (obj != null)
                 {
