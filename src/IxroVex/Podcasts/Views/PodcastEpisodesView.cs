@@ -114,9 +114,8 @@ namespace Podcast
                         cache.Remove(this.GetHashCode());
                     }
                 }
-                catch (System.Exception e)
+                catch (System.Exception)
                 {
-                    string s = e.Message;
                 }
 
             }
@@ -212,7 +211,7 @@ namespace Podcast
             {
                 lock (cache)
                 {
-                    var item = from item2 in cache let view = item2.Value.Target as PodcastEpisodesView where view != null && (object)requestParams == view.RequestUriParams select view;
+                    var item = from item2 in cache let view = item2.Value.Target as PodcastEpisodesView where view != null && requestParams == view.RequestUriParams select view;
                     return item.First();
                 }
             }
