@@ -52,8 +52,7 @@ namespace Podcast {
           if (!cache[key].IsAlive) {
             cache.Remove(key);
           }
-        } catch (Exception e) {
-          var t = e.Message;
+        } catch (Exception) {
         }
       }
     }
@@ -285,7 +284,7 @@ namespace Podcast {
     public override ImageSource PrimaryPicture {
       get {
         if (isArtworkLoadingAllowed) {
-          (Application.Current.Dispatcher).BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() => {
+          Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() => {
             isArtworkLoadingAllowed = false;
             base.PrimaryPicture = CachedImageLoader.TryLoad(ArtworkPath, artworkUri, ArtworkLoaded);
           }));
@@ -326,7 +325,7 @@ namespace Podcast {
     }
 
     public override int GetHashCode() {
-      return IsSearchResult ? ((object)EssentialEpisode).GetHashCode() : Id;
+      return IsSearchResult ? EssentialEpisode.GetHashCode() : Id;
     }
 
     #region IEquatable<PodcastItem> Members
