@@ -335,7 +335,7 @@ namespace Podcast
         {
             if (modifiedSyncCollection == TormeraSync.Instance().FavoritePodcasts)
             {
-                UIDispatcher.BeginInvoke((Action)(() =>
+                UIDispatcher.BeginInvoke(() =>
                 {
                     PodcastFavoritesView.Instance.UpdateFavoriteItems();
                     UpdateFavorites(dataModel.Podcasts);
@@ -344,12 +344,12 @@ namespace Podcast
                     {
                         RequestPodcastView(PodcastFavoritesView.Instance);
                     }
-                }));
+                });
             }
             else
             if (modifiedSyncCollection == TormeraSync.Instance().LRUPodcasts)
             {
-                UIDispatcher.BeginInvoke((Action)(() =>
+                UIDispatcher.BeginInvoke(() =>
                 {
                     PodcastLRUView.Instance.UpdateLRUItems();
                     // while the root view loads, its completion requests the LRU podcasts itself
@@ -357,12 +357,12 @@ namespace Podcast
                     {
                         RequestPodcastView(PodcastLRUView.Instance);
                     }
-                }));
+                });
             }
             else
             if (modifiedSyncCollection == TormeraSync.Instance().PinnedPodcastCategories)
             {
-                UIDispatcher.BeginInvoke((Action)(() =>
+                UIDispatcher.BeginInvoke(() =>
                 {
                     PodcastRootView.Instance.UpdatePinnedItems();
 
@@ -370,7 +370,7 @@ namespace Podcast
                     {
                         dataModel.UpdateView();
                     }
-                }));
+                });
             }
         }
 
@@ -443,7 +443,7 @@ namespace Podcast
         {
             if (!podcast.IsSearchResult && podcast.IsPlaying)
             {
-                UIDispatcher.BeginInvoke((Action)(() => PodcastLRUView.Instance.Add(podcast)));
+                UIDispatcher.BeginInvoke(() => PodcastLRUView.Instance.Add(podcast));
             }
         }
 
