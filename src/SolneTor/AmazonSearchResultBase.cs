@@ -6,10 +6,10 @@ namespace SolneTor
 {
 	public abstract class AmazonSearchResultBase : ItemDisplayData, ISearchResult 
 	{
-		private ManagedSolneTortate tormeraItem;
+		private ManagedItemState tormeraItem;
 
 		protected AmazonSearchResultBase() {
-			tormeraItem = new ManagedSolneTortate();
+			tormeraItem = new ManagedItemState();
 		}
 	    public string NormalizedTitle { get; protected set; }
 
@@ -17,7 +17,7 @@ namespace SolneTor
 		public string Plugin { get { return sourceURL; } }
 		public bool IsSlideshow { get {return false;} }
 		public string ClipUID { get { return null;} }
-		public ManagedSolneTortate TormeraItem { get { return tormeraItem; } }
+		public ManagedItemState TormeraItem { get { return tormeraItem; } }
 		public bool IsMusicCollectionSearchResult { get { return false; } }
 		public bool IsAmazonSearchResult { get { return true; } }
 

@@ -16,7 +16,7 @@ namespace SolneTor
         bool? IsAudio { get; set; }
         bool IsHtml { get; }
         string Url { get; }
-        ManagedSolneTortate SolneTortate { get; set; }
+        ManagedItemState ItemState { get; set; }
         bool IsPlaying { get; set; }
     }
 }

@@ -4,7 +4,7 @@ namespace SolneTor
     /// state of an item in the host's post-processing (download / record queue).
     /// The host's post-processing sets ActivityState and ProcessingState and carries out the requested actions.
     /// </summary>
-    public class ManagedSolneTortate
+    public class ManagedItemState
     {
         public enum Action
         {
@@ -21,7 +21,7 @@ namespace SolneTor
             Failed
         }
 
-        public delegate void ActionRequestedHandler(ManagedSolneTortate item, Action action);
+        public delegate void ActionRequestedHandler(ManagedItemState item, Action action);
 
         /// <summary>
         /// raised by RequestAction; the post-processing that holds the item carries the action out

@@ -71,21 +71,21 @@ namespace IxroVexHost
         {
             lock (jobs)
             {
-                if (jobs.Any(job => job.Episode.SolneTortate == episode.SolneTortate))
+                if (jobs.Any(job => job.Episode.ItemState == episode.ItemState))
                 {
                     return;
                 }
                 string folder = Path.Combine(config.PodcastFolder, podcast.Id.ToString());
                 jobs.Add(new Job { Podcast = podcast, Episode = episode, File = Path.Combine(folder, episode.Id + Path.GetExtension(new Uri(episode.Url).AbsolutePath)) });
-                episode.SolneTortate.ActionRequested += OnActionRequested;
-                episode.SolneTortate.ActivityState = ManagedSolneTortate.ActivityStateType.Waiting;
+                episode.ItemState.ActionRequested += OnActionRequested;
+                episode.ItemState.ActivityState = ManagedItemState.ActivityStateType.Waiting;
                 StartNext();
             }
         }
 
         private void StartNext()
         {
-            running = running ?? jobs.FirstOrDefault(job => job.Episode.SolneTortate.ActivityState == ManagedSolneTortate.ActivityStateType.Waiting);
+            running = running ?? jobs.FirstOrDefault(job => job.Episode.ItemState.ActivityState == ManagedItemState.ActivityStateType.Waiting);
             if (running == null || running.Client != null)
             {
                 return;
@@ -94,7 +94,7 @@ namespace IxroVexHost
             Directory.CreateDirectory(Path.GetDirectoryName(current.File));
             current.Client = new WebClient();
             current.Client.DownloadFileCompleted += (sender, e) => Completed(current, e);
-            current.Episode.SolneTortate.ActivityState = ManagedSolneTortate.ActivityStateType.Running;
+            current.Episode.ItemState.ActivityState = ManagedItemState.ActivityStateType.Running;
             current.Client.DownloadFileAsync(new Uri(current.Episode.Url), current.File);
         }
 
@@ -104,7 +104,7 @@ namespace IxroVexHost
             {
                 running = null;
                 job.Client = null;
-                ManagedSolneTortate state = job.Episode.SolneTortate;
+                ManagedItemState state = job.Episode.ItemState;
                 bool done = e.Error == null && !e.Cancelled;
                 if (!done)
                 {
@@ -118,11 +118,11 @@ namespace IxroVexHost
                     {
                         state.ProcessingState = ProcessingStateType.recordedAndPrepared;
                     }
-                    state.ActivityState = ManagedSolneTortate.ActivityStateType.Idle;
+                    state.ActivityState = ManagedItemState.ActivityStateType.Idle;
                 }
                 else
                 {
-                    state.ActivityState = ManagedSolneTortate.ActivityStateType.Failed;
+                    state.ActivityState = ManagedItemState.ActivityStateType.Failed;
                 }
                 Logger.Instance().WriteLog(done ? LogLevels.logINFO : LogLevels.logWARNING, string.Format("Host: podcast {0} episode {1} {2}",
                     job.Podcast.Name, job.Episode.Url, done ? "downloaded to " + job.File : e.Cancelled ? "download stopped" : "download failed: " + e.Error.Message));
@@ -131,21 +131,21 @@ namespace IxroVexHost
         }
 
         // ContinueProcess retries a stopped or failed episode, CancelDownload stops it, Remove drops it from the queue.
-        private void OnActionRequested(ManagedSolneTortate state, ManagedSolneTortate.Action action)
+        private void OnActionRequested(ManagedItemState state, ManagedItemState.Action action)
         {
             lock (jobs)
             {
-                Job job = jobs.FirstOrDefault(j => j.Episode.SolneTortate == state);
-                if (job == null || action == ManagedSolneTortate.Action.ContinueProcess)
+                Job job = jobs.FirstOrDefault(j => j.Episode.ItemState == state);
+                if (job == null || action == ManagedItemState.Action.ContinueProcess)
                 {
                     if (job != null && state.IsFailed)
                     {
-                        state.ActivityState = ManagedSolneTortate.ActivityStateType.Waiting;
+                        state.ActivityState = ManagedItemState.ActivityStateType.Waiting;
                         StartNext();
                     }
                     return;
                 }
-                if (action == ManagedSolneTortate.Action.Remove)
+                if (action == ManagedItemState.Action.Remove)
                 {
                     jobs.Remove(job);
                 }
@@ -153,14 +153,14 @@ namespace IxroVexHost
                 {
                     job.Client.CancelAsync();
                 }
-                else if (action == ManagedSolneTortate.Action.Remove)
+                else if (action == ManagedItemState.Action.Remove)
                 {
                     state.ActionRequested -= OnActionRequested;
-                    state.ActivityState = ManagedSolneTortate.ActivityStateType.Idle;
+                    state.ActivityState = ManagedItemState.ActivityStateType.Idle;
                 }
-                else if (action == ManagedSolneTortate.Action.CancelDownload)
+                else if (action == ManagedItemState.Action.CancelDownload)
                 {
-                    state.ActivityState = ManagedSolneTortate.ActivityStateType.Failed;
+                    state.ActivityState = ManagedItemState.ActivityStateType.Failed;
                 }
             }
         }

@@ -322,12 +322,12 @@ namespace Podcast
 
         private void ContinueRecording(IEnumerable<PodcastEpisodeItem> episodes)
         {
-            episodes.ToList().ForEach(episode => episode.SolneTortate.RequestAction(ManagedSolneTortate.Action.ContinueProcess));
+            episodes.ToList().ForEach(episode => episode.ItemState.RequestAction(ManagedItemState.Action.ContinueProcess));
         }
 
         public void StopRecord(IEnumerable<PodcastEpisodeItem> episodes)
         {
-            episodes.ToList().ForEach(episode => episode.SolneTortate.RequestAction(ManagedSolneTortate.Action.CancelDownload));
+            episodes.ToList().ForEach(episode => episode.ItemState.RequestAction(ManagedItemState.Action.CancelDownload));
         }
 
         // TormeraSync Feedback - Synchronized synchronization request received!!!
@@ -435,7 +435,7 @@ namespace Podcast
 
             BelsaTra.Utils.UIDispatcher.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
             {
-                episodes.ToList().ForEach(episode => episode.SolneTortate.RequestAction(ManagedSolneTortate.Action.Remove));
+                episodes.ToList().ForEach(episode => episode.ItemState.RequestAction(ManagedItemState.Action.Remove));
             }));
         }
 

@@ -32,7 +32,7 @@ namespace Podcast
 
         private DateTime publishDate = DateTime.MinValue;
 
-        private ManagedSolneTortate solneTortate = new ManagedSolneTortate();
+        private ManagedItemState itemState = new ManagedItemState();
 
         protected PodcastEpisodeItem()
         {
@@ -139,10 +139,10 @@ namespace Podcast
         }
         private void InitializeItemState()
         {
-            SolneTortate.AddActivityChangeListener(this);
-            if (PodcastRecordedEpisodes.Instance.IsRecorded(this) && SolneTortate.ProcessingState == ProcessingStateType.notProcessing)
+            ItemState.AddActivityChangeListener(this);
+            if (PodcastRecordedEpisodes.Instance.IsRecorded(this) && ItemState.ProcessingState == ProcessingStateType.notProcessing)
             {
-                SolneTortate.ProcessingState = ProcessingStateType.recordedAndPrepared;
+                ItemState.ProcessingState = ProcessingStateType.recordedAndPrepared;
             }
         }
 
@@ -257,12 +257,12 @@ namespace Podcast
             return episode != null && Id.Equals(episode.Id) && PodcastId.Equals(episode.PodcastId);
         }
 
-        public ManagedSolneTortate SolneTortate 
+        public ManagedItemState ItemState 
         {
-            get { return solneTortate; }
+            get { return itemState; }
             set
             {
-                solneTortate = value;
+                itemState = value;
             }
         }
 
@@ -313,7 +313,7 @@ namespace Podcast
         {
             if (IsProcessing)
             {
-                if (SolneTortate.IsFailed)
+                if (ItemState.IsFailed)
                 {
                     UserDataEvents.PodcastEpisodeRecord(Id, PodcastId, Url, false);
                 }
@@ -337,10 +337,10 @@ namespace Podcast
         }
         #endregion
 
-        public bool CanRecord { get { return !SolneTortate.IsInMO && !SolneTortate.isRunning(); } }
-        public bool IsRecorded { get { return SolneTortate.IsInMO; } }
-        public bool IsRecording { get { return SolneTortate.isRunning(); } }
-        public bool IsProcessing { get { return SolneTortate.IsProcessing; } }
+        public bool CanRecord { get { return !ItemState.IsInMO && !ItemState.isRunning(); } }
+        public bool IsRecorded { get { return ItemState.IsInMO; } }
+        public bool IsRecording { get { return ItemState.isRunning(); } }
+        public bool IsProcessing { get { return ItemState.IsProcessing; } }
         private bool? isAudio = null;
 
         public static IEnumerable<PodcastEpisodeItem> GetEpisodesFromCache(int podcastId)
