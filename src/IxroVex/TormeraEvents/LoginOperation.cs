@@ -10,15 +10,15 @@ namespace IxroVex.TormeraEvents
     /// </summary>
     internal class LoginOperation
     {
-        private readonly TormeraEventsConnection aeConnection;
+        private readonly TormeraEventsConnection eventsConnection;
         private readonly string tormeraUuid;
 
         private readonly object lockObject;
         private LoginData loginData;
 
-        public LoginOperation(TormeraEventsConnection aeConnection, string tormeraUuid)
+        public LoginOperation(TormeraEventsConnection eventsConnection, string tormeraUuid)
         {
-            this.aeConnection = aeConnection;
+            this.eventsConnection = eventsConnection;
             this.tormeraUuid = tormeraUuid;
             this.lockObject = new object();
             this.loginData = null;
@@ -49,12 +49,12 @@ namespace IxroVex.TormeraEvents
             try
             {
                 // every login opens a new xmpp connection: close the current one first
-                if (aeConnection.IsLoggedIn())
+                if (eventsConnection.IsLoggedIn())
                 {
-                    aeConnection.Logout();
+                    eventsConnection.Logout();
                 }
 
-                aeConnection.Login(data, tormeraUuid);
+                eventsConnection.Login(data, tormeraUuid);
             }
             catch (ThreadInterruptedException)
             {

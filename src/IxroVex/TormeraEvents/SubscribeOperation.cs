@@ -11,14 +11,14 @@ namespace IxroVex.TormeraEvents
     /// </summary>
     internal class SubscribeOperation
     {
-        private readonly TormeraEventsConnection aeConnection;
+        private readonly TormeraEventsConnection eventsConnection;
 
         private readonly object lockObject;
         private List<string> subscribedNodes;
 
-        public SubscribeOperation(TormeraEventsConnection aeConnection)
+        public SubscribeOperation(TormeraEventsConnection eventsConnection)
         {
-            this.aeConnection = aeConnection;
+            this.eventsConnection = eventsConnection;
             this.lockObject = new object();
             this.subscribedNodes = new List<string>();
         }
@@ -42,7 +42,7 @@ namespace IxroVex.TormeraEvents
 
             try
             {
-                aeConnection.SetSubscribedNodes(nodes);
+                eventsConnection.SetSubscribedNodes(nodes);
             }
             catch (ThreadInterruptedException)
             {

@@ -19,7 +19,7 @@ namespace IxroVex.TormeraEvents
 
         private static readonly TormeraEventsFacade instance = new TormeraEventsFacade();
 
-        private readonly TormeraEventsConnection aeConnection;
+        private readonly TormeraEventsConnection eventsConnection;
         private readonly TormeraEventsWorkQueue workQueue;
 
         private readonly object lockObject;
@@ -39,8 +39,8 @@ namespace IxroVex.TormeraEvents
 
         private TormeraEventsFacade()
         {
-            this.aeConnection = new TormeraEventsConnection(OnNodeItem);
-            this.workQueue = new TormeraEventsWorkQueue(aeConnection);
+            this.eventsConnection = new TormeraEventsConnection(OnNodeItem);
+            this.workQueue = new TormeraEventsWorkQueue(eventsConnection);
             this.lockObject = new object();
             this.tormeraLogin = null;
             this.subscribedStreams = new List<int>();

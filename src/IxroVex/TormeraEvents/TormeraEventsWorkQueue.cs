@@ -8,7 +8,7 @@ class TormeraEventsWorkQueue
 													// note: BOSH sends an empty body message every 60 seconds
 													// that means that the client detects a dead connection after 60 seconds at earliest
 
-	private readonly TormeraEventsConnection aeConnection;
+	private readonly TormeraEventsConnection eventsConnection;
 	private readonly GenericWorkerThread workerThread;
 
 	private readonly object lockObject;
@@ -19,9 +19,9 @@ class TormeraEventsWorkQueue
 
 	private volatile int lastLoginRetryOnConnectionDead;
 
-	public TormeraEventsWorkQueue(TormeraEventsConnection aeConnection)
+	public TormeraEventsWorkQueue(TormeraEventsConnection eventsConnection)
 	{
-		this.aeConnection = aeConnection;
+		this.eventsConnection = eventsConnection;
 		this.workerThread = new GenericWorkerThread(InternalOperationFactory);
 
 		this.lockObject = new object();
@@ -37,8 +37,8 @@ class TormeraEventsWorkQueue
 
 		lock (lockObject)
 		{
-			loginOperation = new LoginOperation(aeConnection, tormeraUuid);
-			subscribeOperation = new SubscribeOperation(aeConnection);
+			loginOperation = new LoginOperation(eventsConnection, tormeraUuid);
+			subscribeOperation = new SubscribeOperation(eventsConnection);
 			this.loginDirtyFlag = false;
 			this.subscribeDirtyFlag = false;
 		}
@@ -53,7 +53,7 @@ class TormeraEventsWorkQueue
 		Logger.Instance().WriteLog(LogLevels.LogLevelInfo, "TormeraEvents - StopOperations()");
 
 		workerThread.EndThread();
-		aeConnection.Logout();		// logout is asynchronous but will not throw exceptions
+		eventsConnection.Logout();		// logout is asynchronous but will not throw exceptions
 	}
 
 	public void TriggerLogin(LoginData loginData)
@@ -107,7 +107,7 @@ class TormeraEventsWorkQueue
 		string logMessage = null;
 		WorkOperation workOperation = null;
 
-		bool isLoggedIn = aeConnection.IsLoggedIn();
+		bool isLoggedIn = eventsConnection.IsLoggedIn();
 
 		bool connectionDead = RetryLoginUponXmppConnectionDead();
 		
@@ -141,7 +141,7 @@ class TormeraEventsWorkQueue
 
 	private bool RetryLoginUponXmppConnectionDead()
 	{
-		if (!aeConnection.IsLoggedIn())
+		if (!eventsConnection.IsLoggedIn())
 		{
 			// note: BOSH sends an empty body message every 60 seconds
 			// that means that the client detects a dead connection after 60 seconds at earliest
