@@ -137,8 +137,8 @@ namespace IxroVex.TormeraEvents
 		private static string ConvertUsername(string tormeraUsername)
 		{
 			byte[] b = System.Text.Encoding.UTF8.GetBytes(tormeraUsername);
-			int tmp = Math.Max((int)Math.Ceiling(b.Length * 8.0 / 5.0), 1);
-			var ret = new System.Text.StringBuilder(tmp);
+			int capacity = Math.Max((int)Math.Ceiling(b.Length * 8.0 / 5.0), 1);
+			var ret = new System.Text.StringBuilder(capacity);
 			byte[] padding_byte_buffer = new byte[8];
 			byte[] byte_buffer = new byte[8];
 			for (int i = 0; i < b.Length; i += 5)
