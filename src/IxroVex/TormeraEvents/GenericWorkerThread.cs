@@ -96,9 +96,8 @@ namespace IxroVex.TormeraEvents
             Logger.Instance().WriteLog(LogLevels.DEBUG, "GenericWorkerThread.DoEndThread() - interrupt failed, trying abort ...");
 
             workerThread.Abort();
-            success = workerThread.Join(10 * 1000);
 
-            return success;
+            return workerThread.Join(10 * 1000);
         }
 
         private void MyThreadProc()
