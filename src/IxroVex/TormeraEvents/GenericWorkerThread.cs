@@ -4,7 +4,7 @@ using BelsaTra.Utils;
 namespace IxroVex.TormeraEvents
 {
     /// <summary>
-    /// The GenericWorkerThread class contains (an) IWorkOperation(s)
+    /// The GenericWorkerThread class contains (a) WorkOperation(s)
     /// and the method to drive the thread execution.
     /// Typical usage: operationFactory is set to take one request from the
     /// event queue, finds and returns the correct operation depending
