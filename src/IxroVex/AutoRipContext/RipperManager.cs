@@ -784,24 +784,24 @@ namespace IxroVex.AutoRipContext
 
     public void StopPlay()
     {
-      IRippingWrapper ditem = FindPlayingItem();
-      if (ditem != null)
+      IRippingWrapper playingItem = FindPlayingItem();
+      if (playingItem != null)
       {
-        IRippingWrapper itm = _dyingThreads.FirstOrDefault(ditm => ditm.ServerItem.StreamId == ditem.ServerItem.StreamId);
-        if (itm != null)
+        IRippingWrapper dyingItem = _dyingThreads.FirstOrDefault(ditm => ditm.ServerItem.StreamId == playingItem.ServerItem.StreamId);
+        if (dyingItem != null)
         {
-          Logger.Instance().WriteLog(LogLevels.logINFO, string.Format("StopPlay falied becuase streamID={0} is dying", ditem.ServerItem.StreamId));
+          Logger.Instance().WriteLog(LogLevels.logINFO, string.Format("StopPlay falied becuase streamID={0} is dying", playingItem.ServerItem.StreamId));
         }
 
-        ditem.ServerItem.IsListening = false;
-        _bussinesLogic.OnPlayStopped(ditem.ServerItem.StreamId);
-        if (!ditem.ServerItem.IsDownloading)
+        playingItem.ServerItem.IsListening = false;
+        _bussinesLogic.OnPlayStopped(playingItem.ServerItem.StreamId);
+        if (!playingItem.ServerItem.IsDownloading)
         {
-          ditem.Stop((int)eRecorderStopCodes.stop_on_user_impulse);
-          _runningThreads.Remove(ditem);
-          _dyingThreads.Add(ditem);
+          playingItem.Stop((int)eRecorderStopCodes.stop_on_user_impulse);
+          _runningThreads.Remove(playingItem);
+          _dyingThreads.Add(playingItem);
         }
-        ditem.SetPlay(false);
+        playingItem.SetPlay(false);
       }
     }
 
