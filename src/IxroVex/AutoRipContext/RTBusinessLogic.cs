@@ -399,9 +399,9 @@ namespace IxroVex.AutoRipContext
             
             RTListServerItem itm = new RTListServerItem((IManualAddedStation)mn);
             lst.Add(itm);
-            bool localbol = AddFavoriteStations(lst);
+            bool added = AddFavoriteStations(lst);
 
-            if (localbol)
+            if (added)
             {
                 IxroVex.TormeraSync.TormeraSync.Instance().LRUStations.Add(new LRUStation() { StreamId = mn.StreamId, StationId = mn.StationId });
             }
@@ -1579,11 +1579,11 @@ namespace IxroVex.AutoRipContext
                 RTListServerItem item = _rtDataModel.RipDataContext.FindItem(id) as RTListServerItem;
                 if (item == null)
                 {
-                    RTListItem tmp = null;
-                    _rtDataModel.RunningItems.TryGetValue(id, out tmp);
-                    if (tmp != null)
+                    RTListItem runningItem = null;
+                    _rtDataModel.RunningItems.TryGetValue(id, out runningItem);
+                    if (runningItem != null)
                     {
-                        item = tmp as RTListServerItem;
+                        item = runningItem as RTListServerItem;
                     }
                 }
 
@@ -2032,10 +2032,10 @@ namespace IxroVex.AutoRipContext
             int tormeraServerID = stoppedServer.Key;
             int tormeraReason = stoppedServer.Value;
             Logger.Instance().WriteLog(LogLevels.info, "ProcessedStoppedServer id=" + tormeraServerID);
-            RTListItem tmpItem = null;
-            if (_rtDataModel.RunningItems.TryGetValue(tormeraServerID, out tmpItem))
+            RTListItem runningItem = null;
+            if (_rtDataModel.RunningItems.TryGetValue(tormeraServerID, out runningItem))
             {           
-                RTListServerItem srvItem = tmpItem as RTListServerItem;
+                RTListServerItem srvItem = runningItem as RTListServerItem;
                 srvItem.IsDownloading = false;
                 srvItem.IsContinous = false;
                 srvItem.IsRecordingTimer = false;
