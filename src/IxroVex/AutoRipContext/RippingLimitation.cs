@@ -38,7 +38,7 @@ namespace IxroVex.AutoRipContext {
         }
 
         /// <summary>
-        /// The actual ripping limit for the user in megabyte.
+        /// The actual ripping limit for the user (a station count or a bandwidth in kbit/s).
         /// </summary>
         public virtual int CurrentLimit {
             get {
@@ -52,12 +52,12 @@ namespace IxroVex.AutoRipContext {
                 /* otherwise, the value should be taken from the value-list. The list
                  * is sorted to be found the nearest value for the actual limit.
                  */
-                int selectedLimitValueInMegaByte = this.LimitValues.Find(item => item >= this.config.Limit);
-                if (selectedLimitValueInMegaByte == 0) {
-                    selectedLimitValueInMegaByte = this.config.MaxLimit;
+                int selectedLimitValue = this.LimitValues.Find(item => item >= this.config.Limit);
+                if (selectedLimitValue == 0) {
+                    selectedLimitValue = this.config.MaxLimit;
                 }
 
-                return selectedLimitValueInMegaByte;
+                return selectedLimitValue;
             }
             set {
                 if (this.config.Limit != value) {
@@ -67,11 +67,11 @@ namespace IxroVex.AutoRipContext {
                         config.Limit = value;
                     }
                     else {
-                        int selectedLimitValueInMegaByte = this.LimitValues.Find(item => item >= value);
-                        if (selectedLimitValueInMegaByte == 0) {
-                            selectedLimitValueInMegaByte = this.config.MaxLimit;
+                        int selectedLimitValue = this.LimitValues.Find(item => item >= value);
+                        if (selectedLimitValue == 0) {
+                            selectedLimitValue = this.config.MaxLimit;
                         }
-                        config.Limit = selectedLimitValueInMegaByte;
+                        config.Limit = selectedLimitValue;
                     }
 
                     this.Notify("CurrentLimit");
@@ -106,10 +106,10 @@ namespace IxroVex.AutoRipContext {
 
         public virtual void Update() {
             this.limits = new List<int>();
-            foreach(int limitInMegaByte in this.config.LimitValues) {
-                if(this.config.MinLimit <= limitInMegaByte
-                   && limitInMegaByte <= this.config.MaxLimit) {
-                    this.limits.Add(limitInMegaByte);
+            foreach(int limit in this.config.LimitValues) {
+                if(this.config.MinLimit <= limit
+                   && limit <= this.config.MaxLimit) {
+                    this.limits.Add(limit);
                 }
             }
 
