@@ -24,15 +24,15 @@ namespace Podcast
 
             List<object> items = new List<object>(result.Data.Count);
 
-            foreach (Object obj in result.Data)
+            foreach (Object entry in result.Data)
             {
-                if (obj != null)
+                if (entry != null)
                 {
-                    if (obj is jData.Podcast || obj is PodcastEpisodeSearchResult)
+                    if (entry is jData.Podcast || entry is PodcastEpisodeSearchResult)
                     {
                         PodcastItem item = null;
-                        if (obj is jData.Podcast) item = PodcastItem.Create(obj as jData.Podcast);
-                        else if (obj is PodcastEpisodeSearchResult) item = PodcastItem.Create(obj as PodcastEpisodeSearchResult);
+                        if (entry is jData.Podcast) item = PodcastItem.Create(entry as jData.Podcast);
+                        else if (entry is PodcastEpisodeSearchResult) item = PodcastItem.Create(entry as PodcastEpisodeSearchResult);
 
                         if (!uniqueItems.Contains(item))
                         {
@@ -40,9 +40,9 @@ namespace Podcast
                             uniqueItems.Add(item);
                         }
                     }
-                    else if (obj is Navigable && obj is Label)
+                    else if (entry is Navigable && entry is Label)
                     {
-                        items.Add(new PodcastLabelItem(obj as jData.Label));
+                        items.Add(new PodcastLabelItem(entry as jData.Label));
                     }
                 }
             }
