@@ -35,16 +35,16 @@ namespace Podcast
 
             PodcastLabelItem item;
 
-            foreach (object obj in result.Data)
+            foreach (object entry in result.Data)
             {
-                if (obj != null)
-                    if (obj is jData.Podcast)
+                if (entry != null)
+                    if (entry is jData.Podcast)
                     {
-                        items.Add(PodcastItem.Create(obj as jData.Podcast));
+                        items.Add(PodcastItem.Create(entry as jData.Podcast));
                     }
-                    else if (obj is jData.Navigable && obj is jData.Label)
+                    else if (entry is jData.Navigable && entry is jData.Label)
                     {
-                        item = new PodcastLabelItem(obj as jData.Label);
+                        item = new PodcastLabelItem(entry as jData.Label);
                         items.Add(item);
 
                         if (item.Target.Equals("LRU"))
