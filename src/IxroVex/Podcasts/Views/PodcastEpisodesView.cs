@@ -211,8 +211,8 @@ namespace Podcast
             {
                 lock (cache)
                 {
-                    var item = from item2 in cache let view = item2.Value.Target as PodcastEpisodesView where view != null && requestParams == view.RequestUriParams select view;
-                    return item.First();
+                    var views = from entry in cache let view = entry.Value.Target as PodcastEpisodesView where view != null && requestParams == view.RequestUriParams select view;
+                    return views.First();
                 }
             }
             catch (Exception) { return null; }
