@@ -71,9 +71,9 @@ namespace Podcast
 
         public int Count(PodcastItem podcast)
         {
-            return recordedEpisodes.Where(episode => episode.Key == podcast.Id).Select(episode => podcast.IsSearchResult ?
-                (episode.Value.Contains(podcast.EssentialEpisode.Id) ? 1 : 0) :
-                episode.Value.Count).FirstOrDefault();
+            return recordedEpisodes.Where(record => record.Key == podcast.Id).Select(record => podcast.IsSearchResult ?
+                (record.Value.Contains(podcast.EssentialEpisode.Id) ? 1 : 0) :
+                record.Value.Count).FirstOrDefault();
         }
 
         public bool IsRecorded(PodcastEpisodeItem episode)
