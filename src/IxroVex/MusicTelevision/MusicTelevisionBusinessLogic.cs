@@ -237,7 +237,7 @@ namespace MusicTelevision
                     xAttr = xNode.Attributes["weight"];
                     rating = (xAttr == null ? 0 : GenUtils.ObjectToDouble(xAttr.Value));
                     xAttr = xNode.Attributes["source_type"];
-                    string strSecurityTag = xAttr == null ? "" : xAttr.Value;
+                    string strSourceTag = xAttr == null ? "" : xAttr.Value;
 
                     xAttr = xNode.Attributes["NeedsScroll"];
                     bool bScrollNeeded = (xAttr == null ? false : Convert.ToInt32(xAttr.Value) != 0);
@@ -255,7 +255,7 @@ namespace MusicTelevision
                     int nYMin = xAttr == null ? 0 : Convert.ToInt32(xAttr.Value);
 
                     retList.Add(new TelevisionChannel(strName, strGenre,
-                                                strCountry, strURL, rating, strDescription, strLogoUrl, DecodeChannelSourceTag(strSecurityTag),
+                                                strCountry, strURL, rating, strDescription, strLogoUrl, DecodeChannelSourceTag(strSourceTag),
                                                 bScrollNeeded, nXOffset, nYOffset, nXVideoSize, nYVideoSize, nXMin, nYMin));
 
                 }
@@ -355,50 +355,50 @@ namespace MusicTelevision
         {
             add
             {
-                EventHandler handler = gs;
+                EventHandler handler = testFinishedHandlers;
                 EventHandler assumedValue;
                 do
                 {
                     assumedValue = handler;
                     EventHandler newValue = (EventHandler)Delegate.Combine(assumedValue, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref gs, newValue, assumedValue);
+                    handler = System.Threading.Interlocked.CompareExchange(ref testFinishedHandlers, newValue, assumedValue);
                 } while (!object.ReferenceEquals(handler, assumedValue));
             }
             remove
             {
-                EventHandler handler = gs;
+                EventHandler handler = testFinishedHandlers;
                 EventHandler assumedValue;
                 do
                 {
                     assumedValue = handler;
                     EventHandler newValue = (EventHandler)Delegate.Remove(assumedValue, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref gs, newValue, assumedValue);
+                    handler = System.Threading.Interlocked.CompareExchange(ref testFinishedHandlers, newValue, assumedValue);
                 } while (!object.ReferenceEquals(handler, assumedValue));
             }
         }
-        private EventHandler gs;
+        private EventHandler testFinishedHandlers;
 
         public event EventHandler OnTestFinished
         {
             add
             {
-                if (gs != null)
+                if (testFinishedHandlers != null)
                 {
-                    lock (gs)
+                    lock (testFinishedHandlers)
                     {
                         OnTestFinishedEvent += value;
                     }
                 }
                 else
                 {
-                    gs = new EventHandler(value.Invoke);
+                    testFinishedHandlers = new EventHandler(value.Invoke);
                 }
             }
             remove
             {
-                if (gs != null)
+                if (testFinishedHandlers != null)
                 {
-                    lock (gs)
+                    lock (testFinishedHandlers)
                     {
                         OnTestFinishedEvent -= value;
                     }
@@ -458,7 +458,7 @@ namespace MusicTelevision
 
         void SendTestFinishedEvent(TelevisionChannel chan)
         {
-            EventHandler handler = gs;
+            EventHandler handler = testFinishedHandlers;
             if (handler != null)
             {
                 handler(chan, new EventArgs());
