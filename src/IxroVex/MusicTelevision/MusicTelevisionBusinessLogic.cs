@@ -558,8 +558,7 @@ namespace MusicTelevision
 
         public void FavBestChannels()
         {
-            int iskore = Config.FirstTimeTop5Added;
-            if (iskore == 0)
+            if (Config.FirstTimeTop5Added == 0)
             {
                 List<TelevisionChannel> sortChannels = new List<TelevisionChannel>(dataModel.AllChannels);
                 sortChannels.Sort(
