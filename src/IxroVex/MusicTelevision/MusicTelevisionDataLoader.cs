@@ -160,10 +160,9 @@ namespace MusicTelevision
 			WebClient net = new WebClient();
 			for (int i = 0; i < urls.Length; i++)
 			{
-				string str = urls[i];
 				try
 				{
-					string normalized_url = str.Replace('\\', '/');
+					string normalized_url = urls[i].Replace('\\', '/');
 					Logger.Instance().WriteLog(LogLevels.ALL_LOG, "trying d/l from " + normalized_url);
 					string file_name = normalized_url.Substring(normalized_url.LastIndexOf('/') + 1);
 					string file_path = Path.Combine(strOutputFolder, file_name);
@@ -282,7 +281,7 @@ namespace MusicTelevision
 			Logger.Instance().WriteLog(LogLevels.ALL_LOG, "MusicTelevisionDataLoader.IsMyUpdateTooOld");
 			try
 			{
-				int nMyVersion = (int)mtvBusinessLogic.Config.MyFileVersion;
+				int nMyVersion = mtvBusinessLogic.Config.MyFileVersion;
 				if (nMyVersion == 0)
 				{
 					Logger.Instance().WriteLog(LogLevels.ALL_LOG, "config MyFileVersion is 0");
@@ -296,10 +295,10 @@ namespace MusicTelevision
 				}
 				DateTime reglastupdate = new System.DateTime(System.Convert.ToInt32(strLastUpdate.Substring(0, 4)), System.Convert.ToInt32(strLastUpdate.Substring(5, 2)), System.Convert.ToInt32(strLastUpdate.Substring(8, 2)));
 				int nElapsedDays = (DateTime.Now - reglastupdate).Days;
-				int nLimit = (int)mtvBusinessLogic.Config.UpdateDelay;
+				int nLimit = mtvBusinessLogic.Config.UpdateDelay;
 				if (nElapsedDays >= nLimit)
 				{
-					Logger.Instance().WriteLog(LogLevels.ALL_LOG, "at least " + (int)nLimit + " days have passed since " + strLastUpdate);
+					Logger.Instance().WriteLog(LogLevels.ALL_LOG, "at least " + nLimit + " days have passed since " + strLastUpdate);
 					return true;
 				}
 				Logger.Instance().WriteLog(LogLevels.ALL_LOG, "good. too few days since last update.");
