@@ -118,12 +118,12 @@ namespace MusicTelevision
             // check local disk...
             string filename = LogoURL.Substring(1 + LogoURL.LastIndexOf("/"));
 
-            string nonPseudonamespaced = Path.Combine(mtvUserPath, "LogoCache");
+            string logoCacheFolder = Path.Combine(mtvUserPath, "LogoCache");
             try
             {
-                if (!Directory.Exists(nonPseudonamespaced))
+                if (!Directory.Exists(logoCacheFolder))
                 {
-                    Directory.CreateDirectory(nonPseudonamespaced);
+                    Directory.CreateDirectory(logoCacheFolder);
                 }
             }
             catch (Exception ex)
@@ -131,12 +131,12 @@ namespace MusicTelevision
                 Logger.Instance().WriteLog(LogLevels.logINFO, ex.Message);
             }
             // directory now exists; locate image on disk or download!
-            string imageNonPseudonamespacedName = Path.Combine(nonPseudonamespaced, filename);
-            if (File.Exists(imageNonPseudonamespacedName))
+            string logoFilePath = Path.Combine(logoCacheFolder, filename);
+            if (File.Exists(logoFilePath))
             {
                 // load it!!
-                Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to load logo from disk " + imageNonPseudonamespacedName);
-                Logo = ImageUtils.GetImageFromFile(imageNonPseudonamespacedName, true);
+                Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to load logo from disk " + logoFilePath);
+                Logo = ImageUtils.GetImageFromFile(logoFilePath, true);
             }
             if (Logo == null)
             {
@@ -144,19 +144,19 @@ namespace MusicTelevision
                 // download it
                 try
                 {
-                    if (File.Exists(imageNonPseudonamespacedName))
+                    if (File.Exists(logoFilePath))
                     {
-                        File.Delete(imageNonPseudonamespacedName);
+                        File.Delete(logoFilePath);
                     }
 
                     using (WebClient webClient = new WebClient())
                     {
                         Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to download logo from " + imageURL);
-                        webClient.DownloadFile(imageURL, imageNonPseudonamespacedName);
+                        webClient.DownloadFile(imageURL, logoFilePath);
                     }
 
-                    Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to load logo from disk " + imageNonPseudonamespacedName);
-                    Logo = ImageUtils.GetImageFromFile(imageNonPseudonamespacedName, true);
+                    Logger.Instance().WriteLog(LogLevels.logINFO, @"Trying to load logo from disk " + logoFilePath);
+                    Logo = ImageUtils.GetImageFromFile(logoFilePath, true);
                 }
                 catch (Exception ex)
                 {
