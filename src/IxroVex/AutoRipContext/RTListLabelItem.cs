@@ -77,7 +77,7 @@ namespace IxroVex.AutoRipContext
         {
             name = dataCountry.Name;
             count = dataCountry.Count;
-            target = ((Navigable)dataCountry).Target;
+            target = dataCountry.Target;
             navType = eRadioViewNavigationType.country;
             Name2 = dataCountry.GenreName;
 
@@ -99,7 +99,7 @@ namespace IxroVex.AutoRipContext
         {
             name = dataGenre.Name;
             count = dataGenre.Count;
-            target = ((Navigable)dataGenre).Target;
+            target = dataGenre.Target;
             navType = eRadioViewNavigationType.genre;
             
 
@@ -119,7 +119,7 @@ namespace IxroVex.AutoRipContext
         public RTListLabelItem(Artist dataArtist) : this()
         {
             name = dataArtist.Name;
-            target = ((Navigable)dataArtist).Target;
+            target = dataArtist.Target;
             count = dataArtist.Count;
             navType = eRadioViewNavigationType.artist;
         }
@@ -128,7 +128,7 @@ namespace IxroVex.AutoRipContext
         {
             displayName = dataLabel.Text;
             name = dataLabel.Text;
-            target = ((Navigable)dataLabel).Target;
+            target = dataLabel.Target;
             logoName = dataLabel.Logo;
 
             if(target == "favorites")
