@@ -176,7 +176,7 @@ namespace IxroVex.AutoRipContext
                         pathToImage = Path.Combine(IxroVex.Utils.CachedImage.CacheFolder, Path.GetFileName(this.Cover));
                     }
                     catch(Exception) {}
-                    base.PrimaryPicture = (ImageSource)IxroVex.Utils.CachedImageLoader.TryLoad(pathToImage, this.Cover, CoverLoaded);
+                    base.PrimaryPicture = IxroVex.Utils.CachedImageLoader.TryLoad(pathToImage, this.Cover, CoverLoaded);
                 }
                 return base.PrimaryPicture;
             }
@@ -236,7 +236,7 @@ namespace IxroVex.AutoRipContext
                     catch (Exception) { }
                     
                     String url = String.Format(QueryBuilder.STATION_LOGO_URL, this.LogoFileName);
-                    base.BitmapLogo = (ImageSource)IxroVex.Utils.CachedImageLoader.TryLoad(pathToImage, url, LogoLoaded);
+                    base.BitmapLogo = IxroVex.Utils.CachedImageLoader.TryLoad(pathToImage, url, LogoLoaded);
                 }
                 return base.BitmapLogo; 
             }
