@@ -397,7 +397,7 @@ namespace IxroVex.AutoRipContext
 
             List<RTListServerItem> lst = new List<RTListServerItem>();
             
-            RTListServerItem itm = new RTListServerItem((IManualAddedStation)mn);
+            RTListServerItem itm = new RTListServerItem(mn);
             lst.Add(itm);
             bool added = AddFavoriteStations(lst);
 
@@ -617,7 +617,7 @@ namespace IxroVex.AutoRipContext
             }
             else if ( _rtDataModel.AllFavoriteStations.Keys.Count > 0)
             {
-                _rtDataModel.ActiveFavoriteListName = _rtDataModel.AllFavoriteStations.Keys.Cast<object>().First().ToString();
+                _rtDataModel.ActiveFavoriteListName = _rtDataModel.AllFavoriteStations.Keys.First();
             }
 
 
@@ -1537,7 +1537,7 @@ namespace IxroVex.AutoRipContext
 
             if (lbl.NavType == eRadioViewNavigationType.favoritelist_manager && _rtDataModel.AllFavoriteStations.Keys.Count == 1)
             {
-                string newFav = _rtDataModel.AllFavoriteStations.Keys.Cast<object>().First().ToString();
+                string newFav = _rtDataModel.AllFavoriteStations.Keys.First();
                 int count = _rtFavBusinessLogic.GetFavoriteStationCount(newFav);
 
                 RTListLabelItem favItem = new RTListLabelItem(newFav, newFav, count);
