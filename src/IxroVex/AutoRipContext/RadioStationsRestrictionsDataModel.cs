@@ -502,7 +502,7 @@ namespace IxroVex.AutoRipContext
             }
             else
             {
-                Int32 bit = Convert.ToInt32((Double)(MinMP3BrowsingBitrate / BITRATE_FACTOR));
+                Int32 bit = Convert.ToInt32(MinMP3BrowsingBitrate / BITRATE_FACTOR);
                 _minWMABrowsingBitrate = _minBitrateValues.SkipWhile(p => p <= bit).FirstOrDefault();
             }
 
