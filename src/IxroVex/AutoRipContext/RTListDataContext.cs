@@ -312,7 +312,7 @@ namespace IxroVex.AutoRipContext
                     else if (obj is RTListLabelItem)
                         _serverList.Add(obj);
                     else if (obj is RTListStaticItem)
-                        _serverList.Add(obj as RTListStaticItem);
+                        _serverList.Add(obj);
                     else
                         _serverList.Add(obj);
 
@@ -360,7 +360,7 @@ namespace IxroVex.AutoRipContext
         {
             get
             {
-                return TheList.OfType<IRTListServerItem>().ToList() as List<IRTListServerItem>;
+                return TheList.OfType<IRTListServerItem>().ToList();
             }
         }
 
