@@ -795,7 +795,7 @@ namespace IxroVex.AutoRipContext
           List<RTListItem> _runningLst = (from itm 
                                          in RunningItems.Values
                                          where itm.IsWishHunting == false && itm.IsDownloading == true
-                                         select itm).Cast<RTListItem>().ToList<RTListItem>();
+                                         select itm).ToList<RTListItem>();
           RTListStaticItem staticheader = this.GetHeaderNode( eRadioViewNavigationType.recording );
 
           if (staticheader != null)
@@ -810,7 +810,7 @@ namespace IxroVex.AutoRipContext
           List<RTListItem> _runningLst = (from itm
                                          in RunningItems.Values
                                          where itm.IsWishHunting == true && itm.IsDownloading == true
-                                         select itm).Cast<RTListItem>().ToList<RTListItem>();
+                                         select itm).ToList<RTListItem>();
           RTListStaticItem staticheader = this.GetHeaderNode( eRadioViewNavigationType.wishhunting );
 
           if (staticheader != null)
