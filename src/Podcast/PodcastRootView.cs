@@ -85,7 +85,7 @@ namespace Podcast
 
         private static PinnedCategory CreatePinnedCategoryFromPodcastNavigationItem(PodcastNavigationItem pinnedItem)
         {
-            PinnedCategory pinnedCategory = new PinnedCategory()
+            return new PinnedCategory()
             {
                 content = pinnedItem.BreadcrumbsPath.Select((PodcastBreadcrumbItem breadcrumb, int indx) =>
                 {
@@ -99,8 +99,6 @@ namespace Podcast
                     return bi;
                 }).ToList()
             };
-
-            return pinnedCategory;
         }
 
         public void AddPinnedItem(PodcastNavigationItem pinnedItem)
