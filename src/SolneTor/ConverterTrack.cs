@@ -52,7 +52,7 @@ namespace SolneTor
             {
                 // Setting the file path will also update the displayed filename
                 filePath = value;
-                ((GlobalPlayer.PlayableItem)this).Headline = ((GlobalPlayer.PlayableItem)this).PlayerDisplayName = Path.GetFileName(value);
+                Headline = PlayerDisplayName = Path.GetFileName(value);
             }
         }
 
