@@ -123,10 +123,10 @@ namespace NewArtistBrowser
 
         private void fetchSimilarArtists(string name, List<SimilarArtist> artistsList, int maxCount)
         {
-            string x = @"http://ws.audioscrobbler.com/2.0/?method=artist.getsimilar&artist=" + Uri.EscapeDataString(name ?? string.Empty) + @"&api_key=YOUR_LASTFM_API_KEY";
+            string requestUrl = @"http://ws.audioscrobbler.com/2.0/?method=artist.getsimilar&artist=" + Uri.EscapeDataString(name ?? string.Empty) + @"&api_key=YOUR_LASTFM_API_KEY";
             try
             {
-                XDocument doc = XDocument.Load(x);
+                XDocument doc = XDocument.Load(requestUrl);
                 var artists = from XElement artist in doc.Root.Elements("similarartists").Elements("artist")
                               select (new SimilarArtist(artist.Element("name").Value, Double.Parse(artist.Element("match").Value, CultureInfo.InvariantCulture), 0.0));
                 foreach (SimilarArtist similar in artists)
