@@ -109,8 +109,7 @@ namespace NewArtistBrowser
                         HttpWebResponse response = webreq.GetResponse() as HttpWebResponse;
                         using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                         {
-                            string url = sr.ReadToEnd();
-                            artist.ImageUriString = url;
+                            artist.ImageUriString = sr.ReadToEnd();
                         }
                     }
                     catch (Exception ex)
