@@ -89,11 +89,11 @@ namespace NewArtistBrowser
                 
                 double min = similarArtists[similarArtists.Count - 1].Similarity;
                 double max = similarArtists[0 ].Similarity;
-                double angleDegrees = 2 * Math.PI / similarArtists.Count;
+                double angleStep = 2 * Math.PI / similarArtists.Count;
 
                 for (int i = 0; i < similarArtists.Count; i++)
                 {
-                    double finalAngle = angleDegrees * positions[i];
+                    double finalAngle = angleStep * positions[i];
                     if (max - min > 0.05)
                     {
                         similarArtists[i].Similarity = ((similarArtists[i].Similarity - min) / (max - min));
