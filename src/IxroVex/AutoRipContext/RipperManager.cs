@@ -63,8 +63,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        int bw = _runningThreads.Select(itm => itm.ServerItem.getBitrateKbps()).Sum();
-        return bw;
+        return _runningThreads.Select(itm => itm.ServerItem.getBitrateKbps()).Sum();
       }
     }
 
@@ -72,8 +71,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        int bw = _runningThreads.Where(itm => !itm.JustStarted).Select(itm => itm.ServerItem.getBitrateKbps()).Sum();
-        return bw;
+        return _runningThreads.Where(itm => !itm.JustStarted).Select(itm => itm.ServerItem.getBitrateKbps()).Sum();
       }
     }
 
@@ -81,8 +79,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        long bw = _runningThreads.Select(itm => itm.DownloadedLastRefresh).Sum();
-        return bw;
+        return _runningThreads.Select(itm => itm.DownloadedLastRefresh).Sum();
       }
     }
 
@@ -98,8 +95,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        int cnt = _runningThreads.Count(itm => itm.JustStarted == false);
-        return cnt;
+        return _runningThreads.Count(itm => itm.JustStarted == false);
       }
     }
 
@@ -107,8 +103,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        int cnt = _runningThreads.Count(itm => itm.IsAutomatic);
-        return cnt;
+        return _runningThreads.Count(itm => itm.IsAutomatic);
       }
     }
 
@@ -116,8 +111,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        int cnt = _runningThreads.Count(itm => itm.ServerItem.StreamType == eStreamType.wma || itm.ServerItem.StreamType == eStreamType.wmastandalone);
-        return cnt;
+        return _runningThreads.Count(itm => itm.ServerItem.StreamType == eStreamType.wma || itm.ServerItem.StreamType == eStreamType.wmastandalone);
       }
     }
 
@@ -125,8 +119,7 @@ namespace IxroVex.AutoRipContext
     {
       get
       {
-        int cnt = _runningThreads.Count(itm => itm.IsWishHunting);
-        return cnt;
+        return _runningThreads.Count(itm => itm.IsWishHunting);
       }
     }
 
@@ -187,8 +180,7 @@ namespace IxroVex.AutoRipContext
     {
       if (!_bandwidthSpanTimer.IsEnabled)
       {
-        var span = _bandwidthThreshold.GetTimerTickcount(RunningServers);
-        _bandwidthSpanTimer.Interval = span;
+        _bandwidthSpanTimer.Interval = _bandwidthThreshold.GetTimerTickcount(RunningServers);
         _bandwidthSpanTimer.Start();
       }
     }
