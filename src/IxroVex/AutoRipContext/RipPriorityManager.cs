@@ -120,12 +120,10 @@ namespace IxroVex.AutoRipContext
 
         public double GetStartLevelPriority(ePriorityType type, bool isFav, bool isUserTriggered)
         {
-            double dPrio =
+            return
                 GetPriorityLevel(type)
                 +(isFav ? GetPriorityLevel(ePriorityType.favorite_station):0d)
                 + (isUserTriggered ? GetPriorityLevel(ePriorityType.user_triggerd) : 0d); 
-
-            return dPrio;
         }
 
         public int GetWorstRunningItem(List<AutoRip.IRippingWrapper> listRunningItems, double startLevel, bool onlyWma)
