@@ -86,8 +86,7 @@ namespace IxroVex.AutoRipContext
 		// returns DateTime without seconds
 		public static DateTime GetCurrentDateTimeNoSec()
 		{
-			DateTime now = DateTime.Now;
-			return RoundDateTime(now);
+			return RoundDateTime(DateTime.Now);
 		}
 
 
@@ -95,16 +94,14 @@ namespace IxroVex.AutoRipContext
 		{
 			if (ts.Seconds > 0)
 			{
-				TimeSpan ts_ = new TimeSpan(ts.Days, ts.Hours, ts.Minutes+ 1, 0);
-				return ts_;
+				return new TimeSpan(ts.Days, ts.Hours, ts.Minutes+ 1, 0);
 			}
 			return ts;
 		}
 
 		public static DateTime RoundDateTime(DateTime dt)
 		{
-			dt = dt.Subtract(new TimeSpan(0, 0, 0, dt.Second, dt.Millisecond));
-			return dt;
+			return dt.Subtract(new TimeSpan(0, 0, 0, dt.Second, dt.Millisecond));
 		}
 
 		public static DateTime GetDefaultStartTime()
