@@ -279,11 +279,11 @@ namespace IxroVex.AutoRipContext
             _serverList = new ObservableCollection<object>();
             if (lstServers != null)
             {
-                foreach (RTListItem obj in lstServers)
+                foreach (RTListItem listItem in lstServers)
                 {
-                    if (obj is RTListServerItem)
+                    if (listItem is RTListServerItem)
                     {
-                        RTListServerItem svrItm = obj as RTListServerItem;
+                        RTListServerItem svrItm = listItem as RTListServerItem;
                         svrItm.SetColorLicense(svrItm.Color, _dataModel.IsGemaRestrictedCountry, _dataModel.UserCountryCode);
                         RTListItem runitm = null;
                         if (_dataModel.RunningItems.TryGetValue(svrItm.StreamId, out runitm))
@@ -309,16 +309,16 @@ namespace IxroVex.AutoRipContext
                             _serverList.Add(svrItm);
                         }
                     }
-                    else if (obj is RTListLabelItem)
-                        _serverList.Add(obj);
-                    else if (obj is RTListStaticItem)
-                        _serverList.Add(obj);
+                    else if (listItem is RTListLabelItem)
+                        _serverList.Add(listItem);
+                    else if (listItem is RTListStaticItem)
+                        _serverList.Add(listItem);
                     else
-                        _serverList.Add(obj);
+                        _serverList.Add(listItem);
 
-                    if (obj is RTListLabelItem)
+                    if (listItem is RTListLabelItem)
                     {
-                        RTListLabelItem label = obj as RTListLabelItem;
+                        RTListLabelItem label = listItem as RTListLabelItem;
                         label.IsPinned = (FindPinnedItem(label) != null);                    
                     }
                 }
